@@ -1,0 +1,13 @@
+using UnityEngine;
+
+
+
+/// <summary>
+/// Has no members of its own.
+/// </summary>
+public class IdnetMG : MonoBehaviour{
+
+
+
+
+}
