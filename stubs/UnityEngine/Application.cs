@@ -8,7 +8,7 @@ namespace UnityEngine
 {
 	public enum RuntimePlatform { WindowsPlayer = 2, LinuxPlayer = 13, WebGLPlayer = 17 }
 
-	public static class Application
+	public static partial class Application
 	{
 		public static bool isEditor => false;
 		public static bool isPlaying => true;
@@ -31,7 +31,7 @@ namespace UnityEngine
 		public static bool CanStreamedLevelBeLoaded(int levelIndex) => Engine.SceneName(levelIndex) != null;
 	}
 
-	public static class Debug
+	public static partial class Debug
 	{
 		public static void Log(object message) => Console.WriteLine(message);
 		public static void Log(object message, Object context) => Console.WriteLine(message);

@@ -6,7 +6,7 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-	public class Component : Object
+	public partial class Component : Object
 	{
 		GameObject owner;
 
@@ -51,7 +51,7 @@ namespace UnityEngine
 		}
 	}
 
-	public class Behaviour : Component
+	public partial class Behaviour : Component
 	{
 		bool isEnabled = true;
 
@@ -72,7 +72,7 @@ namespace UnityEngine
 		public bool isActiveAndEnabled => isEnabled && gameObject != null && gameObject.activeInHierarchy;
 	}
 
-	public class MonoBehaviour : Behaviour
+	public partial class MonoBehaviour : Behaviour
 	{
 		internal bool awakened, enabledSent, started;
 		internal readonly List<Coroutine> coroutines = new List<Coroutine>();

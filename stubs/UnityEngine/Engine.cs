@@ -12,7 +12,7 @@ using UnityEngine.SceneManagement;
 
 namespace UnityEngine
 {
-	public static class Engine
+	public static partial class Engine
 	{
 		internal sealed class Invocation
 		{

@@ -17,7 +17,7 @@ namespace UnityEngine
 		Mouse0 = 323, Mouse1 = 324, Mouse2 = 325
 	}
 
-	public static class Input
+	public static partial class Input
 	{
 		static readonly HashSet<KeyCode> held = new HashSet<KeyCode>();
 		static readonly Dictionary<KeyCode, int> downFrame = new Dictionary<KeyCode, int>(), upFrame = new Dictionary<KeyCode, int>();

@@ -8,7 +8,7 @@ namespace UnityEngine
 {
 	public enum HideFlags { None = 0, HideInHierarchy = 1, HideInInspector = 2, DontSave = 52, HideAndDontSave = 61 }
 
-	public class Object
+	public partial class Object
 	{
 		static int nextId;
 		readonly int id = ++nextId;

@@ -5,12 +5,12 @@ namespace UnityEngine
 {
 	public enum ForceMode { Force = 0, Impulse = 1, VelocityChange = 2, Acceleration = 5 }
 
-	public static class Physics
+	public static partial class Physics
 	{
 		public static Vector3 gravity { get; set; } = new Vector3(0, -9.81f, 0);
 	}
 
-	public class Rigidbody : Component
+	public partial class Rigidbody : Component
 	{
 		static readonly List<Rigidbody> bodies = new List<Rigidbody>();
 
