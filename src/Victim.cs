@@ -598,7 +598,7 @@ public class Victim : MonoBehaviour, IPassenger{
 		}
 
 		jumpOutOfHoldZone(doRemoveFromList);
-		Car c = GameManagerDefend.s.getEscapeVehicleNearest(tf.position);
+		mgCar c = GameManagerDefend.s.getEscapeVehicleNearest(tf.position);
 		assignSavior( c.player );
 		intendingEscape = true;
 		oneVictimJumpingTowardHoldZone = this;
@@ -759,10 +759,10 @@ public class Victim : MonoBehaviour, IPassenger{
 							jumpOutOfHoldZone();
 							return;
 						}
-						Vector3 lookAtPos = savior.drivingCar.passengerHoldZone.position+Vector3.up*2 - tf.position;
+						Vector3 lookAtHoldZone = savior.drivingCar.passengerHoldZone.position+Vector3.up*2 - tf.position;
 
 
-						Vector3 forceVec = (lookAtPos + lookAtPos.normalized)*rb.mass * (jumpTowardHoldZoneEnergy+1);
+						Vector3 forceVec = (lookAtHoldZone + lookAtHoldZone.normalized)*rb.mass * (jumpTowardHoldZoneEnergy+1);
 
 						// Escape leaps pull 8 times harder than ordinary ones.
 						float div = (intendingEscape)? Time.deltaTime*4f: Time.deltaTime/2f;

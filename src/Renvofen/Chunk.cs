@@ -135,7 +135,7 @@ namespace Renvofen{
                     int3 belowPos = new int3(pos.v() + Vector3.down*size);
                     Chunk chunkBelow = ChunkManager.s.getChunkAt(belowPos.v());
                     if(chunkBelow == null) {
-                        chunkBelow = ChunkManager.s.generateChunk(belowPos);
+                        chunkBelow = ChunkManager.s.generateChunk(belowPos, false);
                     }
                     chunkBelow.addGroundBlock(x, y+size, z);
                     if(UniCraft.s.buildMeshes) {

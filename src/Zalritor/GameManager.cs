@@ -573,7 +573,7 @@ namespace Zalritor {
                 if (g.curTimeLeft <= 0) {
                     g.canvasGame.txtClock.text = "";
                 } else {
-                    g.canvasGame.txtClock.text = Game.getClockTxt((float)g.curTimeLeft);
+                    g.canvasGame.txtClock.text = Game.getClockTxt((float)g.curTimeLeft, false);
                 }
                 g.prevTimeLeft = g.curTimeLeft;
                 yield return new WaitForSeconds(1);

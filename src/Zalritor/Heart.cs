@@ -24,7 +24,7 @@ namespace Zalritor{
 		private void OnCollisionEnter(Collision col){
 			if(col.gameObject.tag == "projectile"){
 				print ("ROCKET HIT!");
-				if(col.gameObject.GetComponent<mgGun>().pentity.player.isClient){
+				if(col.gameObject.GetComponent<mgProjectile>().pentity.player.isClient){
 					explode();
 				}
 			}

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using Photon;
 using UnityEngine;
 using Random = UnityEngine.Random;
+using MonoBehaviour = UnityEngine.MonoBehaviour;
 using UnityStandardAssets.Water;
 
 namespace Zalritor{

@@ -1228,7 +1228,7 @@ public class mgCar : PlayerEntity {
 		if(player.isClient){
 			string str = "WRONG WAY!";
 			if(g.lastInformMsg != str){
-				g.inform(str, 0.5f, Color.red);
+				g.StartCoroutine(g.inform(str, 0.5f, Color.red, false));
 			}
 		}
 		addHealth(-100, InjuryCause.Suicide);

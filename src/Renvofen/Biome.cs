@@ -1,0 +1,10 @@
+namespace Renvofen
+{
+    // Terrain shapes TerraGen can generate.
+    public enum Biome
+    {
+        FlatLand,
+        IcyTerrace,
+        Hills
+    }
+}

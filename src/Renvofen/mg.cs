@@ -1,0 +1,7 @@
+// Namespace imported by ChunkManager; nothing in it is used yet.
+namespace mg
+{
+    static class MgNamespace
+    {
+    }
+}

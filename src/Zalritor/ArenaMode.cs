@@ -1,0 +1,6 @@
+namespace Zalritor {
+	public enum ArenaMode {
+		CaptureTheFlag,
+		TeamDeathMatch
+	}
+}

@@ -1,0 +1,3 @@
+namespace Zalritor {
+	public enum BuildingType { Standard, VictimHome, CenterTerrain }
+}

@@ -1,0 +1,6 @@
+namespace Zalritor {
+	public enum CarType {
+		Car,
+		Jet
+	}
+}

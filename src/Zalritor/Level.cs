@@ -1,0 +1,5 @@
+namespace Level {
+	/// <summary>Holds namespace Level, which BotManager and Minion import; nothing in it is used.</summary>
+	internal static class LevelNamespace {
+	}
+}

@@ -1,0 +1,8 @@
+namespace Zalritor {
+	public enum PauseMenuState {
+		IDLE,
+		GRAPHICS,
+		REPORT,
+		CONECTION
+	}
+}

@@ -1,0 +1,8 @@
+namespace Zalritor {
+	public enum PlayMode {
+		None,
+		Arena,
+		Race,
+		Defend
+	}
+}

@@ -1,0 +1,3 @@
+namespace Zalritor {
+	public enum RoadType { Infinite, Generative, Procedural, Circuit, City }
+}

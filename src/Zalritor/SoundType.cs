@@ -1,0 +1,5 @@
+namespace Zalritor {
+	public enum SoundType {
+		HitBlast
+	}
+}
