@@ -196,7 +196,6 @@ namespace Zalritor
 						case "login":
 							GUILayout.Space(20);
 							if (!useIdNet) {
-								formText = "\nPlease Login";
 								GUILayout.BeginHorizontal();
 									GUILayout.Label("Login:", GUILayout.Width(width/3));
 									formLogin = GUILayout.TextArea(formLogin, 24);
@@ -254,7 +253,6 @@ namespace Zalritor
 						break;
 						case "newAccount":
 							if (!useIdNet) {
-								formText = "\nEnter a new Login and Password.";
 								GUILayout.Space(10);
 								GUILayout.BeginHorizontal();
 									GUILayout.Label("Login:", GUILayout.Width(width/3));

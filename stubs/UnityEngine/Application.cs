@@ -63,8 +63,17 @@ namespace UnityEngine
 	public static class Resources
 	{
 		public static Object Load(string path) => Engine.LoadResource(path);
-		public static T Load<T>(string path) where T : Object => Engine.LoadResource(path) as T;
-		public static Object Load(string path, Type systemTypeInstance) => Engine.LoadResource(path) is Object o && systemTypeInstance.IsInstanceOfType(o) ? o : null;
+		public static T Load<T>(string path) where T : Object => Load(path, typeof(T)) as T;
+
+		/// An image imported as a sprite answers a request for its texture too, and a prefab one for a
+		/// component of its root, as in Unity.
+		public static Object Load(string path, Type systemTypeInstance)
+		{
+			Object o = Engine.LoadResource(path);
+			if (o is Sprite s && !systemTypeInstance.IsInstanceOfType(o)) o = s.texture;
+			if (o is GameObject prefab && typeof(Component).IsAssignableFrom(systemTypeInstance)) o = prefab.GetComponent(systemTypeInstance);
+			return o != null && systemTypeInstance.IsInstanceOfType(o) ? o : null;
+		}
 		public static T[] LoadAll<T>(string path) where T : Object => Engine.ResourcesUnder(path).OfType<T>().ToArray();
 		public static AsyncOperation UnloadUnusedAssets() { var op = new AsyncOperation(); op.Finish(); return op; }
 	}

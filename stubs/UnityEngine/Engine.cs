@@ -157,10 +157,11 @@ namespace UnityEngine
 
 		internal static int SceneCount => scenes.Count;
 
+		/// The scene's build index; -1 (logged, as Unity logs it) when it is not in the build list.
 		internal static int SceneIndex(string name)
 		{
 			int i = scenes.FindIndex(s => s.name == name);
-			if (i < 0) throw new ArgumentException("Scene '" + name + "' couldn't be loaded because it has not been added to the build settings.");
+			if (i < 0) Debug.LogError("Scene '" + name + "' couldn't be loaded because it has not been added to the build settings.");
 			return i;
 		}
 
@@ -171,8 +172,8 @@ namespace UnityEngine
 		/// Asks for a scene load at the end of this frame, as SceneManager.LoadScene does.
 		internal static void QueueScene(int index)
 		{
-			if (index < 0 || index >= scenes.Count) throw new ArgumentException("Scene with build index " + index + " couldn't be loaded because it has not been added to the build settings.");
-			pendingScene = index;
+			if (index >= 0 && index < scenes.Count) pendingScene = index;
+			else if (index >= scenes.Count) Debug.LogError("Scene with build index " + index + " couldn't be loaded because it has not been added to the build settings.");
 		}
 
 		/// Loads a scene now: every root not kept by DontDestroyOnLoad goes, then the builder runs.

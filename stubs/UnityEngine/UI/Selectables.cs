@@ -1,6 +1,7 @@
 // Engine stand-in: uGUI's controls (Selectable, Button, Slider, Scrollbar, InputField, Dropdown,
 // ScrollRect) as values and events: Button.onClick.Invoke() clicks; setting a Slider's or Dropdown's
 // value clamps it and fires onValueChanged as Unity does.
+using System;
 using System.Collections.Generic;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
@@ -91,9 +92,17 @@ namespace UnityEngine.UI
 			{
 				string v = value ?? "";
 				if (characterLimit > 0 && v.Length > characterLimit) v = v.Substring(0, characterLimit);
+				if (this.value == v) return;
 				this.value = v;
+				onValueChanged.Invoke(v);
 			}
 		}
+
+		[Serializable] public class OnChangeEvent : UnityEvent<string> { }
+		[Serializable] public class SubmitEvent : UnityEvent<string> { }
+
+		public OnChangeEvent onValueChanged = new OnChangeEvent();
+		public SubmitEvent onEndEdit = new SubmitEvent();
 
 		public bool isFocused => focused;
 

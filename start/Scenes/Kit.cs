@@ -1,0 +1,57 @@
+using System;
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace Start
+{
+	/// Builds the objects of a scene the way the editor would have saved them.
+	public static class Kit
+	{
+		public static GameObject Obj(string name, Transform parent = null, params Type[] components)
+		{
+			var go = new GameObject(name);
+			if (parent != null) go.transform.SetParent(parent, false);
+			foreach (Type t in components) go.AddComponent(t);
+			return go;
+		}
+
+		public static GameObject Obj(string name, Vector3 position, Transform parent = null, params Type[] components)
+		{
+			GameObject go = Obj(name, parent, components);
+			go.transform.position = position;
+			return go;
+		}
+
+		/// The persistent settings holder, in every scene so that each can be played on its own.
+		public static GameData GameData()
+		{
+			var data = Obj("GameData").AddComponent<GameData>();
+			data.settings = Boot.settings;
+			return data;
+		}
+
+		public static Camera MainCamera(Vector3 position)
+		{
+			GameObject go = Obj("Main Camera", position, null, typeof(Camera), typeof(AudioListener));
+			go.tag = "MainCamera";
+			return go.GetComponent<Camera>();
+		}
+
+		public static Text Text(string name, Transform parent, string text = "")
+		{
+			var t = Obj(name, parent).AddComponent<Text>();
+			t.text = text;
+			return t;
+		}
+
+		/// A uGUI button with its "Text" child, as the editor makes one.
+		public static Button Button(string name, Transform parent, string label = "")
+		{
+			var b = Obj(name, parent).AddComponent<Button>();
+			Text(nameof(Text), b.transform, label);
+			return b;
+		}
+
+		public static GameObject Panel(string name, Transform parent) => Obj(name, parent, typeof(RectTransform));
+	}
+}

@@ -1,0 +1,14 @@
+using UnityEngine;
+
+namespace Start
+{
+	/// The scene build list, in build order.
+	public static class Scenes
+	{
+		public static void Register()
+		{
+			Engine.RegisterScene("Preload", PreloadScene.Build);
+			Engine.RegisterScene("Splash", SplashScene.Build);
+		}
+	}
+}

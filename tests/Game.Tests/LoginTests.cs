@@ -1,0 +1,72 @@
+using Start;
+using UnityEngine;
+using Zalritor;
+using Xunit;
+
+namespace Game.Tests
+{
+	public class LoginTests : GameTest
+	{
+		[Fact]
+		public void SignInShowsTheStatsConnectsAndLogsOut()
+		{
+			server.AddAccount("tester1", "secret1", "Tester", 2500);
+			Boot.Start("Splash");
+			Engine.Frames(10);
+			Assert.True(Shows("Sign In"));
+			SignIn("tester1", "secret9");
+			Until(() => Shows("Your Login or Password is wrong"));
+			Assert.False(phpLogin.logged);
+
+			SignIn("tester1", "secret1");
+			Until(() => phpLogin.logged && SplashUI.s.tRank.text != "" && PhotonNetwork.connected);
+			Assert.Equal(Zalritor.Game.calcLevel(2500), phpLogin.curLevel);
+			Assert.Contains("Tester", SplashUI.s.tNickname.text);
+			Assert.Equal("XP: 250", SplashUI.s.tXP.text);
+			Assert.Equal("Rank: 1", SplashUI.s.tRank.text);
+			Assert.StartsWith("Need: ", SplashUI.s.tNeed.text);
+			Assert.True(phpLogin.totalMotorBucks > 0);
+			Assert.False(Shows("Sign In"));
+
+			SplashUI.s.bBack.onClick.Invoke();
+			Engine.Frames(2);
+			Assert.False(phpLogin.logged);
+			Assert.True(Shows("Sign In"));
+			Assert.Empty(Engine.errors);
+		}
+
+		[Fact]
+		public void NewAccountIsRefusedWhenTakenThenCreated()
+		{
+			server.AddAccount("taken", "secret1", "Someone");
+			Boot.Start("Splash");
+			Engine.Frames(10);
+			GUI.Click("New Account");
+			Engine.Frames(2);
+			GUI.Type("Login:", "taken");
+			GUI.Type("Pass:", "abcdef");
+			GUI.Type("Nickname:", "Racer");
+			Engine.Frames(2);
+			GUI.Click("Create Account");
+			Until(() => Shows("That Login ID already exists"));
+
+			GUI.Type("Login:", "fresh");
+			Engine.Frames(2);
+			GUI.Click("Create Account");
+			Until(() => phpLogin.logged);
+			Assert.Equal("Racer", server.Accounts["fresh"].Nickname);
+			Assert.Equal("fresh", PlayerPrefs.GetString("savedLogin"));
+		}
+
+		[Fact]
+		public void GuestPlaysUnderTheNicknameTheServerGives()
+		{
+			Boot.Start("Splash");
+			Engine.Frames(10);
+			GUI.Click("Play as Guest");
+			Until(() => phpLogin.logged);
+			Assert.True(phpLogin.isGuest || phpLogin.loggedWithIP != "");
+			Assert.Contains(server.RequestLog, r => r.Contains("playerLogin.php"));
+		}
+	}
+}
