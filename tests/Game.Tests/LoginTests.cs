@@ -68,5 +68,48 @@ namespace Game.Tests
 			Assert.True(phpLogin.isGuest || phpLogin.loggedWithIP != "");
 			Assert.Contains(server.RequestLog, r => r.Contains("playerLogin.php"));
 		}
+
+		[Fact]
+		public void CountryIsDetectedShownSavedAndTypedByHand()
+		{
+			server.AddAccount("tester1", "secret1", "Tester");
+			Boot.Start("Splash");
+			Engine.Frames(10);
+			SignIn("tester1", "secret1");
+			Until(() => phpLogin.logged && Shows("Germany, Europe"));
+			Assert.Equal("DE", PlayerPrefs.GetString("CountryCode"));
+			Until(() => server.Accounts["tester1"].CountryCode == "DE");
+			Assert.NotEqual(Quaternion.identity, GameObject.Find("Locator").transform.rotation);
+
+			GUI.Click("");
+			Engine.Frames(2);
+			Assert.True(Shows("Enter Country Code"));
+			GUI.Type("CCField", "fr");
+			Engine.Frames(2);
+			Input.PressKey(KeyCode.Return);
+			Until(() => Shows("France, Europe"));
+			Assert.Equal("FR", PlayerPrefs.GetString("CountryCode"));
+			Assert.Empty(Engine.errors);
+		}
+
+		[Fact]
+		public void NewNicknameIsCleanedOfBadWords()
+		{
+			server.AddAccount("tester1", "secret1", "Tester");
+			Boot.Start("Splash");
+			Engine.Frames(10);
+			SignIn("tester1", "secret1");
+			Until(() => phpLogin.logged);
+			Engine.Frames(60);
+			SplashUI.s.bEditNickname.onClick.Invoke();
+			var field = SplashUI.s.inputField_NewNickname.GetComponent<UnityEngine.UI.InputField>();
+			Assert.True(field.gameObject.activeInHierarchy);
+			field.text = "Ace~Dick";
+			field.onEndEdit.Invoke(field.text);
+			Assert.Equal("Ace", phpLogin.formNickname);
+			Assert.Equal("Ace", PlayerPrefs.GetString("nickname"));
+			Assert.Equal("Ace", SplashUI.s.tNickname.text);
+			Assert.False(field.gameObject.activeSelf);
+		}
 	}
 }
