@@ -1,6 +1,7 @@
 using System;
 using UnityEngine;
 using UnityEngine.UI;
+using Zalritor;
 
 namespace Start
 {
@@ -53,5 +54,23 @@ namespace Start
 		}
 
 		public static GameObject Panel(string name, Transform parent) => Obj(name, parent, typeof(RectTransform));
+
+		/// The "Game" object with its managers, Game first: its Awake sets Game.s and the statics
+		/// the others read.
+		public static Game Managers(GUISkin skin, bool withGameManager = true)
+		{
+			GameObject game = Obj("Game");
+			var g = game.AddComponent<Game>();
+			game.AddComponent<GameManager>().enabled = withGameManager;
+			game.AddComponent<PhotonView>();
+			game.AddComponent<CarManager>();
+			game.AddComponent<BotManager>();
+			game.AddComponent<DebriManager>().skidChunkPrefab = Engine.Prefab("SkidChunk", typeof(Rigidbody));
+			game.AddComponent<mgChat>().customSkin = skin;
+			game.AddComponent<MainMenu>().customSkin = skin;
+			game.AddComponent<phpLogin>().customSkin = skin;
+			game.AddComponent<GameAudio>();
+			return g;
+		}
 	}
 }

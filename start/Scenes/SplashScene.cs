@@ -19,22 +19,11 @@ namespace Start
 			var skin = ScriptableObject.CreateInstance<GUISkin>();
 			skin.name = "LobbySkin";
 
-			// The managers, Game first: its Awake sets Game.s and the statics the others read.
-			GameObject game = Kit.Obj("Game");
-			var g = game.AddComponent<Game>();
 			// The match manager stays off in the lobby: its Start sends a player who is not logged
 			// in back to "Splash" after 0.5 s (GameManager.doStart), which would reload the lobby
 			// under the login form again and again; it only runs in the match scenes.
-			game.AddComponent<GameManager>().enabled = false;
-			game.AddComponent<PhotonView>();
-			game.AddComponent<CarManager>();
-			game.AddComponent<BotManager>();
-			game.AddComponent<DebriManager>().skidChunkPrefab = Engine.Prefab("SkidChunk", typeof(Rigidbody));
-			var chat = game.AddComponent<mgChat>();
-			chat.customSkin = skin;
-			game.AddComponent<MainMenu>().customSkin = skin;
-			game.AddComponent<phpLogin>().customSkin = skin;
-			game.AddComponent<GameAudio>();
+			Game g = Kit.Managers(skin, false);
+			mgChat chat = g.GetComponent<mgChat>();
 
 			GameObject canvas = Kit.Obj("Canvas", null, typeof(RectTransform), typeof(Canvas));
 			g.canvasUI = canvas;
