@@ -247,7 +247,7 @@ namespace Zalritor
             foreach( string l in leaders ) {
                 if (++curRank > 199) break; // cap the number of leaders shown
 
-                if (l.Split(","[0]).Length > 1)
+                if (l.Split(","[0]).Length > 2)
                 {
                     string countryCodeCJ = l.Split(","[0])[2];
 

@@ -34,7 +34,7 @@ namespace Game.Tests
 		/// Whether some IMGUI control on screen shows the text.
 		protected static bool Shows(string text) => GUI.drawn.Any(d => d.text != null && d.text.Contains(text));
 
-		protected static void Until(Func<bool> condition, float seconds = 30) => Assert.True(Engine.RunUntil(condition, seconds), "timed out");
+		protected static void Until(Func<bool> condition, float seconds = 30) => Assert.True(Engine.RunUntil(condition, seconds), "timed out; " + string.Join(" | ", Engine.errors.Take(2)));
 
 		/// Boots into the lobby and signs in through the login form.
 		protected static void SignIn(string login, string password)
