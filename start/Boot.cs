@@ -18,6 +18,7 @@ namespace Start
 			settings = ScriptableObject.CreateInstance<GameSettings>();
 			settings.name = "GameSettings";
 			JsonUtility.FromJsonOverwrite(File.ReadAllText(DataPath("GameSettings.json")), settings);
+			settings.carPrefabs = CarPrefabs.Make();
 			string host = Environment.GetEnvironmentVariable("GAME_HOST");
 			if (!string.IsNullOrEmpty(host)) settings.host = host;
 			Assets.Register();

@@ -31,6 +31,7 @@ public class LoadPanel : MenuPanelBase{
 	 string racename=saveSlots[index].transform.Find("raceField").GetComponent<Text>().text;
 	
 	if(racename!="Gol"){//is not empty
+		mainRef.startSingleplayerGame();
 	}
 	
 	

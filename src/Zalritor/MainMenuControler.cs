@@ -108,7 +108,7 @@ public MainMenu mainMenu;
         
         
         phpLogin.formPassword=phpLogin.formNickname;
-        GameObject.Find("Photon").GetComponent<phpLogin>().startLogin();
+        mainMenu.GetComponent<phpLogin>().startLogin();
         
         StartCoroutine(openMapPanelAfterLogin());
         return;
@@ -168,6 +168,10 @@ public MainMenu mainMenu;
             print("WARNING: panel is null> "+panel);
             return;
         }
+        toPanel = panel;
+        doneAnim();
+        setSettingsXValue(0);
+        toPanel.gameObject.SetActive(true);
     }
 
     void setMainXValue(float val) {

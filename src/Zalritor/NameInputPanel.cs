@@ -32,6 +32,7 @@ public class NameInputPanel : MenuPanelBase {
 		}
 		
 		print( "DEPRECATED: InteropEventDispatcher > dispatchNameInputDoneEvent()" );
+		phpLogin.assignLogin( nameField.text.Trim(), nickField.text.Trim() );
 		mainRef.setCPanel( mainRef.mainPanel );
 	}
 }

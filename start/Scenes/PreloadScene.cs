@@ -17,6 +17,7 @@ namespace Start
 			Kit.Obj("Sunlight", new Vector3(0, 100, -100), null, typeof(Light));
 			Camera cam = Kit.MainCamera(cameraStart);
 			Kit.Obj("prelogo", cam.transform);
+			cam.gameObject.AddComponent<ForceNativeScreenRes>();
 			var orbit = cam.gameObject.AddComponent<mgMarsCamOrbit>();
 			orbit.mars = mars;
 			GameObject canvas = Kit.Obj("Canvas", null, typeof(Canvas));

@@ -105,6 +105,23 @@ namespace Start
 			ui.loadingObj = Kit.Panel("Loading", c);
 			ui.tProg = Kit.Text("Text_Prog", ui.loadingObj.transform, "Loading...");
 			ui.loadingObj.SetActive(false);
+			PanelMenu.Build(c, g);
+			Kit.Obj("SceneLoader", c).AddComponent<LoadScene>().loadingObj = ui.loadingObj;
+
+			// The label hover colours of the corner buttons, and the hand cursor over buttons.
+			foreach (Button b in new[] { ui.bQuit, ui.bBack, ui.bFullscreen })
+			{
+				var hover = b.gameObject.AddComponent<ButtonTextPointer>();
+				hover.hoverClr = Color.white;
+				hover.disabledClr = Color.gray;
+			}
+			g.cursorHover = new Texture2D(2, 2) { name = "CursorHover" };
+
+			// The sponsor's 3D link in front of the camera.
+			GameObject sponsor = GameObject.CreatePrimitive(PrimitiveType.Cube);
+			sponsor.name = "SponsorLink";
+			sponsor.transform.position = new Vector3(3, -2, 0);
+			sponsor.AddComponent<BtnSponsorLink>();
 
 			// The lobby chat: a scroll view with its text and scrollbar, and the input line.
 			GameObject chatPanel = Kit.Panel("Panel_Chat", c);

@@ -11,6 +11,10 @@ namespace Game.Tests
 		{
 			Boot.Start();
 			Assert.Equal("Preload", Application.loadedLevelName);
+			Engine.Frames(1);
+			Resolution native = Screen.resolutions[Screen.resolutions.Length - 1];
+			Assert.True(Screen.fullScreen);
+			Assert.Equal(native.width, Screen.width);
 			GameObject logo = GameObject.Find("Canvas").transform.Find("logoIntro").gameObject;
 			Assert.False(logo.activeSelf);
 			Assert.True(Engine.RunUntil(() => logo.activeSelf, 200));

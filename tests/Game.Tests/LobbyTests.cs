@@ -103,5 +103,81 @@ namespace Game.Tests
 			Until(() => SplashUI.s.newsText.text.Contains("Season two starts"));
 			Assert.Empty(Engine.errors);
 		}
+
+		[Fact]
+		public void ResolutionChoiceAppliesInFullScreenAndQuitEnds()
+		{
+			Boot.Start("Splash");
+			Engine.Frames(5);
+			Dropdown choice = SplashUI.s.ResolutionD;
+			Resolution[] wide = Zalritor.Game.s.screenResolutions;
+			Assert.Equal(wide.Length, choice.options.Count);
+			Assert.True(wide.Length > 1);
+			Screen.fullScreen = true;
+			choice.value = 0;
+			Assert.Equal(1, PlayerPrefs.GetInt("ScreenResIndexPlusOneZalritorWars"));
+			Assert.Equal(wide[0].width, Screen.width);
+			Assert.Equal(wide[0].height, Screen.height);
+
+			SplashUI.s.bQuit.onClick.Invoke();
+			Assert.True(Engine.quitRequested);
+		}
+
+		[Fact]
+		public void ButtonLabelsAndCursorFollowThePointer()
+		{
+			Boot.Start("Splash");
+			Engine.Frames(2);
+			Button quit = SplashUI.s.bQuit;
+			Text label = quit.GetComponentInChildren<Text>();
+			Color orig = label.color;
+			var pointer = new UnityEngine.EventSystems.PointerEventData(null);
+			foreach (var h in quit.GetComponents<UnityEngine.EventSystems.IPointerEnterHandler>()) h.OnPointerEnter(pointer);
+			Assert.Equal(Color.white, label.color);
+			Assert.Same(Zalritor.Game.s.cursorHover, Cursor.texture);
+			foreach (var h in quit.GetComponents<UnityEngine.EventSystems.IPointerExitHandler>()) h.OnPointerExit(pointer);
+			Assert.Equal(orig, label.color);
+			Assert.Null(Cursor.texture);
+			quit.interactable = false;
+			Engine.Frames(1);
+			Assert.Equal(Color.gray, label.color);
+		}
+
+		[Fact]
+		public void SponsorLinkLightsUpAndOpensTheSponsorsSite()
+		{
+			Boot.Start("Splash");
+			Engine.Frames(2);
+			GameObject link = GameObject.Find("SponsorLink");
+			Renderer look = link.GetComponent<Renderer>();
+			Assert.NotEqual(Color.white, look.material.color);
+			Input.SetMousePosition(Camera.main.WorldToScreenPoint(link.transform.position));
+			Engine.Frames(2);
+			Assert.Equal(Color.white, look.material.color);
+			var output = new System.IO.StringWriter();
+			System.IO.TextWriter stdout = System.Console.Out;
+			System.Console.SetOut(output);
+			try
+			{
+				Input.PressMouse(0);
+				Engine.Frames(2);
+				Input.ReleaseMouse(0);
+				Engine.Frames(2);
+			}
+			finally { System.Console.SetOut(stdout); }
+			Assert.Contains("OpenURL: http://" + Zalritor.Game.sponsor, output.ToString());
+		}
+
+		[Fact]
+		public void LoadSceneShowsTheLoaderThenLoads()
+		{
+			Boot.Start("Splash");
+			Engine.Frames(2);
+			LoadScene.s.loadSceneName("Garage");
+			Assert.True(SplashUI.s.loadingObj.activeSelf);
+			Engine.Run(0.3f);
+			Assert.Equal("Splash", Application.loadedLevelName);
+			Until(() => Application.loadedLevelName == "Garage", 1);
+		}
 	}
 }

@@ -8,7 +8,8 @@ namespace UnityEngine
 
 	public static class Cursor
 	{
-		internal static Texture2D texture;
+		/// Stand-in: the cursor image set last (null for the system cursor).
+		public static Texture2D texture { get; private set; }
 		internal static Vector2 hotspot;
 
 		static Cursor() { Engine.resetHooks += () => { lockState = CursorLockMode.None; visible = true; texture = null; hotspot = Vector2.zero; }; }
