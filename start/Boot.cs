@@ -19,6 +19,7 @@ namespace Start
 			settings.name = "GameSettings";
 			JsonUtility.FromJsonOverwrite(File.ReadAllText(DataPath("GameSettings.json")), settings);
 			settings.carPrefabs = CarPrefabs.Make();
+			PlayerPrefab.Register();
 			string host = Environment.GetEnvironmentVariable("GAME_HOST");
 			if (!string.IsNullOrEmpty(host)) settings.host = host;
 			Assets.Register();

@@ -191,7 +191,7 @@ namespace Zalritor {
                         Vector3 surfaceNorm = Vector3.up;
 
                         RaycastHit hit;
-                        if (Physics.Raycast(transform.position, Vector3.down, out hit, 100f)) //attempt to find road angle:
+                        if (Physics.Raycast(car.tf.position, Vector3.down, out hit, 100f)) //attempt to find road angle:
                             surfaceNorm = hit.normal;
                         car.tf.LookAt(car.tf.position + terrainManager.GetComponent<BezierSpline>().GetDirection(roadPos), surfaceNorm);
                         car.rb.constraints = RigidbodyConstraints.None;
@@ -301,11 +301,11 @@ namespace Zalritor {
 
         public TilePos getTilePosFor(Transform terrainTF) {
             Vector3 posRelativeToW = terrainTF.position - worldTF.position;
-            return new TilePos(Mathf.RoundToInt(posRelativeToW.x / terrainSize / 2), Mathf.RoundToInt(posRelativeToW.z / terrainSize / 2));
+            return new TilePos(Mathf.RoundToInt(posRelativeToW.x / terrainSize), Mathf.RoundToInt(posRelativeToW.z / terrainSize));
         }
 
         public TilePos getTilePosAtWorldPos(Vector3 worldPos) {
-            return new TilePos(Mathf.RoundToInt(worldPos.x / terrainSize / 2.0f), Mathf.RoundToInt(worldPos.z / terrainSize / 2.0f));
+            return new TilePos(Mathf.FloorToInt((worldPos.x - worldTF.position.x) / terrainSize), Mathf.FloorToInt((worldPos.z - worldTF.position.z) / terrainSize));
         }
 
         public TerrainManager getTerrainManagerAtWorldPos(Vector3 worldPos) {

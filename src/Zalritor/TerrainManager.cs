@@ -205,7 +205,7 @@ namespace Zalritor
 			int y = (int)(worldPos.z * tratio);
 			if (x < 0 || y < 0 || x >= allHeights.GetLength(0) || y >= allHeights.GetLength(1))
 				return Vector3.zero;
-			return new Vector3(x / tratio, allHeights[y, x] * maxHeight, y / tratio);
+			return tf.position + new Vector3(x / tratio, allHeights[y, x] * maxHeight, y / tratio);
 		}
 		
 		public Vector3 getHighestPos() {
@@ -619,7 +619,7 @@ namespace Zalritor
 				placeBuildings(spline, tp.zone.victimHomes, 0.1f, BuildingType.VictimHome, 0.05f);		
 				placeBuildings(spline, tp.zone.buildings, tp.zone.buildingDensity, BuildingType.Standard);
 				if (tp.zone.centerBuildings.Length > 0)
-					placeCenterBuilding(0, Vector3.one * terrainSize / 2);
+					placeCenterBuilding(0, tf.position + Vector3.one * terrainSize / 2);
 			
 				placeSideRoadObjs(spline);
 			}
@@ -880,7 +880,8 @@ namespace Zalritor
 			td.treePrototypes = tps.ToArray();
 			td.RefreshPrototypes();
 			
-			
+			if (treeGrid == null)		// a tile without a road has no tree grid yet
+				paintRoadAndPlantTrees();
 			for (int x = 0; x < treeGrid.GetLength(0); x++) {
 				for (int z = 0; z < treeGrid.GetLength(1); z++) {
 					if (treeGrid[x, z] != 0 && Random.value <= (tp.zone.treeDensity / mapManager.terrainSize)) {	// lower forestDensity means more lonely trees, otherwise you get a thick forest

@@ -64,7 +64,7 @@ namespace Start
 			{
 				GameObject car = Object.Instantiate(prefabs[i], stand.transform.position, stand.transform.rotation);
 				car.name = prefabs[i].name;
-				car.transform.SetParent(stand.transform, true);
+				// a scene root at the stand, as the car's parts find the car at their root (SuperWheel)
 				car.SetActive(i == 0);
 				cars.Add(car);
 			}

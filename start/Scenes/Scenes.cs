@@ -10,6 +10,7 @@ namespace Start
 			Engine.RegisterScene("Preload", PreloadScene.Build);
 			Engine.RegisterScene("Splash", SplashScene.Build);
 			Engine.RegisterScene("Garage", GarageScene.Build);
+			Engine.RegisterScene("ArenaCTF", MapScene.BuildArenaCTF);
 		}
 	}
 }

@@ -51,7 +51,7 @@ namespace UnityEngine
 				if (value == null)
 				{
 					if (t == typeof(string)) value = "";
-					else if (t.IsArray) value = Array.CreateInstance(t.GetElementType(), 0);
+					else if (t.IsArray && t.GetArrayRank() == 1) value = Array.CreateInstance(t.GetElementType(), 0); // Unity serializes no multidimensional arrays
 					else if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>)) value = Activator.CreateInstance(t);
 					else if (IsSerializableClass(t)) value = Activator.CreateInstance(t, true);
 					if (value != null) f.SetValue(obj, value);

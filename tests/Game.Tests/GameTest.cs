@@ -31,6 +31,9 @@ namespace Game.Tests
 			server.Dispose();
 		}
 
+		/// Reads the server's data under its lock, as its request threads write it.
+		protected T OnServer<T>(Func<Stubs.GameServer.GameServer, T> read) { lock (server.Sync) return read(server); }
+
 		/// Whether some IMGUI control on screen shows the text.
 		protected static bool Shows(string text) => GUI.drawn.Any(d => d.text != null && d.text.Contains(text));
 

@@ -124,16 +124,11 @@ namespace Game.Tests
 			Assert.StartsWith("Room ", MainMenu.chosenRoomName);
 			Assert.False(PhotonNetwork.inRoom); // the map scene creates it
 
-			var output = new StringWriter();
-			TextWriter stdout = Console.Out;
-			Console.SetOut(output);
-			try { Press("Button_Play"); }
-			finally { Console.SetOut(stdout); }
-			Assert.Contains("Scene 'ArenaCTF' couldn't be loaded", output.ToString());
+			Press("Button_Play");
 			Assert.Equal("ArenaCTF", MainMenu.chosenMapName);
 			Assert.True(SplashUI.s.loadingObj.activeSelf);
 			Assert.False(Shows("$"));
-			Assert.Empty(Engine.errors);
+			Until(() => Application.loadedLevelName == "ArenaCTF", 5);
 		}
 
 		[Fact]

@@ -75,12 +75,12 @@ namespace Game.Tests
 		public void LobbyChatAndPlayersGoThroughTheServer()
 		{
 			LogIn();
-			Until(() => server.LobbyPlayers.ContainsKey("tester1"));
+			Until(() => OnServer(sv => sv.LobbyPlayers.ContainsKey("tester1")));
 			Until(() => SplashUI.s.tLobbyNicknames.text.Contains("Tester"));
 			InputField input = mgChat.s.inputField;
 			input.text = "hello racers";
 			Input.PressKey(KeyCode.Return);
-			Until(() => server.ChatLines.Any(l => l.Contains("[Tester] hello racers")));
+			Until(() => OnServer(sv => sv.ChatLines.Any(l => l.Contains("[Tester] hello racers"))));
 			lock (server.Sync) server.ChatLines.Add("[3] [Bob] hi Tester");
 			Until(() => mgChat.s.chatText.text.Contains("[Bob] hi Tester"), 15);
 		}

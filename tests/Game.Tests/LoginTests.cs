@@ -1,3 +1,4 @@
+using System.Linq;
 using Start;
 using UnityEngine;
 using Zalritor;
@@ -54,7 +55,7 @@ namespace Game.Tests
 			Engine.Frames(2);
 			GUI.Click("Create Account");
 			Until(() => phpLogin.logged);
-			Assert.Equal("Racer", server.Accounts["fresh"].Nickname);
+			Assert.Equal("Racer", OnServer(sv => sv.Accounts["fresh"].Nickname));
 			Assert.Equal("fresh", PlayerPrefs.GetString("savedLogin"));
 		}
 
@@ -66,7 +67,7 @@ namespace Game.Tests
 			GUI.Click("Play as Guest");
 			Until(() => phpLogin.logged);
 			Assert.True(phpLogin.isGuest || phpLogin.loggedWithIP != "");
-			Assert.Contains(server.RequestLog, r => r.Contains("playerLogin.php"));
+			Assert.True(OnServer(sv => sv.RequestLog.Any(r => r.Contains("playerLogin.php"))));
 		}
 
 		[Fact]
@@ -78,7 +79,7 @@ namespace Game.Tests
 			SignIn("tester1", "secret1");
 			Until(() => phpLogin.logged && Shows("Germany, Europe"));
 			Assert.Equal("DE", PlayerPrefs.GetString("CountryCode"));
-			Until(() => server.Accounts["tester1"].CountryCode == "DE");
+			Until(() => OnServer(sv => sv.Accounts["tester1"].CountryCode == "DE"));
 			Assert.NotEqual(Quaternion.identity, GameObject.Find("Locator").transform.rotation);
 
 			GUI.Click("");

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using Start;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -122,7 +123,7 @@ namespace Game.Tests
 			Assert.False(Zalritor.Game.isSinglePlayer || Zalritor.Game.upgradesEnabled);
 			Assert.Equal("online", Zalritor.Game.returnToLobbyState);
 			Assert.Equal(1, Zalritor.Game.chosenPhase);
-			Assert.Contains(server.RequestLog, r => r.Contains("playerLogin.php"));
+			Assert.True(OnServer(sv => sv.RequestLog.Any(r => r.Contains("playerLogin.php"))));
 			Assert.Empty(Engine.errors);
 		}
 

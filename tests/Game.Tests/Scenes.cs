@@ -9,7 +9,12 @@ namespace Game.Tests
 	/// Each test starts from a clean engine; Load builds a one-off scene as a scene load does.
 	public abstract class EngineTest
 	{
-		protected EngineTest() => Engine.Reset();
+		protected EngineTest()
+		{
+			Engine.Reset();
+			// A new process starts with these; the tests share one.
+			Zalritor.Game.netOff = Zalritor.Game.isSinglePlayer = false;
+		}
 
 		protected static void Load(Action build, string name = "Test")
 		{
