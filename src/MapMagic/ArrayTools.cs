@@ -69,7 +69,7 @@ namespace MapMagic
         public static T[] Remove<T>(T[] array, T obj) where T : class
         {
             int num = Find<T>(array, obj);
-            return RemoveAt(array, num);
+            return num < 0 ? array : RemoveAt(array, num);
         }
 
 
@@ -117,7 +117,7 @@ namespace MapMagic
             if (newSize > array.Length)
             {
                 array = ArrayTools.Add(array, element);
-                array = Resize(array, newSize);
+                array = Resize(array, newSize, element);
                 return array;
             }
             else

@@ -19,6 +19,7 @@ namespace MapMagicExternalGenerators
 
         private MapMagic.Matrix target;
         private MapMagic.Matrix source;
+        private Coord offset;     // the chunk's first cell: the grid and the path are chunk-relative
 
         public Input input = new Input("Input", InoutType.Map, false, false);
         public Output output = new Output("Output", InoutType.Map);
@@ -63,7 +64,8 @@ namespace MapMagicExternalGenerators
 
             float springLevel = sourceLevel / MapMagic.MapMagic.instance.terrainHeight;
 
-            grid = new AStar.Node[max.x, max.z];
+            offset = min;
+            grid = new AStar.Node[max.x - min.x, max.z - min.z];
             width = (uint)grid.GetLength(0);
             height = (uint)grid.GetLength(1);
 
@@ -71,7 +73,7 @@ namespace MapMagicExternalGenerators
             {
                 for (int x = min.x; x < max.x; x++)
                 {
-                    grid[x, z] = new AStar.Node(x, z, prevmatrix[x, z] < (prevmatrix[10, 40] * 1.02f), prevmatrix[x, z]);
+                    grid[x - min.x, z - min.z] = new AStar.Node(x - min.x, z - min.z, prevmatrix[x, z] < (prevmatrix[min.x + 10, min.z + 40] * 1.02f), prevmatrix[x, z]);
                     newmatrix[x, z] = prevmatrix[x, z];
                     if (prevmatrix[x, z] >= springLevel)
                         highMask[x, z] = 1;
@@ -99,8 +101,8 @@ namespace MapMagicExternalGenerators
 
             foreach (AStar.Point p in path)
             {
-                newmatrix[p.X, p.Y] -= 0.0225f;
-                riverGrad[p.X, p.Y] -= 0;
+                newmatrix[p.X + min.x, p.Y + min.z] -= 0.0225f;
+                riverGrad[p.X + min.x, p.Y + min.z] -= 0;
             }
 
             if (tile.stop) return;
@@ -157,17 +159,17 @@ namespace MapMagicExternalGenerators
                 {
                     if (!excluded.Contains(p))
                     {
-                        float height = dst[p.X, p.Y];
-                        float railHeight = dst[path[i].X, path[i].Y];
+                        float height = dst[p.X + offset.x, p.Y + offset.z];
+                        float railHeight = dst[path[i].X + offset.x, path[i].Y + offset.z];
 
                         int Xdistance = Math.Abs(p.X - path[i].X);
                         int Ydistance = Math.Abs(p.Y - path[i].Y);
 
                         float distance = Xdistance + Ydistance;
 
-                        var newHeight = dst[p.X, p.Y] - N + (N) * (1 - Mathf.Sqrt((W - distance) / W));
+                        var newHeight = dst[p.X + offset.x, p.Y + offset.z] - N + (N) * (1 - Mathf.Sqrt((W - distance) / W));
 
-                        dst[p.X, p.Y] = newHeight;
+                        dst[p.X + offset.x, p.Y + offset.z] = newHeight;
 
                         excluded.Add(p);
 
@@ -186,7 +188,7 @@ namespace MapMagicExternalGenerators
 
                 int possibleX = waypoint.X + i;
 
-                if (possibleX >= 0 && possibleX <= width
+                if (possibleX >= 0 && possibleX < width
                     && possibleX != waypoint.X)
                 {
                     neighbors.Add(new AStar.Point(possibleX, waypoint.Y));
@@ -199,7 +201,7 @@ namespace MapMagicExternalGenerators
 
                 int possibleY = waypoint.Y + i;
 
-                if (possibleY >= 0 && possibleY <= height
+                if (possibleY >= 0 && possibleY < height
                     && possibleY != waypoint.Y)
                 {
                     neighbors.Add(new AStar.Point(waypoint.X, possibleY));

@@ -78,8 +78,8 @@ namespace Renvofen
                 Block bl = UniCraft.s.getSolidBlockBelow(goalPos);
                 Chunk ch = ChunkManager.s.getChunkContaining(goalPos);
 
-                // falling between chunks will yield no chunk and no ground
-                if (bl == null && goalPos.y > ch.pos.y) {
+                // falling between chunks will yield no chunk and no ground: lockIntoPlace waits for one
+                if (bl == null && ch != null && goalPos.y > ch.pos.y) {
                     goalPos += Vector3.down;
                     return;
                 }

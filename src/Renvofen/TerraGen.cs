@@ -69,7 +69,7 @@ namespace Renvofen
             if (!generateOnStart)
             {
                 // With generation off, an infinite world keeps this component enabled, but
-                // worldChunks stays null and FixedUpdate does nothing.
+                // worldChunks stays null: FixedUpdate does nothing and Update does not stream.
                 if (!uc.worldIsInfinite)
                 {
                     print("DISABLING TerraGen because apparently no use for it");
@@ -236,7 +236,7 @@ namespace Renvofen
             }
 
             // Streaming only happens when the world has no size limit.
-            if (uc.worldSizeLimit == 0)
+            if (uc.worldSizeLimit == 0 && worldChunks != null)
             {
                 Vector3 potentialStart = GetPotentialStartPosition();
                 bool changed = false;

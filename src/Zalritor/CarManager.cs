@@ -47,6 +47,7 @@ namespace Zalritor
                     }
                     GameObject prefabClone = Instantiate(carPrefabs[carType], carSpawnHolder.transform.position, carSpawnHolder.transform.rotation) as GameObject;
                     prefabClone.GetComponent<PlayerEntity>().netID = cCarNetID;
+                    prefabClone.GetComponent<PlayerEntity>().isPickUp = true; //vacant until a player gets in
                     // Keeps the spawn pose in its own object, so it stays put while the car drives
                     // away.
                     Transform _spawnTF = new GameObject().transform;
@@ -63,7 +64,7 @@ namespace Zalritor
             while (cars.Length > 0){
                 foreach (PlayerEntity car in cars) {
                     if (car.player == null && !car.isPickUp){
-                        exitPlayer(car.player.netID, 0); //0 photonviewID is for np players
+                        exitPlayer(car.netID, 0); //0 photonviewID is for np players
                     }                    
                 }
                 yield return new WaitForSeconds(3F);
@@ -179,7 +180,7 @@ namespace Zalritor
         {
             foreach (mgCar car in cars)
             {
-                if (car.player.netID ==_carNetID)
+                if (car.netID == _carNetID)
                 {
                     return car;
                 }

@@ -465,8 +465,8 @@ namespace Zalritor {
             if (basePosNum_red > 0 || basePosNum_blue > 0) {
                 g.baseBlue.transform.position = GameObject.Find("BaseTeam-blue-pos" + basePosNum_blue).transform.position;
                 g.baseBlue.transform.rotation = GameObject.Find("BaseTeam-blue-pos" + basePosNum_blue).transform.rotation;
-                g.baseRed.transform.position = GameObject.Find("BaseTeam-red-pos" + basePosNum_blue).transform.position;
-                g.baseRed.transform.rotation = GameObject.Find("BaseTeam-red-pos" + basePosNum_blue).transform.rotation;
+                g.baseRed.transform.position = GameObject.Find("BaseTeam-red-pos" + basePosNum_red).transform.position;
+                g.baseRed.transform.rotation = GameObject.Find("BaseTeam-red-pos" + basePosNum_red).transform.rotation;
             }
 
             if (Game.arenaMode == ArenaMode.CaptureTheFlag) {
@@ -712,11 +712,7 @@ namespace Zalritor {
                 int teamXPY = playerY.getXPearned();
 
                 if (teamXPY - teamXPX == 0) {
-                    int nickSort = teamXPY - teamXPX;
-                    if (nickSort != 0) return nickSort;
-
-
-                    return 1;
+                    return string.CompareOrdinal(playerX.nickname, playerY.nickname);
                 } else {
                     return teamXPY - teamXPX;
                 }
@@ -782,7 +778,7 @@ namespace Zalritor {
 			}
 
             int myXPtoAdd = 0;
-            if (winningTeam.Length > 0 && g.client.teamName == g.winningTeam)
+            if (g.winningTeam.Length > 0 && g.client.teamName == g.winningTeam)
                 myXPtoAdd = g.client.getXPearned();
             phpLogin.curXP = g.client.curXP + myXPtoAdd;
 	        g.client.savedClientXP = true;

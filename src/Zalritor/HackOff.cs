@@ -35,7 +35,7 @@ namespace Zalritor{
                 Destroy(this);
                 return;
             }
-            timeOfLastSample = DateTime.Now.Ticks / 10000;
+            timeOfLastSample = (long)(Time.realtimeSinceStartup * 1000); //ms of the game's clock, as the samples' distances are
             if (g.autoReportHackOff)
                 StartCoroutine(step());
         }
@@ -45,7 +45,7 @@ namespace Zalritor{
             yield return new WaitForSeconds(0.5f);
             while (true)
             {
-                long curTime = DateTime.Now.Ticks / 10000;
+                long curTime = (long)(Time.realtimeSinceStartup * 1000);
                 float sampleTime = Mathf.RoundToInt(curTime - timeOfLastSample) * 0.001f;
                 Vector3 curAvgSpeedPos = player.drivingCar.tf.position;
                 curAvgSpeedPos.y = 0;

@@ -5,7 +5,7 @@ namespace Zalritor {
 		void Awake () {
 			// Orientation is set once in Awake.
 			if (Game.s.hasPlanet) {
-				transform.LookAt (Game.s.planet.getUpDir (transform.position));
+				transform.LookAt (transform.position - Game.s.planet.getUpDir (transform.position));
 			} else {
 				transform.LookAt (transform.position + Vector3.down);
 			}

@@ -187,13 +187,14 @@ namespace Zalritor {
                             roadPos = 0f;
                         }
                         mgCar car = Game.s.client.drivingCar;
-                        car.tf.position = terrainManager.GetComponent<BezierSpline>().GetPoint(roadPos) + Vector3.up * car.heightFromGround;
+                        BezierSpline spline = terrainManager.GetComponent<BezierSpline>(); //none on a generative tile: the tile's centre
+                        car.tf.position = (spline != null ? spline.GetPoint(roadPos) : terrainManager.getClosestGroundPosAt(terrain.GetPosition() + terrain.terrainData.size.ClampY0() / 2)) + Vector3.up * car.heightFromGround;
                         Vector3 surfaceNorm = Vector3.up;
 
                         RaycastHit hit;
                         if (Physics.Raycast(car.tf.position, Vector3.down, out hit, 100f)) //attempt to find road angle:
                             surfaceNorm = hit.normal;
-                        car.tf.LookAt(car.tf.position + terrainManager.GetComponent<BezierSpline>().GetDirection(roadPos), surfaceNorm);
+                        car.tf.LookAt(car.tf.position + (spline != null ? spline.GetDirection(roadPos) : Vector3.forward), surfaceNorm);
                         car.rb.constraints = RigidbodyConstraints.None;
                         ProcRoad.s.hasSetCarPos = true;
                         print("set Car position=" + car.tf.position);
@@ -240,7 +241,7 @@ namespace Zalritor {
                     terrainManager.chunk.start = true;
                 }
             }
-            else if (roadType == RoadType.Procedural) {
+            else if (roadType == RoadType.Procedural || roadType == RoadType.Circuit || roadType == RoadType.City) {
                 procRoad.paveRoads(terrainManager);
             }
             else if (roadType == RoadType.Infinite) {

@@ -433,7 +433,8 @@ namespace Zalritor
         private void sendReport()
         {
             this.g.inform("Reporting " + this.reportPlayer.nickname);
-            this.reportPlayer.gameObject.SendMessage("sendReport", this.reportType);
+            //to HackOff only: HackOffSpeed beside it has a sendReport too, which would report the client itself
+            this.reportPlayer.GetComponent<HackOff>().sendReport(this.reportType);
             this.reportPlayer.reported = true;
             this.reportPlayer = null;
             this.reportMode = string.Empty;

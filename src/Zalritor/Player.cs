@@ -170,6 +170,7 @@ public class Player : MonoBehaviour , IComparable<Player> {
 			else{
 				nickname = phpLogin.formNickname;
 			}
+			assignLevel(phpLogin.curXP); //the account's XP, that the round's XP adds to (GameManager.saveClientXP)
 		}
 	}
 

@@ -344,8 +344,8 @@ public class PlayerEntity : MonoBehaviour {
       g.cam.healthBar.SetActive(b);
     }
   }
-  void onDestroy() {
-    if (g.hasPlanet) g.planet.removeRigidbody(rb);
+  void OnDestroy() {
+    if (g && g.hasPlanet) g.planet.removeRigidbody(rb);
   }
   
   public void bulletForce(Vector3 impactDir, Vector3 hitPoint, Collider rigCollider) {

@@ -76,6 +76,7 @@ namespace Zalritor
 
             switch (mapManager.roadType)
             {
+                case RoadType.Procedural:
                 case RoadType.Infinite:
                     print("RoadType.Infinite: paveInfiniteRoadSeg");
                     paveInfiniteRoadSeg(terrainManager);
@@ -198,6 +199,8 @@ namespace Zalritor
                 hasSetCarPos = true;
 
             }
+
+            terrainManager.finishedPavingRoads();
         }
 
         public Intersection placeIsectAt(Vector3 pos, TerrainManager terrainManager, bool doUpdateTerrain)

@@ -4,8 +4,8 @@ using UnityEngine;
 
 namespace Zalritor {
 	/// <summary>
-	/// Builds road and intersection meshes. createRoad paves a tile's road along its spline and conforms the
-	/// terrain to it; the intersection members are declared for the city roads that come later.
+	/// Builds road and intersection meshes. createRoad paves a tile's road along its spline, createIntersection
+	/// and createIsectRoad a city's intersections and the roads between them; each conforms the terrain to it.
 	/// </summary>
 	public class RoadPave {
 		public static float notAssigned = float.MinValue;
@@ -15,8 +15,55 @@ namespace Zalritor {
 		public int crossSteps = 4;				// quads across the road
 		public float conformDrop = 0.25f;		// the terrain is laid this far under the road surface
 
-		public void createIntersection(Intersection isect) { }
-		public GameObject createIsectRoad(RoadPaveProps props) { return null; }
+		/// <summary>
+		/// The intersection's square of road: isect.size across, the road's cross shape on all four sides (so every
+		/// connected road meets its profile), on the terrain at isect.pos. A new mesh replaces the old one (it is
+		/// rebuilt when roads connect); the terrain is conformed under it once.
+		/// </summary>
+		public GameObject createIntersection(Intersection isect) {
+			TerrainManager tm = isect.terrainManager;
+			Transform ttf = tm.terrain.transform;
+			Vector3 c = ttf.InverseTransformPoint(isect.pos);
+			int n = Mathf.Max(2, crossSteps);
+			List<Vector3> verts = new List<Vector3>();
+			List<Vector2> uvs = new List<Vector2>();
+			for (int iz = 0; iz <= n; iz++) {
+				for (int ix = 0; ix <= n; ix++) {
+					float u = (float)ix / n, v = (float)iz / n;
+					float shapeY = isect.roadShape != null ? Mathf.Max(isect.roadShape.Evaluate(u), isect.roadShape.Evaluate(v)) * isect.roadShapeYcoef : 0f;
+					verts.Add(c + new Vector3((u - 0.5f) * isect.size, shapeY, (v - 0.5f) * isect.size));
+					uvs.Add(new Vector2(u, v));
+				}
+			}
+			int[] tris = gridTriangles(n, n);
+
+			if (isect.meshObj != null)
+				Object.Destroy(isect.meshObj);
+			GameObject go = meshObject("Intersection " + isect.pos, verts, uvs, tris, isect.mat != null ? isect.mat : roadMat, ttf);
+			go.GetComponent<MeshRenderer>().enabled = true;
+			isect.meshObj = go;
+
+			if (!isect.terrainConformed) {
+				conform(tm, verts, tris, null, 0, 0, Vector3.zero, Vector3.zero);
+				isect.terrainConformed = true;
+			}
+			return go;
+		}
+
+		/// <summary>
+		/// The road between two intersections along props.spline, meshed like createRoad and with the terrain
+		/// conformed under it; its renderer is left for the caller to show.
+		/// </summary>
+		public GameObject createIsectRoad(RoadPaveProps props) {
+			TerrainManager tm = props.terrainManager;
+			Transform ttf = tm.terrain.transform;
+			RoadMesh rm = meshAlong(props, ttf);
+			GameObject road = meshObject("Isect Road", rm.verts, rm.uvs, rm.tris, roadMat, ttf);
+			road.GetComponent<MeshRenderer>().enabled = false;
+			placeLamps(tm, props.lampDist, rm.centers, rm.rights, rm.widths, ttf);
+			conform(tm, rm.verts, rm.tris, props.spline, rm.segs, rm.cols, rm.dirs[0], rm.dirs[rm.segs]);
+			return road;
+		}
 
 		/// <summary>
 		/// Paves the road along props.spline: a mesh of the road with its hard shoulders (width × hardShoulderCoef),
@@ -32,21 +79,47 @@ namespace Zalritor {
 				yield break;
 			}
 			Transform ttf = tm.terrain.transform;
+			RoadMesh rm = meshAlong(props, ttf);
+			tm.edgeBankingAngles[props.paveDir == 1 ? 1 : 0] = rm.firstBank;		// Back or Forward edge
+			tm.edgeBankingAngles[props.paveDir == 1 ? 0 : 1] = rm.lastBank;
 
-			int segs = Mathf.Max(1, props.splineSteps) * spline.CurveCount * 4;
-			int cols = Mathf.Max(1, crossSteps);
-			List<Vector3> verts = new List<Vector3>();
-			List<Vector2> uvs = new List<Vector2>();
-			List<int> tris = new List<int>();
-			List<Vector3> centers = new List<Vector3>();
-			List<Vector3> rights = new List<Vector3>();
-			List<float> widths = new List<float>();
-			List<Vector3> dirs = new List<Vector3>();
+			GameObject road = meshObject("Road", rm.verts, rm.uvs, rm.tris, roadMat, ttf);
+			road.GetComponent<MeshRenderer>().enabled = false;		// shown with the tile
+			tm.roadObj = road;
 
+			placeLamps(tm, props.lampDist, rm.centers, rm.rights, rm.widths, ttf);
+
+			// where the road leaves the tile, for the neighbours to start theirs
+			Vector3[] keys = spline.keyPoints;
+			Vector3 first = keys[0], last = keys[keys.Length - 1];
+			tm.bottomRoadPos = first.z <= last.z ? first : last;
+			tm.topRoadPos = first.z <= last.z ? last : first;
+
+			yield return null;
+
+			conform(tm, rm.verts, rm.tris, spline, rm.segs, rm.cols, rm.dirs[0], rm.dirs[rm.segs]);
+			tm.finishedPavingRoads();
+		}
+
+		class RoadMesh {
+			public List<Vector3> verts = new List<Vector3>(), centers = new List<Vector3>(), rights = new List<Vector3>(), dirs = new List<Vector3>();
+			public List<Vector2> uvs = new List<Vector2>();
+			public List<float> widths = new List<float>();
+			public int[] tris;
+			public int segs, cols;
+			public float firstBank, lastBank;
+		}
+
+		// the road's rows along the spline (tile-local), columns from its left to its right
+		RoadMesh meshAlong(RoadPaveProps props, Transform ttf) {
+			BezierSpline spline = props.spline;
+			RoadMesh rm = new RoadMesh();
+			rm.segs = Mathf.Max(1, props.splineSteps) * spline.CurveCount * 4;
+			rm.cols = Mathf.Max(1, crossSteps);
 			float dist = 0;
 			Vector3 prevCenter = Vector3.zero;
-			for (int i = 0; i <= segs; i++) {
-				float t = (float)i / segs;
+			for (int i = 0; i <= rm.segs; i++) {
+				float t = (float)i / rm.segs;
 				Vector3 center = ttf.InverseTransformPoint(spline.GetPoint(t));
 				Vector3 dir = ttf.InverseTransformDirection(spline.GetDirection(t));
 				Vector3 right = Vector3.Cross(Vector3.up, dir).normalized;
@@ -60,78 +133,76 @@ namespace Zalritor {
 
 				if (i > 0) dist += (center - prevCenter).magnitude;
 				prevCenter = center;
-				for (int j = 0; j <= cols; j++) {
-					float u = (float)j / cols;
+				for (int j = 0; j <= rm.cols; j++) {
+					float u = (float)j / rm.cols;
 					float shapeY = props.roadShape != null ? props.roadShape.Evaluate(u) * props.roadShapeYcoef : 0f;
-					verts.Add(center + bankedRight * ((u - 0.5f) * w) + Vector3.up * shapeY);
-					uvs.Add(new Vector2(u, dist * props.uvTile));
+					rm.verts.Add(center + bankedRight * ((u - 0.5f) * w) + Vector3.up * shapeY);
+					rm.uvs.Add(new Vector2(u, dist * props.uvTile));
 				}
-				centers.Add(center);
-				dirs.Add(dir);
-				rights.Add(bankedRight);
-				widths.Add(w);
-				if (i == 0)
-					tm.edgeBankingAngles[props.paveDir == 1 ? 1 : 0] = bank;		// Back or Forward edge
-				if (i == segs)
-					tm.edgeBankingAngles[props.paveDir == 1 ? 0 : 1] = bank;
+				rm.centers.Add(center);
+				rm.dirs.Add(dir);
+				rm.rights.Add(bankedRight);
+				rm.widths.Add(w);
+				if (i == 0) rm.firstBank = bank;
+				if (i == rm.segs) rm.lastBank = bank;
 			}
-			// rows run along the road, columns from its left to its right: triangles face up
-			for (int i = 0; i < segs; i++) {
+			rm.tris = gridTriangles(rm.segs, rm.cols);
+			return rm;
+		}
+
+		// rows × cols quads of a (rows+1) × (cols+1) vertex grid, facing up
+		static int[] gridTriangles(int rows, int cols) {
+			List<int> tris = new List<int>();
+			for (int i = 0; i < rows; i++) {
 				for (int j = 0; j < cols; j++) {
 					int a = i * (cols + 1) + j, b = a + cols + 1;
 					tris.AddRange(new int[] { a, b, a + 1, a + 1, b, b + 1 });
 				}
 			}
+			return tris.ToArray();
+		}
 
+		static GameObject meshObject(string name, List<Vector3> verts, List<Vector2> uvs, int[] tris, Material mat, Transform parent) {
 			Mesh mesh = new Mesh();
-			mesh.name = "Road " + tm.tilePos;
+			mesh.name = name;
 			mesh.vertices = verts.ToArray();
 			mesh.uv = uvs.ToArray();
-			mesh.triangles = tris.ToArray();
+			mesh.triangles = tris;
 			mesh.RecalculateNormals();
 			mesh.RecalculateBounds();
+			GameObject go = new GameObject(name);
+			go.transform.SetParent(parent, false);
+			go.AddComponent<MeshFilter>().sharedMesh = mesh;
+			go.AddComponent<MeshRenderer>().sharedMaterial = mat;
+			go.AddComponent<MeshCollider>().sharedMesh = mesh;
+			return go;
+		}
 
-			GameObject road = new GameObject("Road");
-			road.transform.SetParent(ttf, false);
-			road.AddComponent<MeshFilter>().sharedMesh = mesh;
-			MeshRenderer mr = road.AddComponent<MeshRenderer>();
-			mr.sharedMaterial = roadMat;
-			mr.enabled = false;		// shown with the tile
-			road.AddComponent<MeshCollider>().sharedMesh = mesh;
-			tm.roadObj = road;
-
-			placeLamps(tm, props.lampDist, centers, rights, widths, ttf);
-
-			// where the road leaves the tile, for the neighbours to start theirs
-			Vector3[] keys = spline.keyPoints;
-			Vector3 first = keys[0], last = keys[keys.Length - 1];
-			tm.bottomRoadPos = first.z <= last.z ? first : last;
-			tm.topRoadPos = first.z <= last.z ? last : first;
-
-			yield return null;
-
-			// the terrain takes the road's heights, a little under its surface
+		/// <summary>
+		/// The terrain takes the mesh's heights, a little under its surface; a road's rows reach a heightmap cell
+		/// past both ends, so that the tile's edge samples take the road's height too.
+		/// </summary>
+		void conform(TerrainManager tm, List<Vector3> verts, int[] tris, BezierSpline spline, int segs, int cols, Vector3 firstDir, Vector3 lastDir) {
 			Vector3[] conformVerts = new Vector3[verts.Count];
 			for (int i = 0; i < conformVerts.Length; i++)
 				conformVerts[i] = verts[i] - Vector3.up * conformDrop;
-			// reaching a heightmap cell past both ends, so that the tile's edge samples take the road's height too
-			float cell = 1f / tm.tratio;
-			for (int j = 0; j <= cols; j++) {
-				conformVerts[j] -= dirs[0] * cell;
-				conformVerts[segs * (cols + 1) + j] += dirs[segs] * cell;
+			if (segs > 0) {
+				float cell = 1f / tm.tratio;
+				for (int j = 0; j <= cols; j++) {
+					conformVerts[j] -= firstDir * cell;
+					conformVerts[segs * (cols + 1) + j] += lastDir * cell;
+				}
 			}
 			Mesh conformMesh = new Mesh();
 			conformMesh.vertices = conformVerts;
-			conformMesh.triangles = tris.ToArray();
+			conformMesh.triangles = tris;
 			conformMesh.RecalculateBounds();
 			GameObject conformObj = new GameObject("Road Conform");
-			conformObj.transform.SetParent(ttf, false);
+			conformObj.transform.SetParent(tm.terrain.transform, false);
 			MeshCollider conformCol = conformObj.AddComponent<MeshCollider>();
 			conformCol.sharedMesh = conformMesh;
 			tm.conformTerrain(conformCol, spline, true);
 			Object.Destroy(conformObj);
-
-			tm.finishedPavingRoads();
 		}
 
 		void placeLamps(TerrainManager tm, float lampDist, List<Vector3> centers, List<Vector3> rights, List<float> widths, Transform ttf) {

@@ -622,6 +622,10 @@ namespace Zalritor
 					placeCenterBuilding(0, tf.position + Vector3.one * terrainSize / 2);
 			
 				placeSideRoadObjs(spline);
+			} else if (mapManager.buildingsEnabled) {		// the city's buildings, queued beside its roads
+				foreach (MapBuilding mb in queueConstructBuildings)
+					addMapBuilding(mb.pos, mb.lookAtPos, mb.idNum, BuildingType.Standard);
+				queueConstructBuildings = new List<MapBuilding>();
 			}
 			
 			applyHeightsToTerrainData();

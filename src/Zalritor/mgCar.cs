@@ -662,7 +662,7 @@ public class mgCar : PlayerEntity {
 	}
 	
 	// ***********************************************************************
-	public void setActive(bool b){
+	protected override void setActive(bool b){
 		base.setActive(b);
 		
 		if(antennae!=null){

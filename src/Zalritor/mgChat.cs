@@ -174,7 +174,7 @@ namespace Zalritor {
 		public void startAddLobbyPlayer() {
 			if (this == null) {
 				print ("WARNING: mgChat does not exist!");
-			} else {
+			} else if (!Game.s.isPlayLevel) { //a match's player is removed from the lobby (GameManager.doStart), not added again
 				StartCoroutine(addLobbyPlayer());
 			}
 		}

@@ -11,6 +11,9 @@ namespace Start
 			Engine.RegisterScene("Splash", SplashScene.Build);
 			Engine.RegisterScene("Garage", GarageScene.Build);
 			Engine.RegisterScene("ArenaCTF", MapScene.BuildArenaCTF);
+			Engine.RegisterScene("ArenaTDM", MapScene.BuildArenaTDM);
+			Worlds.Register();
+			Engine.RegisterScene("Renvofen", RenvofenScene.Build);
 		}
 	}
 }

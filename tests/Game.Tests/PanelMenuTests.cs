@@ -149,10 +149,11 @@ namespace Game.Tests
 			Assert.True(map.phaseBtns[1].transform.Find("selectedBG").gameObject.activeSelf);
 			Assert.False(map.phaseBtns[2].transform.Find("selectedBG").gameObject.activeSelf);
 
-			map.arrowL.onClick.Invoke(); // wraps round to map 2, locked: no race done
-			Assert.Equal(2, map.curMap);
-			Assert.Equal("ArenaTDM", Zalritor.Game.chosenMapName);
-			Assert.True(map.mapScreens[1].activeSelf && !map.mapScreens[0].activeSelf);
+			map.arrowL.onClick.Invoke(); // wraps round to the last map, locked: no race done
+			int last = Boot.settings.mapNames.Count;
+			Assert.Equal(last, map.curMap);
+			Assert.Equal(Boot.settings.mapNames[last - 1], Zalritor.Game.chosenMapName);
+			Assert.True(map.mapScreens[last - 1].activeSelf && !map.mapScreens[0].activeSelf);
 			Assert.True(map.lockTxt.activeSelf);
 			Assert.False(map.newRoomBtn.interactable);
 			Assert.False(map.phaseBtns[0].activeSelf);

@@ -1,0 +1,306 @@
+using System;
+using System.Linq;
+using Renvofen;
+using Start;
+using UnityEngine;
+using Zalritor;
+using Xunit;
+using Object = UnityEngine.Object;
+
+namespace Game.Tests
+{
+	/// The "Renvofen" block and voxel world from its start: streaming, building with the tools, sculpting,
+	/// blueprints, the vehicle and the heat ray.
+	public class RenvofenTests : EngineTest, IDisposable
+	{
+		public void Dispose()
+		{
+			Zalritor.Game.netOff = Zalritor.Game.isSinglePlayer = false;
+			PlayerPrefs.DeleteAll();
+		}
+
+		static void Until(Func<bool> condition, float seconds = 10) =>
+			Assert.True(Engine.RunUntil(condition, seconds), "timed out; " + string.Join(" | ", Engine.errors.Take(2)));
+
+		/// Boots into the scene; the world is kept small (before the first frame, as the scene's own values).
+		static UniCraft Start(Action adjust = null)
+		{
+			PlayerPrefs.DeleteAll();
+			RoadEditor.isActive = false; // a new process starts with it off (a road-editing map leaves it on)
+			Boot.Start("Renvofen");
+			adjust?.Invoke();
+			Engine.Frames(2);
+			return UniCraft.s;
+		}
+
+		static Chunk[] Chunks() => Object.FindObjectsOfType<Chunk>().Where(c => !c.isChunkfab).ToArray();
+
+		[Fact]
+		public void BlockWorldStreamsAroundThePlayer()
+		{
+			UniCraft uc = Start();
+			Until(() => Chunks().Length >= 9);
+			Engine.Frames(5);
+			Chunk ground = uc.chunkManager.getChunkContaining(new Vector3(1, uc.getHeight(1, 1), 1));
+			Assert.NotNull(ground);
+			var types = ground.blocks.Cast<Block>().Where(b => b != null).Select(b => b.type).Distinct().ToList();
+			Assert.Contains(BlockType.cube, types);
+			Assert.Contains(BlockType.wedge, types);
+			var all = Chunks().Where(c => c.blocks != null).SelectMany(c => c.blocks.Cast<Block>()).Where(b => b != null).Select(b => b.type).Distinct().ToList();
+			Assert.Contains(BlockType.corner, all);
+			Assert.Contains(BlockType.tridge, all);
+			Mesh mesh = ground.GetComponent<MeshFilter>().mesh;
+			Assert.True(mesh.triangles.Length > 0);
+			Assert.Same(mesh, ground.GetComponent<MeshCollider>().sharedMesh);
+
+			// far away the chunks are built anew around the player and the old ones go
+			uc.uniPlayer.transform.position = new Vector3(160, 20, 160);
+			uc.uniPlayer.GetComponent<Rigidbody>().position = new Vector3(160, 20, 160);
+			Until(() => uc.chunkManager.getChunkAt(Vector3.zero) == null && uc.chunkManager.getChunkContaining(new Vector3(160, uc.getHeight(160, 160), 160)) != null);
+			Assert.Empty(Engine.errors);
+		}
+
+		/// Looks down through the mouse, as the player does, and gives where the aim ray meets the world.
+		static RaycastHit LookDown(UniCraft uc)
+		{
+			Until(() => Chunks().Length >= 9);
+			Engine.Run(1.5f); // the player lands
+			Tap(KeyCode.Tab); // the menu and back: the cursor locks and the mouse looks
+			Tap(KeyCode.Tab);
+			Input.SetAxis("Mouse Y", -25);
+			Engine.Frames(1);
+			Input.SetAxis("Mouse Y", 0);
+			Engine.Frames(2);
+			Transform cam = Camera.main.transform;
+			Assert.True(Physics.Raycast(new Ray(cam.position, cam.forward), out RaycastHit hit, 64, 1 << RenvofenScene.UniShapeLayer), $"aim ray hits nothing from {cam.position} {cam.forward} player {uc.uniPlayer.transform.position} cursor {Zalritor.Game.cursorIsDefault}");
+			return hit;
+		}
+
+		static void Tap(KeyCode key, int frames = 2)
+		{
+			Input.PressKey(key);
+			Engine.Frames(frames);
+			Input.ReleaseKey(key);
+			Engine.Frames(1);
+		}
+
+		[Fact]
+		public void PlayerPlacesAndHeatsAwayBlocks()
+		{
+			UniCraft uc = Start();
+			RaycastHit hit = LookDown(uc);
+			Vector3 cell = hit.point + hit.normal * 0.5f;
+			cell = new Vector3(Mathf.RoundToInt(cell.x), Mathf.RoundToInt(cell.y), Mathf.RoundToInt(cell.z));
+			Tap(KeyCode.Alpha2); // the cube
+			Assert.Equal(BlockType.cube, uc.uniPlayer.curBlockType);
+			Tap(KeyCode.Mouse0);
+			Block placed = uc.getSolidBlock(cell);
+			Assert.NotNull(placed);
+			Assert.Equal(BlockType.cube, placed.type);
+			Assert.True(placed.isPlayerCreated);
+			Chunk ch = uc.chunkManager.getChunkContaining(cell);
+			Assert.Same(placed, ch.blocks[(int)(cell.x - ch.pos.x), (int)(cell.y - ch.pos.y), (int)(cell.z - ch.pos.z)]);
+
+			// the heat ray on it (hold the right button) vaporizes it
+			Engine.Frames(2);
+			Input.PressMouse(1);
+			Until(() => uc.getSolidBlock(cell) == null, 3);
+			Input.ReleaseMouse(1);
+			Engine.Frames(2);
+			Assert.Equal(BlockType.air, uc.getBlockAt(cell).type);
+			Assert.Null(ch.blocks[(int)(cell.x - ch.pos.x), (int)(cell.y - ch.pos.y), (int)(cell.z - ch.pos.z)]);
+			Assert.Empty(Engine.errors);
+		}
+	
+		[Fact]
+		public void PlayerSculptsTheMarchingCubesTerrain()
+		{
+			UniCraft uc = Start();
+			Until(() => Chunks().Length >= 9);
+			Engine.Run(1.5f);
+			TerraGen tg = TerraGen.s;
+			Assert.True(uc.uniPlayer.isActiveAndEnabled && tg.isActiveAndEnabled);
+			// the terraform tool (slot 1) aimed with the mouse at the ground a few steps ahead
+			Vector3 target = new Vector3(0, uc.getHeight(0, 6) + 0.5f, 6);
+			Input.SetMousePosition(Camera.main.WorldToScreenPoint(target));
+			Assert.True(Physics.Raycast(Camera.main.ScreenPointToRay(Input.mousePosition), out RaycastHit hit));
+			int x = Mathf.RoundToInt(hit.point.x), y = Mathf.RoundToInt(hit.point.y), z = Mathf.RoundToInt(hit.point.z);
+			float before = tg.getDensity(x, y, z);
+			Assert.Equal(-999999f, uc.getMarchingDensityAt(new Vector3(x, y, z)));
+
+			Input.PressMouse(0); // add
+			Engine.Frames(10);
+			Input.ReleaseMouse(0);
+			Engine.Frames(2);
+			float added = tg.getDensity(x, y, z);
+			Assert.True(added > before, $"{before} -> {added}");
+			Assert.Equal(added, uc.getMarchingDensityAt(new Vector3(x, y, z)));
+			DynamicChunk dc = Object.FindObjectsOfType<DynamicChunk>().First(c => c.GetComponent<MeshCollider>().bounds.Contains(hit.point));
+			Assert.Contains(dc.GetComponent<MeshFilter>().mesh.vertices, v => (dc.transform.TransformPoint(v) - hit.point).magnitude < 3);
+
+			Assert.True(Physics.Raycast(Camera.main.ScreenPointToRay(Input.mousePosition), out hit)); // now on the raised ground
+			x = Mathf.RoundToInt(hit.point.x); y = Mathf.RoundToInt(hit.point.y); z = Mathf.RoundToInt(hit.point.z);
+			added = tg.getDensity(x, y, z);
+			Input.PressMouse(1); // subtract
+			Engine.Frames(10);
+			Input.ReleaseMouse(1);
+			Engine.Frames(2);
+			Assert.True(tg.getDensity(x, y, z) < added, $"{added} -> {tg.getDensity(x, y, z)}");
+
+			Vector3 ground = new Vector3(-6, 0.5f, -6); // crater and flatten on the marching ground far from the blocks
+			float floor = tg.getDensity(-6, 1, -6);
+			tg.digCrater(ground, 3, 10);
+			Assert.True(tg.getDensity(-6, 1, -6) < floor);
+			tg.flatten(new Vector3(-6, 1, -6), 3, 10);
+			Engine.Run(1);
+			// once sculpting stops the edited chunk gets its ambient occlusion: darker where the raised ground hides the sky
+			Color32[] ao = dc.GetComponent<MeshFilter>().mesh.colors32;
+			Assert.Equal(dc.GetComponent<MeshFilter>().mesh.vertexCount, ao.Length);
+			Assert.Contains(ao, col => col.a < 255);
+			Assert.Empty(Engine.errors);
+		}
+
+		[Fact]
+		public void FillMeshContoursADensityVolumeWithOutwardNormals()
+		{
+			const int n = 12;
+			var data = new float[n, n, n];
+			var c = new Vector3(5.5f, 5.5f, 5.5f);
+			for (int x = 0; x < n; x++) for (int y = 0; y < n; y++) for (int z = 0; z < n; z++)
+				data[x, y, z] = 4 - (new Vector3(x, y, z) - c).magnitude; // a solid ball of radius 4
+			var mesh = new Mesh();
+			TerrainMeshGenerator.FillMesh(ref mesh, data, n, n, 0);
+			Assert.True(mesh.triangles.Length > 100);
+			Vector3[] v = mesh.vertices, nr = mesh.normals;
+			Assert.All(v, p => Assert.InRange((p - c).magnitude, 3.5f, 4.5f));
+			// normals point toward air, out of the ball
+			Assert.True(Enumerable.Range(0, v.Length).Count(i => Vector3.Dot(nr[i], v[i] - c) > 0) > v.Length * 0.95f);
+		}
+	
+		/// Where the player's aim ray meets the world now, as the cell a block would go in.
+		static Vector3 AimCell()
+		{
+			Transform cam = Camera.main.transform;
+			Assert.True(Physics.Raycast(new Ray(cam.position, cam.forward), out RaycastHit hit, 64, 1 << RenvofenScene.UniShapeLayer));
+			Vector3 cell = hit.point + hit.normal * 0.5f;
+			return new Vector3(Mathf.RoundToInt(cell.x), Mathf.RoundToInt(cell.y), Mathf.RoundToInt(cell.z));
+		}
+
+		[Fact]
+		public void BuiltBlocksAreSavedAsABlueprintAndBuiltAgain()
+		{
+			UniCraft uc = Start();
+			LookDown(uc);
+			Tap(KeyCode.Alpha2);
+			Vector3 a = AimCell();
+			Tap(KeyCode.Mouse0);
+			Vector3 b = AimCell(); // on top of the first
+			Tap(KeyCode.Mouse0);
+			Assert.NotNull(uc.getSolidBlock(a));
+			Assert.NotNull(uc.getSolidBlock(b));
+
+			Tap(KeyCode.B); // the built blocks of this chunk become blueprint #1, a tool in the next free slot
+			Assert.Equal(1, PlayerPrefs.GetInt("numBluePrints"));
+			Assert.Equal((int)BlockType.cube, PlayerPrefs.GetInt("1-1type"));
+			Assert.Equal((int)BlockType.cube, PlayerPrefs.GetInt("1-2type"));
+			Assert.Equal(BlockType.blueprint, uc.uniPlayer.toolInventory[8].blockType);
+			var canvas = Object.FindObjectOfType<UniCanvas>();
+			Assert.Contains("Blueprint", canvas.toolBtns[8].transform.Find("Text").GetComponent<UnityEngine.UI.Text>().text);
+
+			Tap(KeyCode.Alpha9); // the blueprint tool: its ghost shows the two blocks
+			Assert.Equal(BlockType.blueprint, uc.uniPlayer.curBlockType);
+			GameObject ghost = GameObject.Find("blueprint-1");
+			Assert.NotNull(ghost);
+			Assert.Equal(2, uc.nonPhysicalBlueprint.blocks.Count);
+			Assert.True(ghost.transform.GetChild(0).GetComponent<MeshFilter>().mesh.triangles.Length > 0);
+
+			Input.SetAxis("Mouse X", 30); // turn away and build it there
+			Engine.Frames(1);
+			Input.SetAxis("Mouse X", 0);
+			Engine.Frames(2);
+			Vector3 c = AimCell();
+			Assert.NotEqual(a, c);
+			Tap(KeyCode.Mouse0);
+			Assert.Equal(BlockType.cube, uc.getSolidBlock(c)?.type);
+			Assert.Equal(BlockType.cube, uc.getSolidBlock(c + (b - a))?.type);
+			Assert.Empty(Engine.errors);
+		}
+	
+		[Fact]
+		public void VehicleIsBuiltFromBlocksAndEntered()
+		{
+			// the vehicle frame parked beside the player's spawn
+			UniCraft uc = Start(() => GameObject.Find("Vehicle").transform.position = new Vector3(0, 6, 3));
+			UniPlayer up = uc.uniPlayer;
+			var vehicle = Object.FindObjectsOfType<PlayerEntity>().First(e => e.name == "Vehicle");
+			Until(() => up.txtPressKey.text == "Press 'B' to Build Vehicle");
+			Engine.Run(0.5f);
+			Tap(KeyCode.Tab);
+			Tap(KeyCode.Tab);
+			Input.SetAxis("Mouse Y", -25);
+			Engine.Frames(1);
+			Input.SetAxis("Mouse Y", 0);
+			Engine.Frames(2);
+			Tap(KeyCode.Alpha8); // the driver's seat
+			Vector3 seat = AimCell();
+			Tap(KeyCode.Mouse0);
+			Assert.NotNull(up.curDriverBlock);
+			Tap(KeyCode.Alpha2);
+			Vector3 top = AimCell();
+			Tap(KeyCode.Mouse0);
+			Assert.Equal(BlockType.cube, uc.getSolidBlock(top)?.type);
+
+			Tap(KeyCode.B); // the blocks become the vehicle's body
+			Assert.True(vehicle.isBuilt);
+			Assert.Null(uc.getSolidBlock(top));
+			Assert.Same(vehicle.transform, up.curDriverBlock.parent);
+			Assert.NotNull(vehicle.transform.Find("Chunkfab"));
+			Assert.True(vehicle.transform.Find("Chunkfab").GetComponent<MeshFilter>().mesh.triangles.Length > 0);
+
+			Tap(KeyCode.E); // in: the client drives it
+			Assert.False(up.gameObject.activeSelf);
+			Player driver = vehicle.GetComponent<Player>();
+			Assert.Same(driver, Zalritor.Game.s.client);
+			Assert.Same(vehicle, driver.curEntity);
+			Assert.True(vehicle.GetComponent<CarCam>().enabled);
+			Assert.False(vehicle.GetComponent<Rigidbody>().isKinematic);
+			Engine.Run(1);
+			Assert.Empty(Engine.errors);
+		}
+	
+		[Fact]
+		public void TerrainSetToGenerateNothingOnStartStaysIdle()
+		{
+			UniCraft uc = Start(() => TerraGen.s.generateOnStart = false);
+			Until(() => Chunks().Length >= 9);
+			Camera.main.transform.parent.position += new Vector3(40, 0, 0); // the camera moves on: nothing to stream
+			Engine.Run(1);
+			Assert.True(TerraGen.s.enabled);
+			Assert.Empty(Object.FindObjectsOfType<DynamicChunk>());
+			Assert.Empty(Engine.errors);
+		}
+	
+		[Fact]
+		public void BlockLosingItsSupportFallsAndSettlesBackIntoTheGrid()
+		{
+			UniCraft uc = Start();
+			LookDown(uc);
+			Tap(KeyCode.Alpha2);
+			Vector3 a = AimCell();
+			Tap(KeyCode.Mouse0);
+			Vector3 b = AimCell();
+			Tap(KeyCode.Mouse0);
+			Block lower = uc.getSolidBlock(a), upper = uc.getSolidBlock(b);
+			Assert.Equal(b, a + Vector3.up);
+			Assert.Contains(lower, upper.supportBlocks);
+
+			uc.blockStateManager.addTemperature(lower, 1000f); // what the heat ray gives it: it vaporizes
+			Assert.Null(uc.getSolidBlock(a));
+			Assert.Null(uc.getSolidBlock(b)); // the upper one lost its support and falls
+			Assert.NotNull(Object.FindObjectOfType<FallingBlock>());
+			Until(() => Object.FindObjectOfType<FallingBlock>() == null, 8);
+			Assert.Equal(BlockType.cube, uc.getSolidBlock(a)?.type); // settled where the lower one was
+			Assert.Empty(Engine.errors);
+		}
+	}
+}
