@@ -180,7 +180,7 @@ namespace Zalritor {
                         planets[Vector3.zero].addTerrainManager(terrainManager);
                     }
 
-                    if (!ProcRoad.s.hasSetCarPos) {
+                    if (!ProcRoad.s.hasSetCarPos && Game.s.client) { // no client yet while the team is being chosen
                         print("Placing Player Car on Terrain: " + terrainManager.name);
                         var roadPos = UnityEngine.Random.value;
                         if (Game.playMode == PlayMode.Race) {
@@ -384,7 +384,7 @@ namespace Zalritor {
             return null;
         }
         void slowUpdate() {
-            if(centerOnPlayerDist > 0) {
+            if(centerOnPlayerDist > 0 && g.client) {
                 var flatPlayerPos = new Vector3(g.client.tf.position.x, 0, g.client.tf.position.z);
                 if (flatPlayerPos.magnitude > centerOnPlayerDist) {
                     centerWorldOnPlayer();
@@ -397,7 +397,7 @@ namespace Zalritor {
                     queueStitchTerrainPairs.Remove(queueStitchTerrainPairs.ElementAt(0));
             }
 
-            if (terrains.Count == 1 && extendSingleTerrain) {//slow!
+            if (terrains.Count == 1 && extendSingleTerrain && g.client) {//slow!
                 Terrain cTerrain = terrains[Vector3.zero].terrain;
                 var playerHorPos = Game.s.client.tf;
                 var camPlanePos = cTerrain.terrainData.size.x/2;

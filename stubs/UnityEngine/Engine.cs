@@ -38,6 +38,9 @@ namespace UnityEngine
 		/// Real seconds that one frame of the loop stands for.
 		public static float frameSeconds = 0.02f;
 
+		/// How much faster than real time a speed-hack tool makes the game's clock run (1: none).
+		public static float speedHack = 1f;
+
 		/// Set by Application.Quit; Run stops at the end of that frame.
 		public static bool quitRequested { get; internal set; }
 
@@ -199,7 +202,7 @@ namespace UnityEngine
 			Time.frameCount++;
 			Time.unscaledDelta = frameSeconds;
 			Time.realTime += frameSeconds;
-			float dt = Mathf.Min(frameSeconds, Time.maximumDeltaTime) * Time.timeScale;
+			float dt = Mathf.Min(frameSeconds * speedHack, Time.maximumDeltaTime) * Time.timeScale;
 			Time.deltaTime = dt;
 			Time.smoothDelta = Time.smoothDelta == 0 ? dt : Time.smoothDelta * 0.8f + dt * 0.2f;
 			frameStart?.Invoke();
@@ -313,7 +316,7 @@ namespace UnityEngine
 			foreach (GameObject go in objects.ToArray()) if (go.transform.parent == null) go.DestroyNow();
 			objects.Clear(); behaviours.Clear(); coroutines.Clear(); destroys.Clear(); pendingWake.Clear();
 			scenes.Clear(); resources.Clear(); errors.Clear();
-			buildDepth = 0; fixedAccumulator = 0; pendingScene = null; quitRequested = false;
+			buildDepth = 0; fixedAccumulator = 0; pendingScene = null; quitRequested = false; speedHack = 1f;
 			activeScene = new Scene("", -1);
 			levelLoadTime = 0;
 			Time.Reset();

@@ -212,6 +212,28 @@ namespace Game.Tests
 			Assert.Empty(Engine.errors);
 		}
 
+		[Fact]
+		public void JoiningEvenTeamsOfTwoOrMoreChoosesTheTeamOnTheChooser()
+		{
+			LogIn("joiner2");
+			var props = new Hashtable
+			{
+				{ "levelName", "ArenaTDM" }, { "levelReq", 0 }, { "netVersion", 0 }, { "curGameState", (int)GameState.Battle },
+				{ "curTimeLeft", 100.0 }, { "blueKills", 0 }, { "redKills", 0 }, { "blueFlags", 0 }, { "redFlags", 0 }
+			};
+			PhotonStandIn.AddRoom("Even Room", props, new[] { "levelName", "levelReq", "netVersion", "curGameState" }, 12, 2);
+			Until(() => RoomButton("Even Room") != null);
+			RoomButton("Even Room").GetComponent<Button>().onClick.Invoke();
+			Play();
+			Until(() => Application.loadedLevelName == "ArenaTDM" && PhotonNetwork.inRoom);
+			Engine.Run(2);
+			Assert.Null(Zalritor.Game.s.client);
+			GUI.Click("", GUI.drawn.Count(d => d.kind == "Button" && d.text == "") - 1);
+			Until(() => Zalritor.Game.s.client != null);
+			Assert.Equal("red", Zalritor.Game.s.client.teamName);
+			Assert.Empty(Engine.errors);
+		}
+
 		/// Clicks a pause menu entry: the pointer over its texture, the mouse button down and up.
 		static void ClickMenu(string texture)
 		{
@@ -314,6 +336,19 @@ namespace Game.Tests
 			Assert.InRange(int.Parse(report["reportSpeed"]), 261, 400);
 			Assert.True(ann.reported);
 			Assert.False(me.reported);
+			Assert.Empty(Engine.errors);
+		}
+
+		[Fact]
+		public void ASpeedHackedClockReportsThePlayerItself()
+		{
+			Host("hasty1");
+			Engine.Run(2);
+			Assert.Equal(0, OnServer(sv => sv.Reports.Count));
+			Engine.speedHack = 2;
+			Until(() => OnServer(sv => sv.Reports.Count) == 1, 10);
+			var report = OnServer(sv => sv.Reports[0]);
+			Assert.Equal(("SpeedHack", "hasty1"), (report["type"], report["login"]));
 			Assert.Empty(Engine.errors);
 		}
 	}
