@@ -82,6 +82,7 @@ namespace Zalritor
                 if (!car.player || !car.player.isBot)
                 {//only for bots
                     Destroy(this);
+                    return;
                 }
                 tf = car.tf;
                 rb = car.rb;
@@ -711,6 +712,11 @@ namespace Zalritor
                             intendTargetClient(50f);
                         }
                     }
+                }
+                else if (Game.arenaMode == ArenaMode.TeamDeathMatch && g.client)
+                {
+                    //no flags to take: every bot hunts the player
+                    intendTargetClient(50f);
                 }
             }
         }

@@ -210,7 +210,7 @@ namespace Zalritor {
       PlayerEntity pKilledEntity = playerKilled.curEntity;
       pKillerEntity.player.killsWon++;
       print(pKillerEntity.player.nickname + " killsWon=" + pKillerEntity.player.killsWon);
-      int xpEarned = pKillerEntity.getXPEarnedForKill(pKilledEntity);
+      int xpEarned = pKilledEntity.getXPEarnedForKill(pKillerEntity);
       pKillerEntity.player.addXPearned(xpEarned);
 
       g.addTeamKill(playerKiller.teamNameEnum);

@@ -35,7 +35,7 @@ public class ExplosiveMine : MonoBehaviour {
         player = GetComponent<Player> ();
         projID++;
         id = projID;
-        player.init (false, id, id, 1, false);
+        player.init (false, id, id, 1, true); // the mine is its own unit, as a bot's car is
         player.isBot = true;
         player.assignTeam(g.client.teamName, true);
 

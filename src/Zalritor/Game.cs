@@ -526,8 +526,8 @@ namespace Zalritor
         {
             if (type == SoundType.HitBlast)
             {
-                audioSrc.PlayOneShot(sndHitBlasts[UnityEngine.Random.Range(0, sndHitBlasts.Length - 1)]);
-                audioSrc.PlayOneShot(sndHitBlastMix[UnityEngine.Random.Range(0, sndHitBlastMix.Length - 1)], 0.25F);
+                audioSrc.PlayOneShot(sndHitBlasts[UnityEngine.Random.Range(0, sndHitBlasts.Length)]);
+                audioSrc.PlayOneShot(sndHitBlastMix[UnityEngine.Random.Range(0, sndHitBlastMix.Length)], 0.25F);
             }
         }
 
@@ -744,11 +744,9 @@ namespace Zalritor
 		    }else{
 				if(arenaMode==ArenaMode.CaptureTheFlag){
 					s.dropAllFlags();		
-		
-					if(arenaMode==ArenaMode.TeamDeathMatch){
-						canvasGame.showPanelTeamInfo(true);
-					}
-				
+				}
+				else if(arenaMode==ArenaMode.TeamDeathMatch){
+					canvasGame.showPanelTeamInfo(true);
 				}
 				
 				gameManager.sortedPlayerList=null;

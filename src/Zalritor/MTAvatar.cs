@@ -44,7 +44,8 @@ namespace Zalritor
             {
                 car = transform.root.GetComponent<PlayerEntity>();
                 netPlayer = transform.root.GetComponent<mgNetPlayer>();
-                if (car != null && car.player.isBot)
+                if (netPlayer == null && car != null && car.player != null) netPlayer = car.player.netPlayer; // the car is not on the net player's object
+                if (car != null && car.player != null && car.player.isBot)
                 {
                     if(isDataLocal)
                         createCharacterLocal(mgNetPlayer.getRndAvatarConfig());

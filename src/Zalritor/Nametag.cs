@@ -76,7 +76,7 @@ public class Nametag : MonoBehaviour {
 			if ( player ) {
 				if ( Game.arenaMode == ArenaMode.CaptureTheFlag ) {
 					playerInfoTag.infoString = player.nickname + "\nK: " + player.killsWon.ToString() + "  F: " + player.flagsWon.ToString() + "  Lvl: " + player.curLevel.ToString();
-					playerInfoTag.showFlag = player.drivingCar.flagAttached;
+					playerInfoTag.showFlag = player.drivingCar && player.drivingCar.flagAttached;
 				} else{
 					playerInfoTag.infoString = player.nickname + "\nKills: " + player.killsWon.ToString() + "  Lvl: " + player.curLevel.ToString();
 				}

@@ -151,8 +151,8 @@ namespace Zalritor
 
 			print (Game.rankCount + ". rankWonBot:" + rankWonPhotonID);
 
-			// The photon ID must belong to a player with a driving car, or the next lines throw.
-			mgCar car = g.getPlayerWithPhotonID (rankWonPhotonID).drivingCar;
+			// A race bot ranks its own car (getPlayerWithPhotonID skips bots); others are found by photon ID.
+			mgCar car = (this.car.player.isBot ? this.car.player : g.getPlayerWithPhotonID (rankWonPhotonID)).drivingCar;
 
 			car.player.rankWon = Game.rankCount;
 			car.player.rankWonElapsedTime = g.elapsedTime;

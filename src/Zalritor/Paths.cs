@@ -4,7 +4,7 @@ using UnityEngine;
 namespace Zalritor {
 	/// <summary>
 	/// The race track's path points, in driving order. Without points set in the inspector the
-	/// children are taken, in sibling order.
+	/// children are taken, in sibling order. It is also the game's handle (Game.paths).
 	/// </summary>
 	public class Paths : MonoBehaviour {
 		public static Paths s;
@@ -12,6 +12,7 @@ namespace Zalritor {
 
 		void Awake() {
 			s = this;
+			if (Game.s) Game.s.paths = this;
 			if (points.Count == 0) {
 				foreach (Transform child in transform) points.Add(child);
 			}

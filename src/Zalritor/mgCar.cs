@@ -1521,8 +1521,8 @@ public class mgCar : PlayerEntity {
 		}
 
 		// ***************
-		// update which path we are going toward
-		if(g.gameState == GameState.Racing){
+		// update which path we are going toward (race bots go on to their finish after the client's)
+		if(g.gameState == GameState.Racing || (isRaceBot && g.gameState == GameState.FinishRace)){
 			updatePathPos();
 		}
 		

@@ -27,11 +27,11 @@ namespace Zalritor {
 		Quaternion syncRot = Quaternion.identity;
 		float syncThrottle, syncSteer, syncTime, nextSendTime;
 
-		/// The avatar config for a bot or a new user: empty, which MTAvatar builds as a random
-		/// character (CharacterGenerator.CreateWithRandomConfig); the element names of a
-		/// "Root|cat|cat_type|…" config belong to the avatar art.
+		/// A random avatar config "Character|cat|cat_type|…" for a bot or a new user, of a random
+		/// gender; "" (MTAvatar then builds a random one) while the avatar art is not loaded.
 		public static string getRndAvatarConfig() {
-			return "";
+			if (!CharacterGenerator.ReadyToUse) return "";
+			return CharacterGenerator.CreateWithRandomConfig(Random.value > 0.5f ? "Male" : "Female").GetConfig();
 		}
 
 		// PUN sends this right after PhotonNetwork.Instantiate, before the caller's next line.

@@ -403,7 +403,7 @@ public class mgProjectile : MonoBehaviour {
 			}
 		}
 		foreach(Player bot in g.botManager.bots){
-			if(bot.teamNameEnum != player.teamNameEnum){
+			if(bot.teamNameEnum != player.teamNameEnum && !teamEnemies.Exists(e => ReferenceEquals(e, bot))){  // bots are other players too
 				teamEnemies.Add(bot);
 			}
 		}
@@ -534,6 +534,8 @@ public class mgProjectile : MonoBehaviour {
 							minet.explode();
 						}
 						else{ // ignore it passes through
+							hasHit = false;
+							prevRayEndPoint = newPosRay;
 							return;
 						}
 					}

@@ -14,6 +14,10 @@ namespace Start
 			Engine.RegisterScene("ArenaTDM", MapScene.BuildArenaTDM);
 			Worlds.Register();
 			Engine.RegisterScene("Renvofen", RenvofenScene.Build);
+			Engine.RegisterScene("Race", RaceScene.Build);
+			Worlds.RegisterEditor();
+			CombatParts.Fit(Boot.settings != null ? Boot.settings.carPrefabs : null); // the guns' shells, the bots' brains, the mine
+			JetsAndSoldiers.Register(); // the avatar art and the cars' drivers; "Profile", "Carrier", "Soldiers"
 		}
 	}
 }

@@ -14,8 +14,10 @@ namespace Start
 			Engine.RegisterScene("City", () => Build(City()));
 			Engine.RegisterScene("Generative", () => Build(Generative()));
 			Engine.RegisterScene("Planet", BuildPlanet);
-			Engine.RegisterScene("RoadEditor", () => Build(RoadEditorMap()));
 		}
+
+		/// The road editor's edit mode: after the maps, as it is no map of mapNames.
+		public static void RegisterEditor() => Engine.RegisterScene("RoadEditor", () => Build(RoadEditorMap()));
 
 		/// The map scene with the map prefab at every map number up to the chosen one (GameManager.doStart takes
 		/// mapManagers[chosenMapID - 1]); the quality optimizer GameManager starts with the game; the sky with its

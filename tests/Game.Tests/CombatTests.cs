@@ -1,0 +1,287 @@
+using System;
+using System.Linq;
+using Start;
+using UnityEngine;
+using UnityEngine.UI;
+using Zalritor;
+using Xunit;
+
+namespace Game.Tests
+{
+	/// Fighting in the arena from the start: the host's match with the bots its BotManager may spawn.
+	public class CombatTests : GameTest, IDisposable
+	{
+		public CombatTests() { Fresh(); }
+
+		void IDisposable.Dispose()
+		{
+			Fresh();
+			Dispose();
+		}
+
+		static void Fresh()
+		{
+			Zalritor.Game.chosenCarNum = 0;
+			Zalritor.Game.totalTimePerRound = 480;
+			CarCam.viewModeCockpit = CarCam.viewModeAimed = false;
+			CarCam.camHealthBarGreenTF = null;
+			GameManager.winningTeam = "";
+			MainMenu.chosenRoomName = null;
+			MainMenu.pIsHost = false;
+			PauseMenu.isVisible = false;
+			Zalritor.Game.showMenu = Zalritor.Game.optionsMenuVisible = false;
+		}
+
+		/// Logs in, hosts a room on the map (0 = ArenaCTF, 1 = ArenaTDM) through the lobby and the garage, and
+		/// waits for the client's car in the battle.
+		Player Host(string login, int map = 0)
+		{
+			server.AddAccount(login, "secret1", "Driver", 0);
+			Boot.Start("Splash");
+			Engine.Frames(10);
+			SignIn(login, "secret1");
+			Until(() => phpLogin.logged && PhotonNetwork.connected && SplashUI.s.roomBtnsParentTF.childCount > 0);
+			SplashUI.s.createRoom(map);
+			Until(() => Application.loadedLevelName == "Garage");
+			Engine.Frames(2);
+			GameObject.Find("Button_Play").GetComponent<Button>().onClick.Invoke();
+			Until(() => Zalritor.Game.s != null && Zalritor.Game.s.isPlayLevel && Zalritor.Game.s.client != null && Zalritor.Game.s.gameState == GameState.Battle);
+			return Zalritor.Game.s.client;
+		}
+
+		/// The bots the arena's BotManager may spawn when the host is alone: its inspector's count, spawned on its timer.
+		static BotManager Bots(int count, int max = 0)
+		{
+			BotManager bm = BotManager.s;
+			bm.totalBots = count;
+			bm.maxSpawnCount = max;
+			bm.botSpawnDelay = 0.2f;
+			bm.startSpawnBots();
+			return bm;
+		}
+
+		/// Aims the mouse at a point through the main camera.
+		static void AimAt(Vector3 p) => Input.SetMousePosition(Camera.main.WorldToScreenPoint(p));
+
+		[Fact]
+		public void ThePlayerShootsABotToDeathForTheKillAndXP()
+		{
+			Player me = Host("gunner1");
+			BotManager bm = Bots(1);
+			Until(() => bm.bots.Count == 1, 5);
+			Player bot = bm.bots[0];
+			Assert.Equal("red", bot.teamName);
+			Assert.Equal("Bot 1", bot.nickname);
+			// the bot parked ahead of the client
+			mgCar car = bot.drivingCar;
+			car.rb.velocity = Vector3.zero;
+			car.tf.position = me.drivingCar.tf.position + me.drivingCar.tf.forward * 40 + Vector3.up;
+			car.tf.rotation = me.drivingCar.tf.rotation;
+			Engine.Frames(2);
+			Assert.Equal("", bot.GetComponent<Nametag>().nameText.text); // an enemy's name is hidden
+			Input.PressMouse(0);
+			for (int i = 0; i < 200 && bot.curEntity.health == 100; i++)
+			{
+				AimAt(car.tf.position + Vector3.up);
+				Engine.Frames(1);
+			}
+			// the first shell's blast hurts it once, as one enemy
+			Assert.True(bot.curEntity.health < 100);
+			// its name tag shows for a while once hit
+			Engine.Frames(1);
+			Assert.Equal("Bot 1", bot.GetComponent<Nametag>().nameText.text);
+			Assert.Single(UnityEngine.Object.FindObjectsOfType<ParticleSystem>(), p => p.name == "DamageBlastBlue(Clone)");
+			for (int i = 0; i < 600 && bot.curEntity.health > 0; i++)
+			{
+				AimAt(car.tf.position + Vector3.up);
+				Engine.Frames(1);
+			}
+			Input.ReleaseMouse(0);
+			Assert.True(bot.curEntity.health <= 0, "bot health " + bot.curEntity.health);
+			Assert.Equal(1, me.killsWon);
+			Assert.True(me.getXPearned() > 0);
+			Assert.False(car.isActive);
+			// back at its base after its respawn delay, whole
+			Until(() => car.isActive, 5);
+			Assert.Equal(100, car.health);
+			Assert.True((car.tf.position - GameObject.Find("spawnPos_red").transform.position).magnitude < 10);
+			Assert.Empty(Engine.errors);
+		}
+	
+		[Fact]
+		public void ABotFightsBackAndItsKillIsScoredForItsTeam()
+		{
+			Player me = Host("target1");
+			BotManager bm = Bots(1);
+			Until(() => bm.bots.Count == 1, 5);
+			Player bot = bm.bots[0];
+			// an odd bot hunts the client, angry for good
+			Engine.Frames(2);
+			Assert.Equal(BotBrain.Intention.AttackClient, bot.curEntity.botBrain.intent);
+			mgCar car = bot.drivingCar, mine = me.drivingCar;
+			car.rb.velocity = Vector3.zero;
+			car.tf.position = mine.tf.position + mine.tf.forward * 40 + Vector3.up;
+			car.tf.rotation = Quaternion.LookRotation(-mine.tf.forward);
+			Until(() => mine.health < 100, 10);
+			// it finishes the client off: the kill, its team's score and the orbs where the client died
+			mine.health = 5;
+			Until(() => !mine.isActive, 10);
+			Assert.Equal(1, bot.killsWon);
+			Assert.Equal(1, Zalritor.Game.s.teamRedKills);
+			Assert.Equal(1, PhotonNetwork.room.CustomProperties["redKills"]);
+			Assert.Equal(0f, me.secsSinceKilled, 1);
+			Orb[] orbs = UnityEngine.Object.FindObjectsOfType<Orb>();
+			Assert.Equal(3, orbs.Length);
+			Assert.All(orbs, o => Near(mine.deathPos, o.transform.position, 1));
+			// the client is back at its base after the respawn delay
+			Until(() => mine.isActive, 10);
+			Assert.True((mine.tf.position - GameObject.Find("spawnPos_" + me.teamName).transform.position).magnitude < 10);
+			Assert.Empty(Engine.errors);
+		}
+	
+		static void Teleport(PlayerEntity car, Vector3 p)
+		{
+			car.rb.velocity = Vector3.zero;
+			car.rb.position = car.tf.position = p;
+		}
+
+		[Fact]
+		public void ThePlayerGrabsTheEnemyFlagAndCapturesItAtHome()
+		{
+			Player me = Host("flagger1");
+			var g = Zalritor.Game.s;
+			Flag red = GameObject.Find("flag-red").GetComponent<Flag>(), blue = GameObject.Find("flag-blue").GetComponent<Flag>();
+			Vector3 redHome = red.tf.position;
+			mgCar car = me.drivingCar;
+			// the own flag is not for grabbing
+			Teleport(car, blue.tf.position);
+			Engine.Frames(3);
+			Assert.Null(car.flagAttached);
+			// the enemy's is: it rides on the car, small, its trigger off
+			Teleport(car, red.tf.position);
+			Until(() => car.flagAttached == red, 2);
+			Assert.Same(car, red.ownerCar);
+			Assert.False(red.GetComponent<Collider>().enabled);
+			Teleport(car, car.tf.position + new Vector3(0, 0, -200));
+			Engine.Frames(2);
+			Assert.True((red.tf.position - car.tf.position).magnitude < 10);
+			Assert.Equal("Driver", PhotonNetwork.room.CustomProperties["flagOwner_red"]);
+			// the team's panel tells who carries it
+			Engine.Run(2.1f);
+			Text line = g.canvasGame.infotags.playerInfoTxtsBlue[0];
+			Assert.StartsWith("Driver\nK: 0  F: 0  Lvl: ", line.text);
+			Assert.True(line.transform.GetChild(0).gameObject.activeSelf);
+			// home at the own base's trigger: the capture, the team's flag, the XP bonus and both flags home
+			Teleport(car, GameObject.Find("baseTrig-blue").transform.position);
+			Until(() => g.gameState == GameState.FlagCaptured, 2);
+			Assert.Equal(1, g.teamBlueFlags);
+			Assert.Equal(1, PhotonNetwork.room.CustomProperties["blueFlags"]);
+			Assert.Equal(1, me.flagsWon);
+			Assert.True(me.getXPearned() > 0);
+			Assert.Null(car.flagAttached);
+			Near(redHome, red.tf.position);
+			Assert.True(red.attachedToBase && blue.attachedToBase);
+			Assert.Equal("", PhotonNetwork.room.CustomProperties["flagOwner_red"]);
+			Until(() => g.gameState == GameState.Battle, 10);
+			Assert.Empty(Engine.errors);
+		}
+	
+		[Fact]
+		public void ADeathmatchRoundCountsEachTeamsKillsAndItsBotsHuntThePlayer()
+		{
+			Zalritor.Game.totalTimePerRound = 6;
+			Player me = Host("fighter1", 1);
+			var g = Zalritor.Game.s;
+			Assert.Equal(ArenaMode.TeamDeathMatch, Zalritor.Game.arenaMode);
+			BotManager bm = Bots(2);
+			Until(() => bm.bots.Count == 2, 5);
+			// no flags to take: both bots go for the player
+			Engine.Frames(2);
+			Assert.All(bm.bots, b => Assert.Equal(BotBrain.Intention.AttackClient, b.curEntity.botBrain.intent));
+			Player ann = bm.bots[0], bob = bm.bots[1];
+			float far = (bob.tf.position - me.tf.position).magnitude;
+			Engine.Run(2);
+			Assert.True((bob.tf.position - me.tf.position).magnitude < far - 5, "bob stays away");
+			// a kill each way, each counted for the killer's team
+			me.doDamage(ann, -150, Vector3.zero);
+			bob.doDamage(me, -150, Vector3.zero);
+			Engine.Frames(2);
+			Assert.Equal(1, me.killsWon);
+			Assert.Equal(1, bob.killsWon);
+			Assert.Equal("Kills: 1", g.canvasGame.txtKillsBlue.text);
+			Assert.Equal("Kills: 1", g.canvasGame.txtKillsRed.text);
+			Assert.Equal(1, PhotonNetwork.room.CustomProperties["redKills"]);
+			// the round ends; the next starts from no kills with the teams' panel up
+			Until(() => g.gameState == GameState.Results, 10);
+			g.canvasGame.showPanelTeamInfo(false);
+			Until(() => g.gameState == GameState.Battle, 15);
+			Assert.Equal("Kills: 0", g.canvasGame.txtKillsRed.text);
+			Assert.True(g.canvasGame.panelTeamInfo.activeSelf);
+			Assert.Empty(Engine.errors);
+		}
+	
+		[Fact]
+		public void AMineLaunchedAmongEnemiesBlowsUpAndHurtsThem()
+		{
+			Player me = Host("miner1");
+			BotManager bm = Bots(1);
+			Until(() => bm.bots.Count == 1, 5);
+			mgCar bot = bm.bots[0].drivingCar;
+			Teleport(bot, me.drivingCar.tf.position + me.drivingCar.tf.forward * 60 + Vector3.up);
+			int units = UnityEngine.Object.FindObjectsOfType<PlayerEntity>().Length;
+			// a mine as the Catapult throws one, on the player's team, then released to look for enemies
+			// held in the line of fire, as the Catapult holds it before the release
+			Vector3 gun = me.drivingCar.gun.firePoint.position;
+			Vector3 hold = Vector3.Lerp(gun, bot.tf.position + Vector3.up, 0.5f);
+			GameObject mineObj = UnityEngine.Object.Instantiate(CombatParts.mine, hold, Quaternion.identity);
+			Engine.Frames(2);
+			var mine = mineObj.GetComponent<ExplosiveMine>();
+			Assert.Equal(units + 1, UnityEngine.Object.FindObjectsOfType<PlayerEntity>().Length); // its own unit, no stray car
+			Assert.Equal("blue", mineObj.GetComponent<Player>().teamName);
+			// a young mine lets the player's shells through to the bot behind it
+			Input.PressMouse(0);
+			for (int i = 0; i < 200 && bot.health == 100; i++)
+			{
+				mineObj.transform.position = hold;
+				mineObj.GetComponent<Rigidbody>().velocity = Vector3.zero;
+				AimAt(bot.tf.position + Vector3.up);
+				Engine.Frames(1);
+			}
+			Input.ReleaseMouse(0);
+			Assert.True(bot.health < 100);
+			Engine.Frames(10);
+			Assert.DoesNotContain(UnityEngine.Object.FindObjectsOfType<mgProjectile>(), p => p.gameObject != mineObj && (p.transform.position - hold).magnitude < 2);
+			float health = bot.health;
+			// released near the bot, it finds it and blows up
+			Teleport(bot, mineObj.transform.position + Vector3.forward * 3);
+			mine.startCheckingAreaEnemies();
+			Until(() => bot.health < health, 5);
+			Assert.False(mine.GetComponent<mgProjectile>().alive); // its blast is spent
+			Assert.Empty(Engine.errors);
+		}
+	
+		static AudioClip Clip(string name, float seconds) => AudioClip.Create(name, (int)(44100 * seconds), 1, 44100, false);
+
+		[Fact]
+		public void HitBlastSoundsComeFromEveryClip()
+		{
+			Host("listener1");
+			var g = Zalritor.Game.s;
+			g.sndHitBlasts = new[] { Clip("blastShort", 1), Clip("blastLong", 4) };
+			g.sndHitBlastMix = new[] { Clip("mix", 0.5f) };
+			var sources = Enumerable.Range(0, 12).Select(i =>
+			{
+				var o = new GameObject("HitBlast" + i, typeof(AudioSource));
+				o.AddComponent<RandomSound>().type = SoundType.HitBlast;
+				return o.GetComponent<AudioSource>();
+			}).ToList();
+			Engine.Frames(1);
+			Assert.All(sources, s => Assert.True(s.isPlaying));
+			// two seconds on, only the long clip still sounds: some of the blasts chose it
+			Engine.Run(2);
+			Assert.Contains(sources, s => s.isPlaying);
+			Assert.Contains(sources, s => !s.isPlaying);
+			Assert.Empty(Engine.errors);
+		}
+	}
+}
