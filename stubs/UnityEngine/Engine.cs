@@ -310,7 +310,7 @@ namespace UnityEngine
 			}
 		}
 
-		/// Clears every object, scene, asset, key and timer, for a fresh start (tests).
+		/// Clears every object, scene, asset, key and timer and reseeds Random, for a fresh start (tests).
 		public static void Reset()
 		{
 			foreach (GameObject go in objects.ToArray()) if (go.transform.parent == null) go.DestroyNow();
@@ -320,6 +320,7 @@ namespace UnityEngine
 			activeScene = new Scene("", -1);
 			levelLoadTime = 0;
 			Time.Reset();
+			Random.InitState(0);
 			Input.Reset();
 			PlayerPrefs.DeleteAll();
 			resetHooks?.Invoke();
