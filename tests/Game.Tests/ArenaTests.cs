@@ -10,61 +10,8 @@ using Xunit;
 namespace Game.Tests
 {
 	/// The arena match from the start: login, lobby, garage, the map scene's room, the round and the way back.
-	public class ArenaTests : GameTest, IDisposable
+	public class ArenaTests : GameTest
 	{
-		public ArenaTests() { Fresh(); }
-
-		void IDisposable.Dispose()
-		{
-			Fresh();
-			Dispose();
-		}
-
-		/// The statics a new process would start with.
-		static void Fresh()
-		{
-			Zalritor.Game.chosenCarNum = 0;
-			Zalritor.Game.totalTimePerRound = 480;
-			Zalritor.Game.chatEnabled = true;
-			CarCam.viewModeCockpit = CarCam.viewModeAimed = false;
-			CarCam.camHealthBarGreenTF = null;
-			GameManager.winningTeam = "";
-			MainMenu.chosenRoomName = null;
-			MainMenu.pIsHost = false;
-			PauseMenu.isVisible = false;
-			Zalritor.Game.showMenu = Zalritor.Game.optionsMenuVisible = false;
-		}
-
-		static Transform RoomButton(string text) => SplashUI.s.roomBtnsParentTF.Cast<Transform>()
-			.FirstOrDefault(b => b.Find("Text_Room").GetComponent<Text>().text == text);
-
-		void LogIn(string login, int xp = 0)
-		{
-			server.AddAccount(login, "secret1", "Driver", xp);
-			Boot.Start("Splash");
-			Engine.Frames(10);
-			SignIn(login, "secret1");
-			Until(() => phpLogin.logged && PhotonNetwork.connected && RoomButton("[ CREATE NEW ]") != null);
-		}
-
-		static void Play()
-		{
-			Until(() => Application.loadedLevelName == "Garage");
-			Engine.Frames(2);
-			GameObject.Find("Button_Play").GetComponent<Button>().onClick.Invoke();
-		}
-
-		/// Logs in, hosts a room on the map (0 = ArenaCTF, 1 = ArenaTDM) through the lobby and the garage, and
-		/// waits for the client's car in the match.
-		Player Host(string login, int map = 0, int xp = 0)
-		{
-			LogIn(login, xp);
-			SplashUI.s.createRoom(map);
-			Play();
-			Until(() => Zalritor.Game.s != null && Zalritor.Game.s.isPlayLevel && Zalritor.Game.s.client != null);
-			return Zalritor.Game.s.client;
-		}
-
 		[Fact]
 		public void HostingEntersTheMatchOnItsTeamAtItsBase()
 		{

@@ -9,44 +9,14 @@ using Xunit;
 namespace Game.Tests
 {
 	/// Fighting in the arena from the start: the host's match with the bots its BotManager may spawn.
-	public class CombatTests : GameTest, IDisposable
+	public class CombatTests : GameTest
 	{
-		public CombatTests() { Fresh(); }
-
-		void IDisposable.Dispose()
+		/// Hosts a room on the map (0 = ArenaCTF, 1 = ArenaTDM) and waits for the battle.
+		Player InBattle(string login, int map = 0)
 		{
-			Fresh();
-			Dispose();
-		}
-
-		static void Fresh()
-		{
-			Zalritor.Game.chosenCarNum = 0;
-			Zalritor.Game.totalTimePerRound = 480;
-			CarCam.viewModeCockpit = CarCam.viewModeAimed = false;
-			CarCam.camHealthBarGreenTF = null;
-			GameManager.winningTeam = "";
-			MainMenu.chosenRoomName = null;
-			MainMenu.pIsHost = false;
-			PauseMenu.isVisible = false;
-			Zalritor.Game.showMenu = Zalritor.Game.optionsMenuVisible = false;
-		}
-
-		/// Logs in, hosts a room on the map (0 = ArenaCTF, 1 = ArenaTDM) through the lobby and the garage, and
-		/// waits for the client's car in the battle.
-		Player Host(string login, int map = 0)
-		{
-			server.AddAccount(login, "secret1", "Driver", 0);
-			Boot.Start("Splash");
-			Engine.Frames(10);
-			SignIn(login, "secret1");
-			Until(() => phpLogin.logged && PhotonNetwork.connected && SplashUI.s.roomBtnsParentTF.childCount > 0);
-			SplashUI.s.createRoom(map);
-			Until(() => Application.loadedLevelName == "Garage");
-			Engine.Frames(2);
-			GameObject.Find("Button_Play").GetComponent<Button>().onClick.Invoke();
-			Until(() => Zalritor.Game.s != null && Zalritor.Game.s.isPlayLevel && Zalritor.Game.s.client != null && Zalritor.Game.s.gameState == GameState.Battle);
-			return Zalritor.Game.s.client;
+			Player me = Host(login, map);
+			Until(() => Zalritor.Game.s.gameState == GameState.Battle);
+			return me;
 		}
 
 		/// The bots the arena's BotManager may spawn when the host is alone: its inspector's count, spawned on its timer.
@@ -66,7 +36,7 @@ namespace Game.Tests
 		[Fact]
 		public void ThePlayerShootsABotToDeathForTheKillAndXP()
 		{
-			Player me = Host("gunner1");
+			Player me = InBattle("gunner1");
 			BotManager bm = Bots(1);
 			Until(() => bm.bots.Count == 1, 5);
 			Player bot = bm.bots[0];
@@ -111,7 +81,7 @@ namespace Game.Tests
 		[Fact]
 		public void ABotFightsBackAndItsKillIsScoredForItsTeam()
 		{
-			Player me = Host("target1");
+			Player me = InBattle("target1");
 			BotManager bm = Bots(1);
 			Until(() => bm.bots.Count == 1, 5);
 			Player bot = bm.bots[0];
@@ -148,7 +118,7 @@ namespace Game.Tests
 		[Fact]
 		public void ThePlayerGrabsTheEnemyFlagAndCapturesItAtHome()
 		{
-			Player me = Host("flagger1");
+			Player me = InBattle("flagger1");
 			var g = Zalritor.Game.s;
 			Flag red = GameObject.Find("flag-red").GetComponent<Flag>(), blue = GameObject.Find("flag-blue").GetComponent<Flag>();
 			Vector3 redHome = red.tf.position;
@@ -190,7 +160,7 @@ namespace Game.Tests
 		public void ADeathmatchRoundCountsEachTeamsKillsAndItsBotsHuntThePlayer()
 		{
 			Zalritor.Game.totalTimePerRound = 6;
-			Player me = Host("fighter1", 1);
+			Player me = InBattle("fighter1", 1);
 			var g = Zalritor.Game.s;
 			Assert.Equal(ArenaMode.TeamDeathMatch, Zalritor.Game.arenaMode);
 			BotManager bm = Bots(2);
@@ -223,7 +193,7 @@ namespace Game.Tests
 		[Fact]
 		public void AMineLaunchedAmongEnemiesBlowsUpAndHurtsThem()
 		{
-			Player me = Host("miner1");
+			Player me = InBattle("miner1");
 			BotManager bm = Bots(1);
 			Until(() => bm.bots.Count == 1, 5);
 			mgCar bot = bm.bots[0].drivingCar;
@@ -265,7 +235,7 @@ namespace Game.Tests
 		[Fact]
 		public void HitBlastSoundsComeFromEveryClip()
 		{
-			Host("listener1");
+			InBattle("listener1");
 			var g = Zalritor.Game.s;
 			g.sndHitBlasts = new[] { Clip("blastShort", 1), Clip("blastLong", 4) };
 			g.sndHitBlastMix = new[] { Clip("mix", 0.5f) };

@@ -39,6 +39,38 @@ namespace Game.Tests
 
 		protected static void Until(Func<bool> condition, float seconds = 30) => Assert.True(Engine.RunUntil(condition, seconds), "timed out; " + string.Join(" | ", Engine.errors.Take(2)));
 
+		protected static Transform RoomButton(string text) => SplashUI.s.roomBtnsParentTF.Cast<Transform>()
+			.FirstOrDefault(b => b.Find("Text_Room").GetComponent<UnityEngine.UI.Text>().text == text);
+
+		/// Makes the account, boots into the lobby, signs in and waits for the room list.
+		protected void LogIn(string login, int xp = 0)
+		{
+			server.AddAccount(login, "secret1", "Driver", xp);
+			Boot.Start("Splash");
+			Engine.Frames(10);
+			SignIn(login, "secret1");
+			Until(() => phpLogin.logged && PhotonNetwork.connected && RoomButton("[ CREATE NEW ]") != null);
+		}
+
+		/// From the garage, the Play button.
+		protected static void Play()
+		{
+			Until(() => Application.loadedLevelName == "Garage");
+			Engine.Frames(2);
+			GameObject.Find("Button_Play").GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+		}
+
+		/// Logs in, hosts a room on the map of mapNames' index through the lobby and the garage, and waits
+		/// for the client's car in the map.
+		protected Player Host(string login, int map = 0, int xp = 0)
+		{
+			LogIn(login, xp);
+			SplashUI.s.createRoom(map);
+			Play();
+			Until(() => Zalritor.Game.s != null && Zalritor.Game.s.isPlayLevel && Zalritor.Game.s.client != null);
+			return Zalritor.Game.s.client;
+		}
+
 		/// Boots into the lobby and signs in through the login form.
 		protected static void SignIn(string login, string password)
 		{

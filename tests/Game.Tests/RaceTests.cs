@@ -10,48 +10,15 @@ namespace Game.Tests
 {
 	/// The race from the start: login, lobby, garage, the "Race" map's room, the countdown, laps along the path
 	/// against the bots, the finish with its rank, XP and progress, and the race HUD.
-	public class RaceTests : GameTest, IDisposable
+	public class RaceTests : GameTest
 	{
-		public RaceTests() { Fresh(); }
-
-		void IDisposable.Dispose()
-		{
-			Fresh();
-			Dispose();
-		}
-
-		/// The statics a new process would start with.
-		static void Fresh()
-		{
-			Zalritor.Game.chosenCarNum = 0;
-			Zalritor.Game.totalRacers = 6;
-			Zalritor.Game.rankCount = 0;
-			Zalritor.Game.chosenPhase = 1;
-			CarCam.viewModeCockpit = CarCam.viewModeAimed = false;
-			CarCam.camHealthBarGreenTF = null;
-			GameManager.winningTeam = "";
-			MainMenu.chosenRoomName = null;
-			MainMenu.pIsHost = false;
-			PauseMenu.isVisible = false;
-			Zalritor.Game.showMenu = Zalritor.Game.optionsMenuVisible = false;
-		}
-
-		static Transform RoomButton(string text) => SplashUI.s.roomBtnsParentTF.Cast<Transform>()
-			.FirstOrDefault(b => b.Find("Text_Room").GetComponent<Text>().text == text);
-
-		/// Logs in, hosts a race room through the lobby and the garage and waits for the client's car on the grid.
+		/// Hosts a race room through the lobby and the garage and waits for the client's car on the grid.
 		Player HostRace(string login, int racers = 3)
 		{
 			Zalritor.Game.totalRacers = racers;
-			server.AddAccount(login, "secret1", "Driver", 0);
-			Boot.Start("Splash");
-			Engine.Frames(10);
-			SignIn(login, "secret1");
-			Until(() => phpLogin.logged && PhotonNetwork.connected && RoomButton("[ CREATE NEW ]") != null);
+			LogIn(login);
 			SplashUI.s.createRoom(Boot.settings.mapNames.IndexOf("Race"));
-			Until(() => Application.loadedLevelName == "Garage");
-			Engine.Frames(2);
-			GameObject.Find("Button_Play").GetComponent<Button>().onClick.Invoke();
+			Play();
 			Until(() => Zalritor.Game.s != null && Zalritor.Game.s.isPlayLevel && Zalritor.Game.s.client != null);
 			return Zalritor.Game.s.client;
 		}

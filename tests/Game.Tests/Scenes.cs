@@ -14,6 +14,19 @@ namespace Game.Tests
 			Engine.Reset();
 			// A new process starts with these; the tests share one.
 			Zalritor.Game.netOff = Zalritor.Game.isSinglePlayer = false;
+			Zalritor.Game.chosenCarNum = 0;
+			Zalritor.Game.totalTimePerRound = 480;
+			Zalritor.Game.chatEnabled = true;
+			Zalritor.Game.totalRacers = 6;
+			Zalritor.Game.rankCount = 0;
+			Zalritor.Game.chosenPhase = 1;
+			Zalritor.CarCam.viewModeCockpit = Zalritor.CarCam.viewModeAimed = false;
+			Zalritor.CarCam.camHealthBarGreenTF = null;
+			Zalritor.GameManager.winningTeam = "";
+			Zalritor.MainMenu.chosenRoomName = null;
+			Zalritor.MainMenu.pIsHost = false;
+			Zalritor.PauseMenu.isVisible = false;
+			Zalritor.Game.showMenu = Zalritor.Game.optionsMenuVisible = false;
 		}
 
 		protected static void Load(Action build, string name = "Test")
