@@ -40,14 +40,7 @@ namespace Start
 			Transform c = canvas.transform;
 
 			// The player's panel, which phpLogin.updateXPstats refreshes (SplashUI.updateUI).
-			ui.panel_PlayerInfo = Kit.Panel("Panel_PlayerInfo", c);
-			Transform info = ui.panel_PlayerInfo.transform;
-			ui.tNickname = Kit.Text("Text_Nickname", info);
-			ui.tLevel = Kit.Text("Text_Level", info);
-			ui.tRank = Kit.Text("Text_Rank", info);
-			ui.tXP = Kit.Text("Text_XP", info);
-			ui.tNeed = Kit.Text("Text_Need", info);
-			ui.slider_XP = Kit.Obj("Slider_XP", info, typeof(RectTransform), typeof(Slider)).GetComponent<Slider>();
+			Kit.PlayerPanel(ui, c);
 			ui.panel_Tabs = Kit.Panel("Panel_Tabs", c);
 			ui.tLobbyNicknames = Kit.Text("Text_LobbyNicknames", c); // the lobby's players (mgChat)
 			ui.bQuit = Btn("Button_Quit", c, "Quit");
@@ -92,13 +85,7 @@ namespace Start
 
 			// The in-room chat box that mgChat keeps (its text, scroll view and input line).
 			mgChat chat = g.GetComponent<mgChat>();
-			GameObject chatPanel = Kit.Panel("Panel_Chat", c);
-			GameObject view = Kit.Obj("ScrollView_Chat", chatPanel.transform, typeof(RectTransform), typeof(Image), typeof(ScrollRect));
-			chat.scrollRect = view.GetComponent<ScrollRect>();
-			chat.scrollRect.verticalScrollbar = Kit.Obj("Scrollbar Vertical", view.transform, typeof(RectTransform), typeof(Image), typeof(Scrollbar)).GetComponent<Scrollbar>();
-			chat.chatText = Kit.Text("Text_Chat", Kit.Panel("Content", Kit.Panel("Viewport", view.transform).transform).transform);
-			chat.inputField = Kit.Obj("InputField_Chat", chatPanel.transform, typeof(RectTransform), typeof(Image), typeof(InputField)).GetComponent<InputField>();
-			Kit.Text("Text", chat.inputField.transform);
+			Kit.ChatBox(chat, c);
 		}
 
 		/// The upgrade shop's art (blank placeholders: the dots of upgrade levels 0..8 and the −/+

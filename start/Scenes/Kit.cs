@@ -72,5 +72,31 @@ namespace Start
 			game.AddComponent<GameAudio>();
 			return g;
 		}
+
+		/// The chat box mgChat keeps: its scroll view with the text and scrollbar, and the input line.
+		public static void ChatBox(mgChat chat, Transform parent)
+		{
+			GameObject chatPanel = Panel("Panel_Chat", parent);
+			GameObject view = Obj("ScrollView_Chat", chatPanel.transform, typeof(RectTransform), typeof(Image), typeof(ScrollRect));
+			chat.scrollRect = view.GetComponent<ScrollRect>();
+			chat.scrollRect.verticalScrollbar = Obj("Scrollbar Vertical", view.transform, typeof(RectTransform), typeof(Image), typeof(Scrollbar)).GetComponent<Scrollbar>();
+			chat.chatText = Text("Text_Chat", Panel("Content", Panel("Viewport", view.transform).transform).transform);
+			chat.inputField = Obj("InputField_Chat", chatPanel.transform, typeof(RectTransform), typeof(Image), typeof(InputField)).GetComponent<InputField>();
+			Text(nameof(Text), chat.inputField.transform);
+		}
+
+		/// The player's panel (nickname, level, rank, XP, need, the XP slider) that SplashUI.updateUI fills.
+		public static Transform PlayerPanel(SplashUI ui, Transform parent)
+		{
+			ui.panel_PlayerInfo = Panel("Panel_PlayerInfo", parent);
+			Transform info = ui.panel_PlayerInfo.transform;
+			ui.tNickname = Text("Text_Nickname", info);
+			ui.tLevel = Text("Text_Level", info);
+			ui.tRank = Text("Text_Rank", info);
+			ui.tXP = Text("Text_XP", info);
+			ui.tNeed = Text("Text_Need", info);
+			ui.slider_XP = Obj("Slider_XP", info, typeof(RectTransform), typeof(Slider)).GetComponent<Slider>();
+			return info;
+		}
 	}
 }

@@ -32,13 +32,7 @@ namespace Start
 			g.assignPlayMode = PlayMode.None;
 			// the in-game chat line mgChat reads (as in the map scene)
 			mgChat chat = g.GetComponent<mgChat>();
-			GameObject chatPanel = Kit.Panel("Panel_Chat", Kit.Obj("Canvas_Chat", null, typeof(RectTransform), typeof(Canvas)).transform);
-			GameObject view = Kit.Obj("ScrollView_Chat", chatPanel.transform, typeof(RectTransform), typeof(Image), typeof(ScrollRect));
-			chat.scrollRect = view.GetComponent<ScrollRect>();
-			chat.scrollRect.verticalScrollbar = Kit.Obj("Scrollbar Vertical", view.transform, typeof(RectTransform), typeof(Image), typeof(Scrollbar)).GetComponent<Scrollbar>();
-			chat.chatText = Kit.Text("Text_Chat", Kit.Panel("Content", Kit.Panel("Viewport", view.transform).transform).transform);
-			chat.inputField = Kit.Obj("InputField_Chat", chatPanel.transform, typeof(RectTransform), typeof(Image), typeof(InputField)).GetComponent<InputField>();
-			Kit.Text("Text", chat.inputField.transform);
+			Kit.ChatBox(chat, Kit.Obj("Canvas_Chat", null, typeof(RectTransform), typeof(Canvas)).transform);
 
 			var world = Kit.Obj("Renvofen");
 			world.AddComponent<MeshGen>();

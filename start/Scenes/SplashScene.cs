@@ -39,14 +39,7 @@ namespace Start
 			ui.bPlayAsGuest.onClick.AddListener(() => loginPanel.SetActive(false));
 
 			// The player's panel (nickname, level, rank, XP), shown once logged in.
-			ui.panel_PlayerInfo = Kit.Panel("Panel_PlayerInfo", c);
-			Transform info = ui.panel_PlayerInfo.transform;
-			ui.tNickname = Kit.Text("Text_Nickname", info);
-			ui.tLevel = Kit.Text("Text_Level", info);
-			ui.tRank = Kit.Text("Text_Rank", info);
-			ui.tXP = Kit.Text("Text_XP", info);
-			ui.tNeed = Kit.Text("Text_Need", info);
-			ui.slider_XP = Kit.Obj("Slider_XP", info, typeof(RectTransform), typeof(Slider)).GetComponent<Slider>();
+			Transform info = Kit.PlayerPanel(ui, c);
 			ui.bEditNickname = Btn("Button_EditNickname", info, "Edit");
 			ui.inputField_NewNickname = Kit.Obj("InputField_NewNickname", info, typeof(RectTransform), typeof(Image), typeof(InputField));
 			Kit.Text("Text", ui.inputField_NewNickname.transform);
@@ -124,13 +117,7 @@ namespace Start
 			sponsor.AddComponent<BtnSponsorLink>();
 
 			// The lobby chat: a scroll view with its text and scrollbar, and the input line.
-			GameObject chatPanel = Kit.Panel("Panel_Chat", c);
-			GameObject view = Kit.Obj("ScrollView_Chat", chatPanel.transform, typeof(RectTransform), typeof(Image), typeof(ScrollRect));
-			chat.scrollRect = view.GetComponent<ScrollRect>();
-			chat.scrollRect.verticalScrollbar = Kit.Obj("Scrollbar Vertical", view.transform, typeof(RectTransform), typeof(Image), typeof(Scrollbar)).GetComponent<Scrollbar>();
-			chat.chatText = Kit.Text("Text_Chat", Kit.Panel("Content", Kit.Panel("Viewport", view.transform).transform).transform);
-			chat.inputField = Kit.Obj("InputField_Chat", chatPanel.transform, typeof(RectTransform), typeof(Image), typeof(InputField)).GetComponent<InputField>();
-			Kit.Text("Text", chat.inputField.transform);
+			Kit.ChatBox(chat, c);
 
 			// Country detection (IP lookup, flag, "country, continent" label, spinner) and the
 			// DPI scale it loads its assets by.
