@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using UnityEngine;
 using Zalritor;
@@ -148,8 +149,10 @@ namespace Renvofen
             builtBlocks.Add(b);
             Chunk ch = chunkManager.getChunkContaining(pos);
             if (b.type == BlockType.axel || b.type == BlockType.wheel || b.type == BlockType.driver) {
-                GameObject go = Instantiate(blockPrefabs[(int)b.type - 1], pos, rot);
-                if (ch != null) go.transform.parent = ch.tf;
+                // a part placed inside a vehicle's entry sphere is fixed to that vehicle (its wheels find the car at their root)
+                Collider entry = Array.Find(Physics.OverlapSphere(pos, 0.1f), c => c.name == "EntrySphere");
+                Transform holder = entry != null ? entry.transform.parent : (ch != null ? ch.tf : null);
+                GameObject go = Instantiate(blockPrefabs[(int)b.type - 1], pos, rot, holder);
                 if (b.type == BlockType.driver && uniPlayer != null) uniPlayer.curDriverBlock = go.transform;
             }
             linkSupports(b);

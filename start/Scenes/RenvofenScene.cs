@@ -69,7 +69,7 @@ namespace Start
 			var player = Kit.Obj("Player", new Vector3(0, 12, 0));
 			player.tag = "Player";
 			player.layer = CarPrefabs.PlayerLayer;
-			player.AddComponent<Rigidbody>().mass = 1;
+			player.AddComponent<Rigidbody>().mass = 10; // a walking push (8 × the slope helper 10) gives 8 m/s
 			player.AddComponent<CapsuleCollider>().height = 2;
 			player.AddComponent<mgRigidbodyFirstPersonController>();
 			player.AddComponent<PlayerEntity>(); // the client's entity (the first one Player.init finds, net off)
@@ -84,10 +84,22 @@ namespace Start
 			up.startInventoryBlocks = tools.Select(t => uc.blockPrefabs[(int)t - 1].GetComponent<BlockObj>()).ToList();
 
 			// the vehicle frame to build on: built (B) and entered (E) inside its EntrySphere
-			var vehicle = Kit.Obj("Vehicle", new Vector3(0, 8, 16));
+			// its wheels and driver's seat are the blocks placed inside the sphere; B makes the blocks its body
+			var vehicle = Kit.Obj("Vehicle", new Vector3(8, 8, 8)); // its body is meshed from the world origin (ChunkManager.buildChunkfabFromBlocks): within one chunk of it
 			var vrb = vehicle.AddComponent<Rigidbody>();
 			vrb.isKinematic = true;
-			vehicle.AddComponent<PlayerEntity>().enabled = false; // driverless until entered
+			vrb.mass = 1000;
+			Kit.Obj("Body", vehicle.transform);
+			Kit.Obj("TiresPushPoint", vehicle.transform);
+			var sound = vehicle.AddComponent<CarSound>();
+			sound.engineReg = new[] { Clip("engine") };
+			sound.windClip = sound.jumpSound = sound.skidSound_Street = sound.skidSound_Dirt = sound.skidSound_Snow = Clip("sound");
+			sound.snd_Turbo = sound.snd_TurboOff = sound.snd_Explode = Clip("sound");
+			var car = vehicle.AddComponent<mgCar>();
+			car.isUniCar = true;
+			car.throttleCoef = 0.45f;
+			car.steerCoef = 0.5f;
+			car.enabled = false; // driverless until entered
 			vehicle.AddComponent<CarCam>().enabled = false;
 			var sphere = Kit.Obj("EntrySphere", vehicle.transform).AddComponent<SphereCollider>();
 			sphere.isTrigger = true;
@@ -98,6 +110,8 @@ namespace Start
 			terra.terrainMaterial = new Material(Shader.Find("Standard"));
 			terra.chunkPhysMat = new PhysicMaterial();
 		}
+
+		static AudioClip Clip(string name) => AudioClip.Create(name, 44100, 1, 44100, false);
 
 		static GameObject ChunkPrefab()
 		{
@@ -120,6 +134,12 @@ namespace Start
 			prefabs[1] = MeshBlock("Wedge", BlockType.wedge, wedge);
 			prefabs[2] = PartBlock("Axel", BlockType.axel);
 			prefabs[3] = PartBlock("Wheel", BlockType.wheel);
+			prefabs[3].GetComponent<BoxCollider>().size = new Vector3(0.5f, 0.5f, 0.5f);
+			var wheel = prefabs[3].AddComponent<WheelCollider>(); // a wheel larger than a block lifts the body off the ground
+			wheel.radius = 0.8f;
+			wheel.suspensionDistance = 0.2f;
+			prefabs[3].AddComponent<SuperWheel>();
+			Engine.Child(prefabs[3], "Graphic"); // what SuperWheel moves with the suspension
 			prefabs[4] = PartBlock("Driver", BlockType.driver);
 			prefabs[5] = MeshBlock("Tridge", BlockType.tridge, tridge);
 			prefabs[6] = MeshBlock("Corner", BlockType.corner, corner);

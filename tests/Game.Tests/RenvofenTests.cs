@@ -67,7 +67,7 @@ namespace Game.Tests
 			Engine.Run(1.5f); // the player lands
 			Tap(KeyCode.Tab); // the menu and back: the cursor locks and the mouse looks
 			Tap(KeyCode.Tab);
-			Input.SetAxis("Mouse Y", -25);
+			Input.SetAxis("Mouse Y", -40);
 			Engine.Frames(1);
 			Input.SetAxis("Mouse Y", 0);
 			Engine.Frames(2);
@@ -227,35 +227,44 @@ namespace Game.Tests
 		}
 	
 		[Fact]
-		public void VehicleIsBuiltFromBlocksAndEntered()
+		public void PlayerWalksToTheVehicleBuildsItFromBlocksAndDrivesIt()
 		{
-			// the vehicle frame parked beside the player's spawn
-			UniCraft uc = Start(() => GameObject.Find("Vehicle").transform.position = new Vector3(0, 6, 3));
+			UniCraft uc = Start();
+			Until(() => Chunks().Length >= 9);
+			// the vehicle frame on a flat stretch near the world origin (its body is meshed from there), the player behind it
+			var spot = (from x in Enumerable.Range(3, 10) from z in Enumerable.Range(3, 4)
+				let hs = (from dx in Enumerable.Range(-2, 5) from dz in Enumerable.Range(-2, 12) select uc.getHeight(x + dx, z + dz)).ToList()
+				where hs.Min() == hs.Max() orderby x * x + z * z select (x, z, y: hs[0] + 1)).First();
+			var vehicle = Object.FindObjectsOfType<mgCar>().First(e => e.name == "Vehicle");
+			int vz = spot.z + 5;
+			vehicle.transform.position = new Vector3(spot.x, spot.y + 2, vz);
 			UniPlayer up = uc.uniPlayer;
-			var vehicle = Object.FindObjectsOfType<PlayerEntity>().First(e => e.name == "Vehicle");
-			Until(() => up.txtPressKey.text == "Press 'B' to Build Vehicle");
-			Engine.Run(0.5f);
-			Tap(KeyCode.Tab);
-			Tap(KeyCode.Tab);
-			Input.SetAxis("Mouse Y", -25);
-			Engine.Frames(1);
-			Input.SetAxis("Mouse Y", 0);
-			Engine.Frames(2);
-			Tap(KeyCode.Alpha8); // the driver's seat
-			Vector3 seat = AimCell();
-			Tap(KeyCode.Mouse0);
-			Assert.NotNull(up.curDriverBlock);
-			Tap(KeyCode.Alpha2);
-			Vector3 top = AimCell();
-			Tap(KeyCode.Mouse0);
-			Assert.Equal(BlockType.cube, uc.getSolidBlock(top)?.type);
+			up.GetComponent<Rigidbody>().position = new Vector3(spot.x, spot.y + 1, spot.z - 2);
+			Engine.Run(1);
+			Input.SetAxis("Vertical", 1); // walk up to it
+			Until(() => up.txtPressKey.text == "Press 'B' to Build Vehicle", 5);
+			Input.SetAxis("Vertical", 0);
+
+			// the driver's seat, a cube before and behind it and four wheels beside those, placed inside its sphere
+			void Place(int dx, int dz, BlockType type)
+			{
+				var block = new Block(1, type) { isPlayerCreated = true };
+				uc.addBlock(new Vector3(spot.x + dx, spot.y, vz + dz), Quaternion.identity, ref block, true, type == BlockType.cube);
+			}
+			Place(0, 0, BlockType.driver);
+			Place(0, -1, BlockType.cube);
+			Place(0, 1, BlockType.cube);
+			foreach (int dx in new[] { -1, 1 })
+				foreach (int dz in new[] { -1, 1 })
+					Place(dx, dz, BlockType.wheel);
+			Assert.Equal(4, vehicle.GetComponentsInChildren<SuperWheel>().Length);
 
 			Tap(KeyCode.B); // the blocks become the vehicle's body
 			Assert.True(vehicle.isBuilt);
-			Assert.Null(uc.getSolidBlock(top));
+			Assert.Null(uc.getSolidBlock(new Vector3(spot.x, spot.y, vz + 1)));
 			Assert.Same(vehicle.transform, up.curDriverBlock.parent);
-			Assert.NotNull(vehicle.transform.Find("Chunkfab"));
 			Assert.True(vehicle.transform.Find("Chunkfab").GetComponent<MeshFilter>().mesh.triangles.Length > 0);
+			Engine.Run(1.5f); // it lands on its wheels
 
 			Tap(KeyCode.E); // in: the client drives it
 			Assert.False(up.gameObject.activeSelf);
@@ -263,8 +272,12 @@ namespace Game.Tests
 			Assert.Same(driver, Zalritor.Game.s.client);
 			Assert.Same(vehicle, driver.curEntity);
 			Assert.True(vehicle.GetComponent<CarCam>().enabled);
-			Assert.False(vehicle.GetComponent<Rigidbody>().isKinematic);
+			Vector3 from = vehicle.transform.position;
+			Input.SetAxis("Vertical", 1);
 			Engine.Run(1);
+			Input.SetAxis("Vertical", 0);
+			Assert.True(vehicle.transform.position.z - from.z > 3, $"{from} -> {vehicle.transform.position}");
+			Assert.True(vehicle.transform.up.y > 0.9f);
 			Assert.Empty(Engine.errors);
 		}
 	

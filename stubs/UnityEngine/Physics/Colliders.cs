@@ -313,7 +313,8 @@ namespace UnityEngine
 		public CharacterController() { radius = 0.5f; height = 2f; direction = 1; }
 	}
 
-	/// Rays hit the mesh's triangles (front faces); overlaps use the mesh's bounds.
+	/// Rays hit the mesh's triangles (front faces); other shapes touch its triangles, or its bounds when
+	/// convex (a hull stands in as the box).
 	public sealed class MeshCollider : Collider
 	{
 		public Mesh sharedMesh { get; set; }
@@ -327,9 +328,62 @@ namespace UnityEngine
 		}
 
 		internal override Bounds WorldBounds() => Shape.Bounds();
-		internal override Vector3 Closest(Vector3 p, out bool inside) => Shape.Closest(p, out inside);
-		internal override void Depth(Vector3 p, out Vector3 normal, out float depth) => Shape.Depth(p, out normal, out depth);
-		internal override void Features(List<Vector4> into) => Shape.Features(into);
+		internal override Vector3 Closest(Vector3 p, out bool inside)
+		{
+			if (convex) return Shape.Closest(p, out inside);
+			Vector3 q = Nearest(p, out Vector3 n);
+			inside = Vector3.Dot(p - q, n) < 0; // behind the nearest triangle: under the surface
+			return q;
+		}
+
+		/// The nearest point on any triangle, with that triangle's front normal (world space).
+		Vector3 Nearest(Vector3 p, out Vector3 normal)
+		{
+			Vector3[] v = sharedMesh.verts;
+			int[] tris = sharedMesh.AllTriangles();
+			Vector3 lp = transform.InverseTransformPoint(p), best = lp, n = Vector3.up;
+			float bestD = float.MaxValue;
+			for (int i = 0; i + 2 < tris.Length; i += 3)
+			{
+				if (tris[i] >= v.Length || tris[i + 1] >= v.Length || tris[i + 2] >= v.Length) continue;
+				Vector3 a = v[tris[i]], b = v[tris[i + 1]], c = v[tris[i + 2]];
+				Vector3 q = ClosestOnTriangle(lp, a, b, c);
+				float d = (q - lp).sqrMagnitude;
+				if (d < bestD - 1e-6f || (d < bestD + 1e-6f && Vector3.Dot(lp - q, Vector3.Cross(b - a, c - a)) > 0)) { bestD = d; best = q; n = Vector3.Cross(b - a, c - a); }
+			}
+			normal = transform.TransformDirection(n).normalized;
+			return transform.TransformPoint(best);
+		}
+
+		static Vector3 ClosestOnTriangle(Vector3 p, Vector3 a, Vector3 b, Vector3 c)
+		{
+			Vector3 ab = b - a, ac = c - a, ap = p - a;
+			float d1 = Vector3.Dot(ab, ap), d2 = Vector3.Dot(ac, ap);
+			if (d1 <= 0 && d2 <= 0) return a;
+			Vector3 bp = p - b;
+			float d3 = Vector3.Dot(ab, bp), d4 = Vector3.Dot(ac, bp);
+			if (d3 >= 0 && d4 <= d3) return b;
+			float vc = d1 * d4 - d3 * d2;
+			if (vc <= 0 && d1 >= 0 && d3 <= 0) return a + ab * (d1 / (d1 - d3));
+			Vector3 cp = p - c;
+			float d5 = Vector3.Dot(ab, cp), d6 = Vector3.Dot(ac, cp);
+			if (d6 >= 0 && d5 <= d6) return c;
+			float vb = d5 * d2 - d1 * d6;
+			if (vb <= 0 && d2 >= 0 && d6 <= 0) return a + ac * (d2 / (d2 - d6));
+			float va = d3 * d6 - d5 * d4;
+			if (va <= 0 && d4 - d3 >= 0 && d5 - d6 >= 0) return b + (c - b) * ((d4 - d3) / (d4 - d3 + d5 - d6));
+			float den = 1f / (va + vb + vc);
+			return a + ab * (vb * den) + ac * (vc * den);
+		}
+
+		internal override void Depth(Vector3 p, out Vector3 normal, out float depth)
+		{
+			if (convex) { Shape.Depth(p, out normal, out depth); return; }
+			Vector3 q = Nearest(p, out normal); // out through the nearest triangle's front
+			depth = Mathf.Max(0, -Vector3.Dot(p - q, normal));
+		}
+
+		internal override void Features(List<Vector4> into) { if (convex) Shape.Features(into); }
 
 		internal override bool Cast(Ray ray, float max, out RaycastHit hit)
 		{

@@ -71,7 +71,7 @@ namespace UnityEngine
 				Transform t = rb.transform;
 				foreach (Collider c in rb.gameObject.GetComponentsInChildren<Collider>())
 				{
-					if (!c.enabled || c.attachedRigidbody != rb) continue;
+					if (!c.enabled || c.isTrigger || c.attachedRigidbody != rb) continue; // triggers have no mass
 					Bounds wb = c.WorldBounds();
 					for (int i = 0; i < 8; i++)
 					{
