@@ -96,13 +96,7 @@ namespace Start
 			g.isPlayLevel = true;
 			g.GetComponent<BotManager>().totalBots = 0;
 			var chat = g.GetComponent<mgChat>();
-			GameObject canvas = Kit.Obj("Canvas", null, typeof(RectTransform), typeof(Canvas));
-			GameObject view = Kit.Obj("ScrollView_Chat", canvas.transform, typeof(RectTransform), typeof(UnityEngine.UI.ScrollRect));
-			chat.scrollRect = view.GetComponent<UnityEngine.UI.ScrollRect>();
-			chat.scrollRect.verticalScrollbar = Kit.Obj("Scrollbar", view.transform, typeof(RectTransform), typeof(UnityEngine.UI.Scrollbar)).GetComponent<UnityEngine.UI.Scrollbar>();
-			chat.chatText = Kit.Text("Text_Chat", view.transform);
-			chat.inputField = Kit.Obj("InputField_Chat", canvas.transform, typeof(RectTransform), typeof(UnityEngine.UI.InputField)).GetComponent<UnityEngine.UI.InputField>();
-			Kit.Text("Text", chat.inputField.transform);
+			Kit.ChatBox(chat, Kit.Obj("Canvas", null, typeof(RectTransform), typeof(Canvas)).transform);
 			GameObject ground = Kit.Obj("Ground", new Vector3(0, -1, 0), null, typeof(BoxCollider));
 			ground.GetComponent<BoxCollider>().size = new Vector3(6000, 2, 6000);
 			ground.layer = GroundLayer;
