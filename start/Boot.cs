@@ -22,6 +22,8 @@ namespace Start
 			PlayerPrefab.Register();
 			string host = Environment.GetEnvironmentVariable("GAME_HOST");
 			if (!string.IsNullOrEmpty(host)) settings.host = host;
+			string title = Environment.GetEnvironmentVariable("GAME_TITLE"); // the product the settings asset is for, e.g. "SoccerCow"
+			if (!string.IsNullOrEmpty(title)) settings.title = title;
 			Assets.Register();
 			Scenes.Register();
 			if (firstScene == null) Engine.LoadScene(0); else Engine.LoadScene(firstScene);

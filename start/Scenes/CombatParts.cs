@@ -47,6 +47,7 @@ namespace Start
 			p.damageBlasts = new[] { Fx("DamageBlastBlue", typeof(ParticleSystem)), Fx("DamageBlastRed", typeof(ParticleSystem)) };
 			p.damageBlastBIG = Fx("DamageBlastBig", typeof(ParticleSystem));
 			p.fx_splash = Fx("Splash", typeof(ParticleSystem));
+			p.impactObjects.Add(Fx("SoccerBall", typeof(ParticleSystem))); // a shot passes on a collider tagged as an entry is named
 			blast = Fx("ShellBlast", typeof(Explosion));
 			var ex = blast.GetComponent<Explosion>();
 			ex.fxPrefabs = new[] { Fx("BlastFX", typeof(ParticleSystem)) };

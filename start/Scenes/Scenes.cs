@@ -18,6 +18,7 @@ namespace Start
 			Worlds.RegisterEditor();
 			CombatParts.Fit(Boot.settings != null ? Boot.settings.carPrefabs : null); // the guns' shells, the bots' brains, the mine
 			JetsAndSoldiers.Register(); // the avatar art and the cars' drivers; "Profile", "Carrier", "Soldiers"
+			Engine.RegisterScene("SoccerCow", SoccerScene.Build);
 		}
 	}
 }

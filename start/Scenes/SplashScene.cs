@@ -144,6 +144,7 @@ namespace Start
 			var place = locator.AddComponent<PlaceLocatorOnGlobe>();
 			place.countryDetection = detection;
 			place.updateAutomatically = true;
+			if (Boot.settings != null && Boot.settings.title == "SoccerCow") SoccerScene.StartCanvas(); // the soccer cow title's start button
 		}
 
 		/// A uGUI button as the editor makes it: an Image, the Button and its "Text" child.

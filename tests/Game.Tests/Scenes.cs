@@ -27,6 +27,7 @@ namespace Game.Tests
 			Zalritor.MainMenu.pIsHost = false;
 			Zalritor.PauseMenu.isVisible = false;
 			Zalritor.Game.showMenu = Zalritor.Game.optionsMenuVisible = false;
+			Zalritor.SoccerCow.cowID = 1;
 		}
 
 		protected static void Load(Action build, string name = "Test")
