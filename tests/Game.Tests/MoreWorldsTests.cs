@@ -12,44 +12,11 @@ namespace Game.Tests
 	/// the road editor, rivers, the quality optimizer, day and night.
 	public class MoreWorldsTests : EngineTest
 	{
-		/// Starts a world scene as a single player offline would have it (as WorldTests does): map 1, no network,
-		/// a stand-in player with its car.
-		static (Player player, mgCar car) StartWorld(string scene, Action<MapManager, MM> adjust = null)
-		{
-			Zalritor.Game.netOff = false;
-			Zalritor.Game.isSinglePlayer = false;
-			ClientData.chosenMapID = 1;
-			Boot.Start(scene);
-			Zalritor.Game.netOff = true;
-			Zalritor.Game.playMode = PlayMode.None;
-			GameObject map = GameManager.s.mapManagers[0];
-			adjust?.Invoke(map.GetComponent<MapManager>(), map.GetComponentInChildren<MM>(true));
+		static (Player player, mgCar car) StartWorld(string scene, Action<MapManager, MM> adjust = null) => WorldTests.StartWorld(scene, adjust);
 
-			var carGO = new GameObject("Car");
-			carGO.SetActive(false);
-			carGO.AddComponent<Rigidbody>();
-			mgCar car = carGO.AddComponent<mgCar>();
-			car.tf = carGO.transform;
-			car.rb = carGO.GetComponent<Rigidbody>();
-			car.rb.constraints = RigidbodyConstraints.FreezeAll;
-			var playerGO = new GameObject("Player");
-			playerGO.SetActive(false);
-			Player player = playerGO.AddComponent<Player>();
-			PlayerEntity entity = playerGO.AddComponent<PlayerEntity>();
-			entity.init();
-			entity.player = player;
-			player.curEntity = entity;
-			player.drivingCar = car;
-			player.isClient = true;
-			player.tf = car.tf;
-			Zalritor.Game.s.client = player;
-			return (player, car);
-		}
+		static void Until(Func<bool> condition, float seconds = 60) => WorldTests.Until(condition, seconds);
 
-		static void Until(Func<bool> condition, float seconds = 60) =>
-			Assert.True(Engine.RunUntil(condition, seconds), "timed out; " + string.Join(" | ", Engine.errors.Take(2)));
-
-		static TerrainManager Tile(int x, int z) => MapManager.s != null && MapManager.s.terrains != null ? MapManager.s.getTerrainManagerAtTilePos(new TilePos(x, z)) : null;
+		static TerrainManager Tile(int x, int z) => WorldTests.Tile(x, z);
 
 		static bool Done(int x, int z) => Tile(x, z) != null && Tile(x, z).buildingCompleted;
 

@@ -13,15 +13,17 @@ namespace Game.Tests
 	/// buildings and trees, stitching, the finished tile, out-of-bounds, floating origin and water.
 	public class WorldTests : EngineTest
 	{
-		/// Starts the map scene as a single player offline would have it: map 1, no network, a stand-in player
+		static (Player player, mgCar car) StartMap(Action<MapManager, MM> adjust = null) => StartWorld("ArenaCTF", adjust);
+
+		/// Starts a map scene as a single player offline would have it: map 1, no network, a stand-in player
 		/// with its car (the real car prefab comes with the arena match). Before the first frame the map prefab
 		/// can be adjusted (it is the scene's own asset).
-		static (Player player, mgCar car) StartMap(Action<MapManager, MM> adjust = null)
+		internal static (Player player, mgCar car) StartWorld(string scene, Action<MapManager, MM> adjust = null)
 		{
 			Zalritor.Game.netOff = false;
 			Zalritor.Game.isSinglePlayer = false;
 			ClientData.chosenMapID = 1;
-			Boot.Start("ArenaCTF");
+			Boot.Start(scene);
 			Zalritor.Game.netOff = true; // as Game.Start sets it for a map played offline
 			Zalritor.Game.playMode = PlayMode.None; // the arena rules (flags, bases, rooms) come with the arena match
 			GameObject map = GameManager.s.mapManagers[0];
@@ -48,10 +50,10 @@ namespace Game.Tests
 			return (player, car);
 		}
 
-		static void Until(Func<bool> condition, float seconds = 60) =>
+		internal static void Until(Func<bool> condition, float seconds = 60) =>
 			Assert.True(Engine.RunUntil(condition, seconds), "timed out; " + string.Join(" | ", Engine.errors.Take(2)));
 
-		static TerrainManager Tile(int x, int z) => MapManager.s != null && MapManager.s.terrains != null ? MapManager.s.getTerrainManagerAtTilePos(new TilePos(x, z)) : null;
+		internal static TerrainManager Tile(int x, int z) => MapManager.s != null && MapManager.s.terrains != null ? MapManager.s.getTerrainManagerAtTilePos(new TilePos(x, z)) : null;
 
 		[Fact]
 		public void TileIsGeneratedWithNoiseHeightsFromTheSeed()
