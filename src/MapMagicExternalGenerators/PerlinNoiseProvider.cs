@@ -92,8 +92,8 @@ namespace MapMagicExternalGenerators {
 			return (hash & 1) == 0 ? x : -x;
 		}
 
-		// Eight directions: the four diagonals and the four axes.
-		private static float Grad(int hash, float x, float y) {
+		// Eight directions: the four diagonals and the four axes (the simplex noise uses them too).
+		internal static float Grad(int hash, float x, float y) {
 			switch (hash & 7) {
 				case 0: return x + y;
 				case 1: return -x + y;
@@ -107,7 +107,7 @@ namespace MapMagicExternalGenerators {
 		}
 
 		// The twelve cube-edge directions (four of them repeated to fill sixteen).
-		private static float Grad(int hash, float x, float y, float z) {
+		internal static float Grad(int hash, float x, float y, float z) {
 			int h = hash & 15;
 			float u = h < 8 ? x : y;
 			float v = h < 4 ? y : (h == 12 || h == 14 ? x : z);

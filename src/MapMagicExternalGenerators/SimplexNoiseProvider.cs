@@ -131,24 +131,8 @@ namespace MapMagicExternalGenerators {
 			return ((h & 8) != 0 ? -grad : grad) * x;
 		}
 
-		private static float Grad(int hash, float x, float y) {
-			switch (hash & 7) {
-				case 0: return x + y;
-				case 1: return -x + y;
-				case 2: return x - y;
-				case 3: return -x - y;
-				case 4: return x;
-				case 5: return -x;
-				case 6: return y;
-				default: return -y;
-			}
-		}
+		private static float Grad(int hash, float x, float y) => PerlinNoiseProvider.Grad(hash, x, y);
 
-		private static float Grad(int hash, float x, float y, float z) {
-			int h = hash & 15;
-			float u = h < 8 ? x : y;
-			float v = h < 4 ? y : (h == 12 || h == 14 ? x : z);
-			return ((h & 1) == 0 ? u : -u) + ((h & 2) == 0 ? v : -v);
-		}
+		private static float Grad(int hash, float x, float y, float z) => PerlinNoiseProvider.Grad(hash, x, y, z);
 	}
 }
