@@ -220,6 +220,9 @@ namespace Zalritor {
         }
       }
 
+      // a cow within range of the beam
+      if (botBrain.intent == BotBrain.Intention.AttackVictims && botBrain.attackVictim && (botBrain.attackVictim.tf.position - tf.position).sqrMagnitude < 10000f) detectVictim(botBrain.attackVictim);
+
       // abducting!
       if (abductingVictim) {
         if (Time.time - timeStartedAbductingVictim > 5f) {

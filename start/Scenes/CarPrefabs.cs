@@ -34,7 +34,7 @@ namespace Start
 
 		static AudioClip Clip(string name) => AudioClip.Create(name, 44100, 1, 44100, false);
 
-		static GameObject Car(int typeNum, GameObject bullet, GameObject dust, GameObject orb)
+		public static GameObject Car(int typeNum, GameObject bullet, GameObject dust, GameObject orb)
 		{
 			GameObject car = Engine.Prefab("Car" + typeNum);
 			var rb = car.AddComponent<Rigidbody>();

@@ -47,6 +47,7 @@ namespace Start
 			p.damageBlasts = new[] { Fx("DamageBlastBlue", typeof(ParticleSystem)), Fx("DamageBlastRed", typeof(ParticleSystem)) };
 			p.damageBlastBIG = Fx("DamageBlastBig", typeof(ParticleSystem));
 			p.fx_splash = Fx("Splash", typeof(ParticleSystem));
+			p.impactObjects.Add(Fx("Concrete", typeof(ParticleSystem))); // the hole a shell leaves in a "Concrete" wall (a victim home takes the hit)
 			blast = Fx("ShellBlast", typeof(Explosion));
 			var ex = blast.GetComponent<Explosion>();
 			ex.fxPrefabs = new[] { Fx("BlastFX", typeof(ParticleSystem)) };

@@ -32,6 +32,7 @@ namespace Start
 			c.cPanel = c.mainPanel;
 
 			Map(c, Panel("MapPanel", r, out c.mapPanel), false);
+			DefendScene.BuyMaps(c.mapPanel); // the defend maps' shop
 			Map(c, Panel("MapPanelMP", r, out c.mapPanelMP), true);
 			Panel("MsgPanel", r, out c.msgPanel);
 			Kit.Text("Text_Loading", Panel("LoadingMsgPanel", r, out c.loadingMsgPanel).transform, "Loading...");

@@ -15,6 +15,7 @@ namespace Start
 			Worlds.Register();
 			Engine.RegisterScene("Renvofen", RenvofenScene.Build);
 			Engine.RegisterScene("Race", RaceScene.Build);
+			DefendScene.Register(); // a map of mapNames (build index - 2 = its map number), before the road editor
 			Worlds.RegisterEditor();
 			CombatParts.Fit(Boot.settings != null ? Boot.settings.carPrefabs : null); // the guns' shells, the bots' brains, the mine
 			JetsAndSoldiers.Register(); // the avatar art and the cars' drivers; "Profile", "Carrier", "Soldiers"

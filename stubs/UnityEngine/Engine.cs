@@ -259,13 +259,18 @@ namespace UnityEngine
 			return true;
 		}
 
+		/// Also starts the behaviours made by a Start, before the frame goes on, as Unity does.
 		static void RunStarts()
 		{
-			foreach (MonoBehaviour mb in behaviours.ToArray())
+			for (bool any = true; any;)
 			{
-				if (mb.started || !mb.awakened || !mb.enabled || mb.destroyed || !mb.gameObject.Live) continue;
-				mb.started = true;
-				Messages.Call(mb, "Start");
+				any = false;
+				foreach (MonoBehaviour mb in behaviours.ToArray())
+				{
+					if (mb.started || !mb.awakened || !mb.enabled || mb.destroyed || !mb.gameObject.Live) continue;
+					mb.started = any = true;
+					Messages.Call(mb, "Start");
+				}
 			}
 		}
 
