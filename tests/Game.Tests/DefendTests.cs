@@ -138,7 +138,14 @@ namespace Game.Tests
 			hud.panelResults.transform.Find("Button_Continue").GetComponent<Button>().onClick.Invoke();
 			Assert.Equal(1, Time.timeScale);
 			Until(() => SceneManager.GetActiveScene().name == "Splash");
-			Assert.Equal(250 + bonus, ClientData.s.Bucks);
+			Engine.Frames(5);
+			// back in the lobby, the bonus buys the next map
+			var menu = GameObject.Find("PanelMenu").GetComponent<MainMenuControler>();
+			menu.mainPanel.GetComponent<MainPanel>().newGame.onClick.Invoke();
+			Engine.Frames(2);
+			BuyMapsPanel.s.mapBtns[1].onClick.Invoke();
+			Assert.Equal(2, ClientData.chosenMapID);
+			Assert.Equal(250 + bonus - 1000, ClientData.s.Bucks);
 			Assert.Empty(Engine.errors);
 		}
 
@@ -157,19 +164,30 @@ namespace Game.Tests
 			Engine.Run(10);
 			Assert.True((cow.tf.position - cowUnit.targetTF.position).magnitude < dist - 1, "the cow did not hop home");
 
-			// the savior's car beside it: it leaps into the hold and rides there
+			// the savior's car beside it: it runs to the car, leaps into the hold and rides there
 			Board(me, cow);
+			Assert.Same(me.tf, cowUnit.targetTF);
 			Engine.Frames(1);
 			Assert.True(cow.rb.isKinematic);
 			me.drivingCar.tf.position += new Vector3(30, 0, 0);
 			Engine.Frames(2);
 			Near(me.drivingCar.passengerHoldZone.position + me.drivingCar.tf.up, cow.tf.position, 0.5f);
 
-			// the car weak: the cow jumps out
+			// near another home (100 on from where it boarded), it jumps out
+			Vector3 boarded = cow.tf.position;
+			Building other = D.victimHomes.First(h => (h.tf.position - boarded).magnitude > 150);
+			Vector3 there = other.tf.position + other.tf.forward * 35;
+			me.drivingCar.tf.position = there + Vector3.up * (Terrain.activeTerrain.SampleHeight(there) - there.y + 1);
+			Until(() => me.drivingCar.passengers.Count == 0, 2);
+			Assert.False(cow.rb.isKinematic);
+
+			// another cow aboard, the car weak: it jumps out
+			Victim cow2 = D.victims[1];
+			Board(me, cow2);
 			me.curEntity.health = 5;
 			Engine.Frames(3);
 			Assert.Empty(me.drivingCar.passengers);
-			Assert.False(cow.rb.isKinematic);
+			Assert.False(cow2.rb.isKinematic);
 			Assert.Empty(Engine.errors);
 		}
 
