@@ -12,15 +12,24 @@ namespace Game.Tests
 {
 	/// Defend the cows: the single-player map from the panel menu, the cows and their homes placed by the world, the
 	/// UFOs, the escape plane, the round's end and the bucks that buy the next map.
-	public class DefendTests : GameTest
+	public class DefendTests : GameTest, IDisposable
 	{
-		public DefendTests()
+		public DefendTests() => ResetStatics();
+
+		public new void Dispose()
 		{
-			// A new process would start with these; the tests share one.
+			ResetStatics();
+			base.Dispose();
+		}
+
+		// A new process would start with these; the tests share one.
+		static void ResetStatics()
+		{
 			Victim.cID = 1;
 			UFO.cID = 0;
 			ClientData.chosenMapID = 1;
 			Zalritor.Game.upgradesEnabled = true;
+			Zalritor.Game.returnToLobbyState = Zalritor.Game.chosenMapName = "";
 		}
 
 		static GameManagerDefend D => GameManagerDefend.s;
