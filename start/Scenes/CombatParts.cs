@@ -48,6 +48,7 @@ namespace Start
 			p.damageBlastBIG = Fx("DamageBlastBig", typeof(ParticleSystem));
 			p.fx_splash = Fx("Splash", typeof(ParticleSystem));
 			p.impactObjects.Add(Fx("SoccerBall", typeof(ParticleSystem))); // a shot passes on a collider tagged as an entry is named
+			p.impactObjects.Add(Fx("Concrete", typeof(ParticleSystem))); // the hole a shell leaves in a "Concrete" wall (a victim home takes the hit)
 			blast = Fx("ShellBlast", typeof(Explosion));
 			var ex = blast.GetComponent<Explosion>();
 			ex.fxPrefabs = new[] { Fx("BlastFX", typeof(ParticleSystem)) };
