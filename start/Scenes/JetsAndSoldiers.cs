@@ -88,12 +88,7 @@ namespace Start
 		static Game Level(Vector3 spawn)
 		{
 			Engine.DefineLayer(GroundLayer, "Ground");
-			Kit.GameData();
-			Camera cam = Kit.MainCamera(spawn + new Vector3(0, 5, -15));
-			Kit.Obj("infoTxt", cam.transform, typeof(TextMesh), typeof(MeshRenderer));
-			Kit.Obj("infoTxtBottom", cam.transform, typeof(TextMesh), typeof(MeshRenderer));
-			Game g = Kit.Managers(ScriptableObject.CreateInstance<GUISkin>());
-			g.isPlayLevel = true;
+			Game g = Kit.PlayLevel(spawn + new Vector3(0, 5, -15));
 			g.GetComponent<BotManager>().totalBots = 0;
 			var chat = g.GetComponent<mgChat>();
 			Kit.ChatBox(chat, Kit.Obj("Canvas", null, typeof(RectTransform), typeof(Canvas)).transform);

@@ -74,6 +74,21 @@ namespace Start
 		}
 
 		/// The chat box mgChat keeps: its scroll view with the text and scrollbar, and the input line.
+		/// A play level's start: the settings, the camera with the message lines Game.inform copies, and the
+		/// managers with the game skin.
+		public static Game PlayLevel(Vector3 cameraPosition)
+		{
+			GameData();
+			Camera cam = MainCamera(cameraPosition);
+			Obj("infoTxt", cam.transform, typeof(MeshRenderer), typeof(TextMesh));
+			Obj("infoTxtBottom", cam.transform, typeof(MeshRenderer), typeof(TextMesh));
+			var skin = ScriptableObject.CreateInstance<GUISkin>();
+			skin.name = "GameSkin";
+			Game g = Managers(skin);
+			g.isPlayLevel = true;
+			return g;
+		}
+
 		public static void ChatBox(mgChat chat, Transform parent)
 		{
 			GameObject chatPanel = Panel("Panel_Chat", parent);

@@ -83,15 +83,7 @@ namespace Start
 			Engine.DefineLayer(InvisibleLayer, "Invisible");
 			Engine.DefineLayer(TrackWallLayer, "TrackWall");
 
-			Kit.GameData();
-			Camera cam = Kit.MainCamera(new Vector3(0, 600, 0));
-			// the message lines Game.inform copies
-			Kit.Obj("infoTxt", cam.transform, typeof(MeshRenderer), typeof(TextMesh));
-			Kit.Obj("infoTxtBottom", cam.transform, typeof(MeshRenderer), typeof(TextMesh));
-			var skin = ScriptableObject.CreateInstance<GUISkin>();
-			skin.name = "GameSkin";
-			Game g = Kit.Managers(skin);
-			g.isPlayLevel = true;
+			Game g = Kit.PlayLevel(new Vector3(0, 600, 0));
 			g.assignPlayMode = playMode;
 			g.assignArenaMode = arenaMode;
 			g.hasGarage = true;

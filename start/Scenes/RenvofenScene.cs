@@ -21,14 +21,7 @@ namespace Start
 		{
 			Engine.DefineLayer(GroundLayer, "Ground");
 			Engine.DefineLayer(UniShapeLayer, "UniShape");
-			Kit.GameData();
-			Camera cam = Kit.MainCamera(new Vector3(0, 12, 0));
-			Kit.Obj("infoTxt", cam.transform, typeof(MeshRenderer), typeof(TextMesh));
-			Kit.Obj("infoTxtBottom", cam.transform, typeof(MeshRenderer), typeof(TextMesh));
-			var skin = ScriptableObject.CreateInstance<GUISkin>();
-			skin.name = "GameSkin";
-			Game g = Kit.Managers(skin);
-			g.isPlayLevel = true;
+			Game g = Kit.PlayLevel(new Vector3(0, 12, 0));
 			g.assignPlayMode = PlayMode.None;
 			// the in-game chat line mgChat reads (as in the map scene)
 			mgChat chat = g.GetComponent<mgChat>();
