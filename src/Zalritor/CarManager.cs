@@ -48,6 +48,7 @@ namespace Zalritor
                     GameObject prefabClone = Instantiate(carPrefabs[carType], carSpawnHolder.transform.position, carSpawnHolder.transform.rotation) as GameObject;
                     prefabClone.GetComponent<PlayerEntity>().netID = cCarNetID;
                     prefabClone.GetComponent<PlayerEntity>().isPickUp = true; //vacant until a player gets in
+                    prefabClone.GetComponent<PlayerEntity>().init(); //a vehicle ready to be entered (Game.enterCar inserts the player only)
                     // Keeps the spawn pose in its own object, so it stays put while the car drives
                     // away.
                     Transform _spawnTF = new GameObject().transform;

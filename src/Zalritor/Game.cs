@@ -1358,6 +1358,9 @@ namespace Zalritor
 				if(Input.GetKeyDown(KeyCode.Escape) && canvasUI){
 					canvasUI.SendMessage("userPressedEsc",SendMessageOptions.DontRequireReceiver);
 				}
+				if (isPlayLevel && client && Input.GetKeyDown(KeyCode.E)) { // leave the car, or get into a free pick-up car
+					if (client.drivingCar) exitCar(); else if (carManager.getAvailableCar()) enterCar(carManager.getAvailableCar());
+				}
 				if (isPlayLevel && Input.GetKeyDown(KeyCode.M)) {
 					
 					if(AudioListener.volume==0){

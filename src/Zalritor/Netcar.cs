@@ -26,6 +26,7 @@ namespace Zalritor
 		public void enterCar (PlayerEntity _car)
 		{
 			print ("NetCar: enterCar");
+			netPlayer = _car.player.netPlayer; // the driver owns the car now
 
 			// The character controller stays off while driving; exitCar turns it back on.
 			GetComponent<CharacterController>().enabled = false;

@@ -125,7 +125,7 @@ namespace Zalritor
 
         void Update()
         {
-            if (!isEnabled) { return; }
+            if (!isEnabled || pentity.player != player) { return; } // the car's gun is its driver's only
             if (player.isClient)
             {
                 if (Game.optionsMenuVisible) { return; }

@@ -22,6 +22,8 @@ namespace Start
 				car.GetComponentInChildren<WeaponLauncher>().projectilePrefab = shell;
 				// the brain a bot drives the car with (it removes itself from a player's car)
 				if (car.GetComponent<BotBrain>() == null) car.AddComponent<BotBrain>();
+				// the walker's controller NetCar turns off while a player drives the car and on when he gets out
+				if (car.GetComponent<CharacterController>() == null) car.AddComponent<CharacterController>().enabled = false;
 			}
 		}
 

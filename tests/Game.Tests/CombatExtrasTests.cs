@@ -1,0 +1,72 @@
+using System;
+using System.Linq;
+using Start;
+using UnityEngine;
+using Zalritor;
+using Xunit;
+
+namespace Game.Tests
+{
+	/// The arena's other combat jobs: pick-up cars, the capture without a network, the flag on a death, debris,
+	/// the tags, and the fighting props (catapult, orbs, hearts, minions, walls, buildings, doors, turrets).
+	public class CombatExtrasTests : GameTest
+	{
+		Player InBattle(string login, int map = 0)
+		{
+			Player me = Host(login, map);
+			Until(() => Zalritor.Game.s.gameState == GameState.Battle);
+			return me;
+		}
+
+		static void Key(KeyCode k)
+		{
+			Input.PressKey(k);
+			Engine.Frames(1);
+			Input.ReleaseKey(k);
+			Engine.Frames(1);
+		}
+
+		[Fact]
+		public void ThePlayerLeavesHisCarTakesAPickUpCarAndLeavesItAgain()
+		{
+			Player me = InBattle("walker1");
+			var g = Zalritor.Game.s;
+			mgCar own = me.drivingCar;
+			PlayerEntity[] pickUps = g.carManager.cars;
+			Assert.Equal(2, pickUps.Length);
+			Near(GameObject.Find("SpawnCar1").transform.position, pickUps[0].tf.position);
+			Assert.All(pickUps, c => Assert.Equal("PickUpCar", c.tag));
+			// the player's own car keeps him unless he may get out
+			Key(KeyCode.E);
+			Assert.Same(own, me.drivingCar);
+			me.canExitCar = true;
+			Key(KeyCode.E);
+			Assert.Null(me.drivingCar);
+			Assert.Null(own.player);
+			// into the first free pick-up car: his to drive, told to the room
+			Key(KeyCode.E);
+			var car = (mgCar)pickUps[0];
+			Assert.Same(car, me.drivingCar);
+			Assert.Same(me, car.player);
+			Assert.True(me.isInCar && car.isActive);
+			Assert.Equal("1", PhotonNetwork.player.CustomProperties["drivingCarID"]);
+			Input.SetAxis("Vertical", 1);
+			Engine.Run(2);
+			Input.SetAxis("Vertical", 0);
+			Assert.True((car.tf.position - GameObject.Find("SpawnCar1").transform.position).magnitude > 3, "the pick-up car stays");
+			// and out again
+			Key(KeyCode.E);
+			Assert.Null(me.drivingCar);
+			Assert.Null(car.player);
+			Assert.True(car.GetComponent<CharacterController>().enabled);
+			Assert.Equal("0", PhotonNetwork.player.CustomProperties["drivingCarID"]);
+			// a remote player asks the host for the other one
+			PhotonPlayer ann = PhotonStandIn.AddRemotePlayer("Ann", new ExitGames.Client.Photon.Hashtable { { "teamName", "red" }, { "chosenCarNum", "1" } });
+			Player her = PhotonStandIn.InstantiateFor(ann, PlayerPrefab.Name, pickUps[1].tf.position + Vector3.right * 5, Quaternion.identity).GetComponent<Player>();
+			PhotonStandIn.DeliverRpc(ann, her.netPlayer.photonView, "RPCenterCar", 2, her.photonID);
+			Assert.Same(her, pickUps[1].player);
+			Assert.Same(pickUps[1], her.curEntity);
+			Assert.Empty(Engine.errors);
+		}
+	}
+}
