@@ -1003,7 +1003,7 @@ public class mgCar : PlayerEntity {
 					}else if(player.netPlayer){
 						player.netPlayer.flagWon();
 					}else{
-						print("TODO:  Need flagWon implementation for single player!");
+						BotManager.s.flagWon(this); // single player: the same capture as a bot's
 					}
 				}
 			}

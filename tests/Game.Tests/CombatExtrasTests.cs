@@ -68,5 +68,62 @@ namespace Game.Tests
 			Assert.Same(pickUps[1], her.curEntity);
 			Assert.Empty(Engine.errors);
 		}
+
+		/// The arena on its own, net off: the client binds to the car on the "Player" spawn (Game.Start).
+		static Player Solo()
+		{
+			Engine.RegisterScene("ArenaSolo", () =>
+			{
+				MapScene.Arena(MapScene.Build(PlayMode.Arena, ArenaMode.CaptureTheFlag, Engine.Prefab("FlatMap")));
+				GameObject ground = Kit.Obj("Ground", new Vector3(1350, 318, 1350), null, typeof(BoxCollider));
+				ground.GetComponent<BoxCollider>().size = new Vector3(3000, 4, 3000);
+				ground.layer = MapScene.GroundLayer;
+				Kit.Obj("PlayerSpawn", new Vector3(1350, 321, 760)).tag = "Player";
+				UnityEngine.Object.Instantiate(Boot.settings.carPrefabs[0], new Vector3(1350, 321, 760), Quaternion.identity);
+			});
+			Boot.Start("ArenaSolo");
+			Engine.Frames(3);
+			return Zalritor.Game.s.client;
+		}
+
+		static void Teleport(PlayerEntity car, Vector3 p)
+		{
+			car.rb.velocity = Vector3.zero;
+			car.rb.position = car.tf.position = p;
+		}
+
+		[Fact]
+		public void AlonePlayersFlagIsUpForGrabsAfterTwoMinutesDroppedOnDeathAndCapturedAsAHostWould()
+		{
+			Player me = Solo();
+			var g = Zalritor.Game.s;
+			Assert.True(Zalritor.Game.isSinglePlayer && me.netPlayer == null);
+			g.StartCoroutine(g.setGameState(GameState.Battle));
+			Engine.Frames(1);
+			Flag flag = GameObject.Find("flag-" + me.enemyTeamName).GetComponent<Flag>();
+			mgCar car = me.drivingCar;
+			Teleport(car, flag.tf.position);
+			Until(() => car.flagAttached == flag, 2);
+			// carried for two minutes, it is up for grabs again
+			Engine.Run(119);
+			Assert.False(flag.GetComponent<Collider>().enabled);
+			Engine.Run(2);
+			Assert.True(flag.GetComponent<Collider>().enabled);
+			Assert.Equal(me.enemyTeamName + " Flag is Up-For-Grabs!", g.lastInformMsg);
+			// the carrier's death sends it home
+			car.addHealth(-200);
+			Assert.Null(car.flagAttached);
+			Assert.True(flag.attachedToBase && me.killedHoldingFlag);
+			Until(() => car.isActive, 10);
+			// taken again and brought home: the capture, as a host scores it
+			Teleport(car, flag.tf.position);
+			Until(() => car.flagAttached == flag, 2);
+			Teleport(car, GameObject.Find("baseTrig-" + me.teamName).transform.position);
+			Until(() => g.gameState == GameState.FlagCaptured, 2);
+			Assert.Equal(1, me.teamName == "blue" ? g.teamBlueFlags : g.teamRedFlags);
+			Assert.Equal(me.teamName, g.winningTeam);
+			Assert.True(flag.attachedToBase);
+			Assert.Empty(Engine.errors);
+		}
 	}
 }
