@@ -125,5 +125,37 @@ namespace Game.Tests
 			Assert.True(flag.attachedToBase);
 			Assert.Empty(Engine.errors);
 		}
+
+		static Player Bot()
+		{
+			BotManager bm = BotManager.s;
+			bm.totalBots = 1;
+			bm.botSpawnDelay = 0.2f;
+			bm.startSpawnBots();
+			Until(() => bm.bots.Count == 1, 5);
+			return bm.bots[0];
+		}
+
+		[Fact]
+		public void ABotBoxedInForSixSecondsBlowsItselfUpAndRespawns()
+		{
+			Player me = InBattle("boxer1");
+			mgCar bot = Bot().drivingCar;
+			Until(() => bot.wheelsOnGround > 0, 10);
+			Vector3 p = bot.tf.position;
+			for (int i = 0; i < 4; i++)
+			{
+				Vector3 side = Quaternion.Euler(0, 90 * i, 0) * Vector3.forward;
+				GameObject wall = Kit.Obj("Wall", p + side * 5, null, typeof(BoxCollider));
+				wall.transform.rotation = Quaternion.LookRotation(side);
+				wall.GetComponent<BoxCollider>().size = new Vector3(12, 8, 1);
+			}
+			Engine.Run(5);
+			Assert.True(bot.isActive && bot.health == 100);
+			Until(() => !bot.isActive, 3);
+			Assert.Equal(0, me.killsWon);
+			Until(() => bot.isActive, 10);
+			Assert.Empty(Engine.errors);
+		}
 	}
 }
