@@ -43,7 +43,7 @@ namespace Zalritor {
     }
 
     void FixedUpdate() {
-      if (xtraGrav > 0) {
+      if (xtraGrav > 0 && skidChunksEnabled) { // no chunks to pull when debris is off
         Vector3 force = gravityDir * xtraGrav * physicsGravMag;
         for (int c = 0; c < rbs.Length; c++) {
           if(!rbs[c].IsSleeping())

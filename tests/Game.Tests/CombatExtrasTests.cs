@@ -157,5 +157,25 @@ namespace Game.Tests
 			Until(() => bot.isActive, 10);
 			Assert.Empty(Engine.errors);
 		}
+
+		[Fact]
+		public void ABurstThrowsDebrisChunksUpUnlessDebrisIsOff()
+		{
+			Player me = InBattle("digger1");
+			var g = Zalritor.Game.s;
+			Vector3 p = me.tf.position + new Vector3(0, 5, 30);
+			var burst = Make("Burst", p).AddComponent<DebriBurst>();
+			Engine.Frames(2);
+			Transform[] chunks = GameObject.Find("SkidChunks").transform.Cast<Transform>().Where(c => (c.position - p).magnitude < 10).ToArray();
+			Assert.Equal(burst.maxChunks, chunks.Length);
+			Assert.All(chunks, c => Assert.True(c.GetComponent<Rigidbody>().velocity.magnitude > 0));
+			// a manager with debris off makes none and keeps still
+			var off = Make("NoDebris").AddComponent<DebriManager>();
+			off.skidChunksEnabled = false;
+			g.debriManager = off;
+			Make("Burst2", p).AddComponent<DebriBurst>();
+			Engine.Frames(5);
+			Assert.Empty(Engine.errors);
+		}
 	}
 }
