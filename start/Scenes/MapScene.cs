@@ -51,7 +51,7 @@ namespace Start
 		}
 
 		/// A team's base (a scene root: its flag's home is its root): the capture trigger "baseTrig-<team>", the
-		/// flag "flag-<team>" with its cloth and trail, the team's spawn, the winner's "Fireworks" and the tag icon.
+		/// flag "flag-<team>" with its cloth, trail and tag icon, the team's spawn, the winner's "Fireworks" and the base's tag icon.
 		static void Base(string team, TeamName teamName, Vector3 position, float yaw, Texture icon)
 		{
 			GameObject b = Kit.Obj("BaseTeam-" + team, position);
@@ -72,6 +72,7 @@ namespace Start
 			Kit.Obj("Cloth", flag.transform, typeof(MeshRenderer), typeof(Cloth));
 			Kit.Obj("Trail", flag.transform, typeof(ParticleSystem));
 			flag.AddComponent<Flag>().teamName = teamName;
+			flag.AddComponent<Flagtag>().icon = new Texture2D(22, 22) { name = "FlagIcon" };
 
 			Kit.Obj("Basetag", b.transform).AddComponent<Basetag>().icon = icon;
 		}

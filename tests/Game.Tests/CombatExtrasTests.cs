@@ -177,5 +177,33 @@ namespace Game.Tests
 			Engine.Frames(5);
 			Assert.Empty(Engine.errors);
 		}
+
+		[Fact]
+		public void TheFarBaseAndFlagShowTheirIconsAndScoreTagsStackPerTeam()
+		{
+			InBattle("spotter1");
+			Engine.Frames(2);
+			// the enemy's base and flag ahead, far off; the own ones are close behind the camera
+			var icons = GUI.drawn.Where(d => d.kind == "Texture" && (d.owner is Basetag || d.owner is Flagtag)).ToList();
+			Assert.Equal(2, icons.Count);
+			Assert.All(icons, d => Assert.Equal("BaseTeam-red", d.owner.transform.root.name));
+			Transform baseTag = icons.Single(d => d.owner is Basetag).owner.transform;
+			Vector3 s = Camera.main.WorldToScreenPoint(baseTag.position);
+			Assert.Equal(new Rect(s.x, Screen.height - s.y, 22, 22), icons.Single(d => d.owner is Basetag).rect);
+			// the dynamic score tags: each team's stack closes up when one goes
+			Transform red = Make("PanelRed").transform, blue = Make("PanelBlue").transform;
+			GameObject redTxt = Engine.Prefab("TagRed", typeof(UnityEngine.UI.Text)), blueTxt = Engine.Prefab("TagBlue", typeof(UnityEngine.UI.Text));
+			redTxt.tag = "red";
+			var tags = Make("Infotags").AddComponent<InfotagsDynamic>();
+			(tags.panelRedTeam, tags.panelBlueTeam, tags.playerInfoTxtObjRed, tags.playerInfoTxtObjBlue) = (red, blue, redTxt, blueTxt);
+			Engine.Frames(1);
+			Assert.Equal(2, red.childCount);
+			Assert.Equal(7, blue.childCount);
+			Engine.Frames(1);
+			var ys = blue.Cast<Transform>().Select(t => ((RectTransform)t).offsetMax.y).ToArray();
+			Assert.Equal(Enumerable.Range(1, 7).Select(n => Screen.height - 20 - n * 40f), ys);
+			Assert.Equal("Nova Racer4\nK:123  F:123", blue.GetChild(0).GetComponent<UnityEngine.UI.Text>().text);
+			Assert.Empty(Engine.errors);
+		}
 	}
 }
