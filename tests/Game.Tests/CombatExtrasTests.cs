@@ -205,5 +205,79 @@ namespace Game.Tests
 			Assert.Equal("Nova Racer4\nK:123  F:123", blue.GetChild(0).GetComponent<UnityEngine.UI.Text>().text);
 			Assert.Empty(Engine.errors);
 		}
+
+		[Fact]
+		public void TheCatapultHoldsAMineOnItsArmThenThrowsIt()
+		{
+			Player me = InBattle("thrower1");
+			mgCar car = me.drivingCar;
+			// a catapult on the car: its arm's animation and the mine's seat
+			GameObject arm = new GameObject("Catapult", typeof(Animation));
+			arm.transform.SetParent(car.tf, false);
+			var cat = arm.AddComponent<Catapult>();
+			cat.anim = arm.GetComponent<Animation>();
+			cat.anim.clip = new AnimationClip { name = "Throw", legacy = true };
+			cat.anim.clip.SetCurve("", typeof(Transform), "localPosition.y", new AnimationCurve(new Keyframe(0, 0), new Keyframe(4, 1)));
+			cat.launchPos = Make("LaunchPos").transform;
+			cat.launchPos.SetParent(arm.transform, false);
+			cat.launchPos.localPosition = new Vector3(0, 4, -2);
+			cat.projectileObj = CombatParts.mine;
+			cat.launchForce = 1500;
+			Engine.Frames(1);
+			Input.PressMouse(1);
+			Engine.Frames(1);
+			Input.ReleaseMouse(1);
+			ExplosiveMine mine = UnityEngine.Object.FindObjectOfType<ExplosiveMine>();
+			Assert.NotNull(mine);
+			// held on the arm; a second press while it swings throws nothing
+			Engine.Run(1.5f);
+			Near(cat.launchPos.position, mine.transform.position);
+			Input.PressMouse(1);
+			Engine.Frames(1);
+			Input.ReleaseMouse(1);
+			Assert.Single(UnityEngine.Object.FindObjectsOfType<ExplosiveMine>());
+			Engine.Run(1.6f);
+			Assert.True(Vector3.Dot(mine.GetComponent<Rigidbody>().velocity, car.tf.forward) > 10);
+			Assert.True(mine.GetComponent<mgProjectile>().alive); // looking for enemies now
+			Assert.Empty(Engine.errors);
+		}
+
+		[Fact]
+		public void AnOrbRefillsHealthAndTurboAndAShotHeartGivesXPAndComesBackAhead()
+		{
+			Player me = InBattle("lover1");
+			mgCar car = me.drivingCar;
+			car.health = 50;
+			car.turboJuice = 95;
+			GameObject orb = UnityEngine.Object.Instantiate(car.deathOrbPrefab, car.tf.position + Vector3.up * 30, Quaternion.identity);
+			Until(() => car.health > 55, 5);
+			Assert.InRange(car.health, 60, 61); // and a little regeneration
+			Assert.Equal(100, car.turboJuice);
+			Engine.Run(1.1f);
+			Assert.True(orb == null);
+			// a heart ahead, hit by the player's rocket
+			int xp = me.getXPearned();
+			var heart = Make("Heart", car.tf.position + car.tf.forward * 30 + Vector3.up * 3);
+			heart.AddComponent<SphereCollider>().radius = 2;
+			heart.AddComponent<Heart>().detonator = Engine.Prefab("Detonator", typeof(ParticleSystem));
+			var rocket = Make("Rocket", car.tf.position + car.tf.forward * 10 + Vector3.up * 3);
+			rocket.tag = "projectile";
+			rocket.AddComponent<SphereCollider>().radius = 0.3f;
+			rocket.AddComponent<Rigidbody>().useGravity = false;
+			rocket.AddComponent<mgProjectile>().pentity = car;
+			rocket.GetComponent<Rigidbody>().velocity = car.tf.forward * 100;
+			Until(() => heart == null, 2);
+			Assert.Equal(xp + 50, me.getXPearned());
+			Assert.NotNull(GameObject.Find("Detonator(Clone)"));
+			Heart next = UnityEngine.Object.FindObjectOfType<Heart>();
+			float ahead = Vector3.Dot(next.transform.position - car.tf.position, car.tf.forward);
+			Assert.InRange(ahead, 500, 1300);
+			// one left far behind for long goes ahead again
+			Teleport(car, car.tf.position - car.tf.forward * 1500);
+			Engine.Run(6.1f);
+			Assert.True(next == null);
+			Assert.Single(UnityEngine.Object.FindObjectsOfType<Heart>());
+			Assert.Empty(Engine.errors);
+		}
 	}
 }
