@@ -279,5 +279,41 @@ namespace Game.Tests
 			Assert.Single(UnityEngine.Object.FindObjectsOfType<Heart>());
 			Assert.Empty(Engine.errors);
 		}
+
+		[Fact]
+		public void AMinionPushesOnAnEnemyFinderSpotsTheNearestEnemyAndAWallTurnsACarAround()
+		{
+			Player me = InBattle("herder1");
+			mgCar car = me.drivingCar, bot = Bot().drivingCar;
+			Teleport(bot, car.tf.position + car.tf.forward * 50 + Vector3.up * 2);
+			// a minion behind the player, on the enemy's side, pushing along +Z
+			GameObject m = Make("Minion", car.tf.position - Vector3.forward * 60 + Vector3.up * 2);
+			m.AddComponent<BoxCollider>();
+			m.AddComponent<Rigidbody>().mass = 10;
+			m.AddComponent<AudioSource>();
+			m.AddComponent<PlayerEntity>();
+			m.AddComponent<Minion>();
+			Engine.Run(1);
+			Player minion = m.GetComponent<Player>();
+			Assert.Equal(("Minion", me.enemyTeamName), (m.tag, minion.teamName));
+			Assert.True(m.GetComponent<Rigidbody>().velocity.z > 1);
+			// the finder picks the bot over the other enemies, by their distance to the camera
+			Make("Far", car.tf.position + Vector3.up * 2000).tag = "Enemy";
+			Make("Finder").AddComponent<EnemyFinder>();
+			Engine.Frames(2);
+			Assert.Same(bot.gameObject, EnemyFinder.closestEnemy);
+			// a wall that turns cars back toward a point and sends them off at speed
+			Transform home = Make("Home", car.tf.position - car.tf.forward * 500).transform;
+			GameObject wall = Make("WallReverse", car.tf.position + car.tf.forward * 10);
+			wall.AddComponent<BoxCollider>().isTrigger = true;
+			wall.GetComponent<BoxCollider>().size = new Vector3(40, 10, 2);
+			wall.AddComponent<WallReverse>().pointAt = home;
+			Teleport(car, wall.transform.position);
+			Engine.Frames(2);
+			Vector3 back = (home.position - car.tf.position).normalized;
+			Assert.True(Vector3.Dot(car.tf.forward, back) > 0.95f);
+			Assert.True(Vector3.Dot(car.rb.velocity, back) > 100);
+			Assert.Empty(Engine.errors);
+		}
 	}
 }
