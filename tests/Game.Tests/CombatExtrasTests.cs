@@ -315,5 +315,80 @@ namespace Game.Tests
 			Assert.True(Vector3.Dot(car.rb.velocity, back) > 100);
 			Assert.Empty(Engine.errors);
 		}
+
+		static AudioClip Clip(string name) => AudioClip.Create(name, 44100, 1, 44100, false);
+
+		[Fact]
+		public void ADoorSlammedShutCreaksOnlyWhenSwungHard()
+		{
+			Player me = InBattle("doorman1");
+			Zalritor.Game.s.gaudio.doorHingeClips = new[] { Clip("creak"), Clip("bang") };
+			Vector3 p = me.tf.position + me.tf.forward * 40 + Vector3.up * 20;
+			AudioSource Swing(Vector3 at, float degPerSec)
+			{
+				Make("Frame", at + Vector3.right * 2).AddComponent<BoxCollider>().size = new Vector3(1, 3, 1);
+				GameObject door = Make("Door", at);
+				door.AddComponent<BoxCollider>().size = new Vector3(2, 3, 0.2f);
+				var rb = door.AddComponent<Rigidbody>();
+				rb.useGravity = false;
+				door.AddComponent<HingeJoint>().axis = Vector3.up;
+				door.AddComponent<DoorHingeAudio>();
+				Engine.Frames(1);
+				rb.angularVelocity = Vector3.up * degPerSec * Mathf.Deg2Rad;
+				rb.velocity = Vector3.right * 3;
+				Engine.Run(0.5f);
+				return door.GetComponents<AudioSource>().Last();
+			}
+			Assert.True(Swing(p, 300).isPlaying);
+			Assert.False(Swing(p + Vector3.forward * 20, 5).isPlaying);
+			Assert.Empty(Engine.errors);
+		}
+
+		[Fact]
+		public void ATurretTurnsToTheAimAndRecoilsAndAMouseGunFiresAlongItsBarrel()
+		{
+			Player me = InBattle("tanker1");
+			mgCar car = me.drivingCar;
+			// a turret on the car's body: the turret turns, its shaft tilts, the gun tip carries the muzzle
+			Transform body = car.tf.Find("Body");
+			Transform turret = Make("Turret").transform, shaft = Make("Shaft").transform, tip = Make("GunTip").transform;
+			turret.SetParent(body, false);
+			shaft.SetParent(turret, false);
+			tip.SetParent(shaft, false);
+			tip.localPosition = new Vector3(0, 0, 2);
+			car.gun.firePoint.SetParent(tip, false);
+			var gt = car.gun.gameObject.AddComponent<GunTurret>();
+			gt.aimDummyTF = Make("AimDummy").transform;
+			gt.aimDummyTF.SetParent(car.gun.transform, false);
+			car.gun.init();
+			Vector3 aim = car.tf.position + car.tf.right * 50 + car.tf.forward * 50;
+			for (int i = 0; i < 100; i++)
+			{
+				Input.SetMousePosition(Camera.main.WorldToScreenPoint(aim));
+				Engine.Frames(1);
+			}
+			Assert.InRange(turret.localEulerAngles.y, 30, 60);
+			Assert.Equal(0, turret.localEulerAngles.x, 1);
+			Input.PressMouse(0);
+			Engine.Frames(2);
+			Input.ReleaseMouse(0);
+			Assert.True(tip.localPosition.z < 2);
+			Engine.Run(3);
+			Assert.True(tip.localPosition.z > 1.9f);
+			Assert.True(turret.localPosition.magnitude < 0.1f);
+			// a mouse gun on its own fires its projectile along its barrel at a click
+			GameObject mouseGun = Make("MouseGun", car.tf.position + Vector3.up * 10);
+			mouseGun.transform.rotation = Quaternion.Euler(0, 90, 0);
+			var gun = mouseGun.AddComponent<Gun>();
+			foreach ((string f, object v) in new (string, object)[] { ("rotateObj", Make("Barrel")), ("projectileObj", Engine.Prefab("Ball")), ("launchPosTF", mouseGun.transform) })
+				typeof(Gun).GetField(f, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(gun, v);
+			Input.PressMouse(0);
+			Engine.Frames(1);
+			Input.ReleaseMouse(0);
+			Transform ball = GameObject.Find("Ball(Clone)").transform;
+			Near(mouseGun.transform.position, ball.position);
+			Near(Vector3.right, ball.forward);
+			Assert.Empty(Engine.errors);
+		}
 	}
 }
