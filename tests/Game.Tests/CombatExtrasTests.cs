@@ -8,7 +8,7 @@ using Xunit;
 namespace Game.Tests
 {
 	/// The arena's other combat jobs: pick-up cars, the capture without a network, the flag on a death, debris,
-	/// the tags, and the fighting props (catapult, orbs, hearts, minions, walls, buildings, doors, turrets).
+	/// a stuck bot, the tags, and the fighting props (catapult, orbs, hearts, minions, walls, doors, turrets).
 	public class CombatExtrasTests : GameTest
 	{
 		Player InBattle(string login, int map = 0)
