@@ -1,5 +1,4 @@
 using System.Linq;
-using System.Reflection;
 using UnityEngine;
 using UnityEngine.UI;
 using Zalritor;
@@ -160,13 +159,8 @@ namespace Start
 		/// CanvasDefender in place of CanvasGame (its fields kept): the stats, the dashboard, the popups, the results with Continue.
 		static void Hud(Game g)
 		{
-			GameObject canvas = g.canvasUI;
-			CanvasGame old = canvas.GetComponent<CanvasGame>();
-			var hud = canvas.AddComponent<CanvasDefender>();
-			foreach (FieldInfo f in typeof(CanvasGame).GetFields(BindingFlags.Public | BindingFlags.Instance))
-				if (f.DeclaringType == typeof(CanvasGame)) f.SetValue(hud, f.GetValue(old));
-			Object.DestroyImmediate(old);
-			Transform c = canvas.transform;
+			var hud = Kit.ModeHud<CanvasDefender>(g);
+			Transform c = g.canvasUI.transform;
 			hud.infoTxt = Kit.Text("Text_Info", c);
 			hud.bucksTxt = Kit.Text("Text_Bucks", c);
 			hud.panelStats = Kit.Panel("Panel_DefendStats", c);

@@ -89,6 +89,17 @@ namespace Start
 			return g;
 		}
 
+		/// A mode's HUD in place of the arena's CanvasGame on the game's canvas, the CanvasGame fields kept.
+		public static T ModeHud<T>(Game g) where T : CanvasGame
+		{
+			CanvasGame old = g.canvasUI.GetComponent<CanvasGame>();
+			var hud = g.canvasUI.AddComponent<T>();
+			foreach (System.Reflection.FieldInfo f in typeof(CanvasGame).GetFields(System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance))
+				if (f.DeclaringType == typeof(CanvasGame)) f.SetValue(hud, f.GetValue(old));
+			UnityEngine.Object.DestroyImmediate(old);
+			return hud;
+		}
+
 		public static void ChatBox(mgChat chat, Transform parent)
 		{
 			GameObject chatPanel = Panel("Panel_Chat", parent);

@@ -1,4 +1,3 @@
-using System.Reflection;
 using UnityEngine;
 using UnityEngine.UI;
 using Zalritor;
@@ -69,13 +68,8 @@ namespace Start
 		/// The arena's HUD with CanvasRace in place of CanvasGame (its fields kept), and the race's own lines and panels.
 		static void RaceHud(Game g)
 		{
-			GameObject canvas = g.canvasUI;
-			CanvasGame old = canvas.GetComponent<CanvasGame>();
-			var hud = canvas.AddComponent<CanvasRace>();
-			foreach (FieldInfo f in typeof(CanvasGame).GetFields(BindingFlags.Public | BindingFlags.Instance))
-				if (f.DeclaringType == typeof(CanvasGame)) f.SetValue(hud, f.GetValue(old));
-			Object.DestroyImmediate(old);
-			Transform c = canvas.transform;
+			var hud = Kit.ModeHud<CanvasRace>(g);
+			Transform c = g.canvasUI.transform;
 			hud.infoTxt = Kit.Text("Text_Info", c);
 			hud.panelStats = Kit.Panel("Panel_RaceStats", c);
 			hud.lapTxt = Kit.Text("Text_Lap", hud.panelStats.transform);

@@ -11,13 +11,6 @@ namespace Game.Tests
 	/// a stuck bot, the tags, and the fighting props (catapult, orbs, hearts, minions, walls, doors, turrets).
 	public class CombatExtrasTests : GameTest
 	{
-		Player InBattle(string login, int map = 0)
-		{
-			Player me = Host(login, map);
-			Until(() => Zalritor.Game.s.gameState == GameState.Battle);
-			return me;
-		}
-
 		static void Key(KeyCode k)
 		{
 			Input.PressKey(k);

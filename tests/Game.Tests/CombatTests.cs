@@ -11,14 +11,6 @@ namespace Game.Tests
 	/// Fighting in the arena from the start: the host's match with the bots its BotManager may spawn.
 	public class CombatTests : GameTest
 	{
-		/// Hosts a room on the map (0 = ArenaCTF, 1 = ArenaTDM) and waits for the battle.
-		Player InBattle(string login, int map = 0)
-		{
-			Player me = Host(login, map);
-			Until(() => Zalritor.Game.s.gameState == GameState.Battle);
-			return me;
-		}
-
 		/// The bots the arena's BotManager may spawn when the host is alone: its inspector's count, spawned on its timer.
 		static BotManager Bots(int count, int max = 0)
 		{

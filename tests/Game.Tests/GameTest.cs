@@ -71,6 +71,14 @@ namespace Game.Tests
 			return Zalritor.Game.s.client;
 		}
 
+		/// Hosts a room on the map (0 = ArenaCTF, 1 = ArenaTDM) and waits for the battle.
+		protected Player InBattle(string login, int map = 0)
+		{
+			Player me = Host(login, map);
+			Until(() => Zalritor.Game.s.gameState == GameState.Battle);
+			return me;
+		}
+
 		/// Boots into the lobby and signs in through the login form.
 		protected static void SignIn(string login, string password)
 		{
