@@ -49,11 +49,12 @@ namespace Start
 			ui.tProg = Kit.Text("Text_Prog", ui.loadingObj.transform, "Loading...");
 			ui.loadingObj.SetActive(false);
 
-			// The cars on show, one a car number, the chosen one active (car 1 at first).
+			// The cars on show, one a car number, the chosen one active (car 1 at first); the flyers after the
+			// cars (the defend mode's escape plane and UFO) are no garage's.
 			GameObject stand = Kit.Obj("CarStand", Vector3.zero);
 			var cars = new List<GameObject>();
 			GameObject[] prefabs = Boot.settings != null ? Boot.settings.carPrefabs : null;
-			for (int i = 0; prefabs != null && i < prefabs.Length; i++)
+			for (int i = 0; prefabs != null && i < prefabs.Length && prefabs[i].GetComponent<mgCar>().carType == CarType.Car; i++)
 			{
 				GameObject car = Object.Instantiate(prefabs[i], stand.transform.position, stand.transform.rotation);
 				car.name = prefabs[i].name;
