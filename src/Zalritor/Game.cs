@@ -1359,7 +1359,8 @@ namespace Zalritor
 					canvasUI.SendMessage("userPressedEsc",SendMessageOptions.DontRequireReceiver);
 				}
 				if (isPlayLevel && client && Input.GetKeyDown(KeyCode.E)) { // leave the car, or get into a free pick-up car
-					if (client.drivingCar) exitCar(); else if (carManager.getAvailableCar()) enterCar(carManager.getAvailableCar());
+					if (client.drivingCar) exitCar();
+					else { PlayerEntity free = carManager.getAvailableCar(); if (free) enterCar(free); }
 				}
 				if (isPlayLevel && Input.GetKeyDown(KeyCode.M)) {
 					

@@ -73,7 +73,6 @@ namespace Start
 			return g;
 		}
 
-		/// The chat box mgChat keeps: its scroll view with the text and scrollbar, and the input line.
 		/// A play level's start: the settings, the camera with the message lines Game.inform copies, and the
 		/// managers with the game skin.
 		public static Game PlayLevel(Vector3 cameraPosition)
@@ -100,6 +99,7 @@ namespace Start
 			return hud;
 		}
 
+		/// The chat box mgChat keeps: its scroll view with the text and scrollbar, and the input line.
 		public static void ChatBox(mgChat chat, Transform parent)
 		{
 			GameObject chatPanel = Panel("Panel_Chat", parent);
