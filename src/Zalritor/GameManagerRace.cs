@@ -1,5 +1,4 @@
 using System.Collections;
-using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 
@@ -20,7 +19,6 @@ namespace Zalritor {
 		public Transform startPositionsTF;
 
 		[HideInInspector] public bool raceStarted = false;
-		[HideInInspector] public List<Player> finishers = new List<Player>();
 		int cStartPos = 0;
 		CanvasRace canvasRace;
 
@@ -49,7 +47,6 @@ namespace Zalritor {
 			if (!g.paths) g.paths = Paths.s;
 			if (Game.isSinglePlayer && BotManager.s && g.otherPlayers.Count == 0) BotManager.s.startSpawnBots();
 			canvasRace = g.canvasGame as CanvasRace;
-			if (canvasRace) canvasRace.init(this);
 			holdRacers();
 			StartCoroutine(countdownToRace());
 		}
@@ -92,7 +89,6 @@ namespace Zalritor {
 			if (raceStarted) return;
 			raceStarted = true;
 			Game.rankCount = 0;
-			finishers.Clear();
 			g.startTime = Time.time;
 			g.elapsedTime = 0;
 			// a new race: nothing earned yet, and the XP saved at the countdown may be saved again at the finish
@@ -110,28 +106,8 @@ namespace Zalritor {
 			while (raceStarted && g.client && g.client.rankWon == 0) {
 				g.elapsedTime = Time.time - g.startTime;
 				if (g.canvasGame) g.canvasGame.txtClock.text = Game.getClockTxt((float)g.elapsedTime, true);
-				if (canvasRace) canvasRace.updateStats();
 				yield return null;
 			}
-		}
-
-		/// The client's place now: finishers by rank, then by laps and path points done.
-		public int getRacePosition(Player racer) {
-			if (racer.rankWon > 0) return racer.rankWon;
-			int ahead = finishers.Count;
-			float mine = progress(racer);
-			foreach (Player p in g.getAllPlayers()) {
-				if (p == racer || !p || p.rankWon > 0 || !p.drivingCar) continue;
-				if (progress(p) > mine) ahead++;
-			}
-			return ahead + 1;
-		}
-
-		float progress(Player p) {
-			mgCar car = p.drivingCar;
-			if (!car || Paths.s == null || Paths.s.points.Count == 0) return 0;
-			int next = Mathf.Min(car.curPathNum + 1, Paths.s.points.Count - 1);
-			return (car.curLap - 1) * Paths.s.points.Count + car.curPathNum - Vector3.Distance(car.tf.position, Paths.s.points[next].position) * 0.0001f;
 		}
 
 		/// A racer's finish, once ranked: its car keeps the rank and time too, the client's XP is saved.
@@ -140,11 +116,7 @@ namespace Zalritor {
 			if (!car) return;
 			car.rankWon = car.player.rankWon;
 			car.rankWonElapsedTime = car.player.rankWonElapsedTime;
-			if (!finishers.Contains(car.player)) finishers.Add(car.player);
-			if (car.player == g.client) {
-				saveClientXP();
-				if (canvasRace) canvasRace.showResults(car.rankWon, car.rankWonElapsedTime, getMyRankPointsEarned(car.rankWon));
-			}
+			if (car.player == g.client) saveClientXP();
 		}
 
 		/// Points for each racer finished behind.

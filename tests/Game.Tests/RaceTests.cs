@@ -9,7 +9,7 @@ using Xunit;
 namespace Game.Tests
 {
 	/// The race from the start: login, lobby, garage, the "Race" map's room, the countdown, laps along the path
-	/// against the bots, the finish with its rank, XP and progress, and the race HUD.
+	/// against the bots, the finish with its rank, XP and progress, the results and Continue back to the lobby.
 	public class RaceTests : GameTest
 	{
 		/// Hosts a race room through the lobby and the garage and waits for the client's car on the grid.
@@ -78,8 +78,7 @@ namespace Game.Tests
 				// the last point of a lap before the last already counts as the next lap's first
 				Assert.Equal(i == points.Count - 1 && car.curLap < GameManagerRace.s.totalLaps ? 0 : i, car.curPathNum);
 			}
-			DriveTo(car, new Vector3(50, 0, 0), Vector3.left);
-			DriveTo(car, new Vector3(0, 0, 0), Vector3.left);
+			DriveTo(car, Vector3.zero, Vector3.forward);
 		}
 
 		[Fact]
@@ -89,7 +88,7 @@ namespace Game.Tests
 			mgCar car = me.drivingCar;
 			var g = Zalritor.Game.s;
 			Assert.Same(Paths.s, g.paths);
-			Assert.Equal(12, Paths.s.points.Count);
+			Assert.Equal(24, Paths.s.points.Count);
 			Assert.Equal(1, car.curLap);
 
 			// a lap along the path, then over the line: lap 2 of 2
@@ -97,7 +96,6 @@ namespace Game.Tests
 			Assert.Equal(2, car.curLap);
 			Assert.Equal(0, car.curPathNum);
 			Assert.Equal(0, car.cPathsMetCurLap);
-			Assert.Equal("Lap 2/2", ((CanvasRace)g.canvasGame).lapTxt.text);
 
 			// too far from the track: wrong way, the car is lost and comes back on the track
 			DriveTo(car, Paths.s.points[1].position, Vector3.forward);
@@ -121,11 +119,7 @@ namespace Game.Tests
 		{
 			Player me = StartRace(1);
 			var g = Zalritor.Game.s;
-			var hud = (CanvasRace)g.canvasGame;
 			Engine.Run(2);
-			Assert.Matches(@"^Pos [1-3]/3$", hud.rankTxt.text);
-			Assert.Equal("Lap 1/1", hud.lapTxt.text);
-			Assert.NotEqual("", hud.timeTxt.text);
 
 			// over the line first: rank 1 at the master, the results, the points saved
 			DriveLap(me.drivingCar);
@@ -134,9 +128,7 @@ namespace Game.Tests
 			Assert.Equal(1, me.rankWon);
 			Assert.Equal(1, me.drivingCar.rankWon);
 			Assert.True(me.rankWonElapsedTime > 2 && me.rankWonElapsedTime == me.drivingCar.rankWonElapsedTime);
-			Assert.True(hud.panelResults.activeSelf);
-			Assert.Equal("You Won!", hud.resultTxt.text);
-			Assert.Equal("+200 XP", hud.resultXPTxt.text);
+			Assert.True(g.gameManager.panelResults.activeSelf);
 			Assert.Equal(200, phpLogin.curXP);
 			Assert.True(GameObject.Find("FinishBox").GetComponent<FinishBox>().isActivated);
 			Until(() => OnServer(sv => sv.Accounts["racer13"].XP) == 200);
@@ -152,40 +144,47 @@ namespace Game.Tests
 			Assert.True(bot.botIsFinished, "lap " + bot.drivingCar.curLap + " met " + bot.drivingCar.cPathsMetCurLap + " at " + bot.drivingCar.tf.position + " " + string.Join(" | ", Engine.errors.Take(2)));
 			Assert.Equal(2, bot.rankWon);
 			Assert.Equal(2, bot.drivingCar.rankWon);
-			Assert.Equal(new[] { me, bot }, GameManagerRace.s.finishers);
 			Assert.Equal(1, PlayerPrefs.GetInt("racer13-playerRacesWon"));
 			Transform rows = g.gameManager.playerResultsParentTF;
 			Assert.Equal("Driver", rows.GetChild(0).Find("Text_Name").GetComponent<Text>().text);
+			// 10 s on, the room's next round: the results close, nothing throws
+			Engine.Run(11);
+			Assert.False(g.gameManager.panelResults.activeSelf);
 			Assert.Empty(Engine.errors);
 		}
 
 		[Fact]
-		public void TheRaceHudCountsDownAndFollowsLapPlaceAndTime()
+		public void ThePlayerRacesTheBotsToTheResultsAndContinuesToTheLobby()
 		{
-			Player me = HostRace("hud1");
+			Player me = HostRace("race4", 6);
 			var g = Zalritor.Game.s;
 			var hud = Assert.IsType<CanvasRace>(g.canvasGame);
-			Assert.True(hud.panelStats.activeSelf && !hud.panelResults.activeSelf);
 			Until(() => hud.infoTxt.text == "3", 2);
 			Until(() => hud.infoTxt.text == "1", 3);
 			Until(() => hud.infoTxt.text == "GO!", 2);
-			Assert.Equal("Lap 1/2", hud.lapTxt.text);
 
-			// ahead of the bots on the path: first; the clock runs
-			DriveTo(me.drivingCar, Paths.s.points[1].position, Vector3.forward);
-			DriveTo(me.drivingCar, Paths.s.points[2].position, Vector3.forward);
-			DriveTo(me.drivingCar, Paths.s.points[3].position, Vector3.forward);
-			Engine.Frames(2);
-			Assert.Equal("Pos 1/3", hud.rankTxt.text);
-			string time = hud.timeTxt.text;
-			Engine.Run(1);
-			Assert.NotEqual(time, hud.timeTxt.text);
-			Assert.Equal(hud.timeTxt.text, g.canvasGame.txtClock.text);
-			// a bot put further on takes the lead
-			mgCar bot = BotManager.s.bots[0].drivingCar;
-			for (int i = bot.curPathNum + 1; i <= 5; i++) DriveTo(bot, Paths.s.points[i].position, Paths.s.points[i].forward);
-			Engine.Frames(2);
-			Assert.Equal("Pos 2/3", hud.rankTxt.text);
+			// W held, A or D toward the path point after the next, until the client and the five bots are over the line
+			mgCar car = me.drivingCar;
+			var bots = BotManager.s.bots;
+			Input.PressKey(KeyCode.W);
+			Until(() =>
+			{
+				var points = Paths.s.points;
+				float side = car.tf.InverseTransformPoint(points[(car.curPathNum + 2) % points.Count].position).x;
+				Input.ReleaseKey(KeyCode.A);
+				Input.ReleaseKey(KeyCode.D);
+				if (side > 5) Input.PressKey(KeyCode.D); else if (side < -5) Input.PressKey(KeyCode.A);
+				return me.rankWon > 0 && bots.All(b => b.botIsFinished);
+			}, 120);
+			Assert.Equal(new[] { 1, 2, 3, 4, 5, 6 }, bots.Select(b => b.rankWon).Append(me.rankWon).OrderBy(r => r));
+			Assert.StartsWith(Zalritor.Game.getClockTxt((float)me.rankWonElapsedTime, false), g.canvasGame.txtClock.text);
+
+			// the results, a row a racer, and Continue out of the race's room to the lobby
+			Assert.True(g.gameManager.panelResults.activeSelf);
+			Assert.Equal(6, g.gameManager.playerResultsParentTF.childCount);
+			GameObject.Find("Button_Continue").GetComponent<Button>().onClick.Invoke();
+			Until(() => Application.loadedLevelName == "Splash" && RoomButton("[ CREATE NEW ]") != null, 10);
+			Assert.Null(PhotonNetwork.room);
 			Assert.Empty(Engine.errors);
 		}
 	}
