@@ -1521,8 +1521,8 @@ public class mgCar : PlayerEntity {
 		}
 
 		// ***************
-		// update which path we are going toward (race bots go on to their finish after the client's)
-		if(g.gameState == GameState.Racing || (isRaceBot && g.gameState == GameState.FinishRace)){
+		// update which path we are going toward (race bots go on to their finish, also after the client's and into the room's next round)
+		if(g.gameState == GameState.Racing || isRaceBot){
 			updatePathPos();
 		}
 		

@@ -147,9 +147,11 @@ namespace Game.Tests
 			Assert.Equal(1, PlayerPrefs.GetInt("racer13-playerRacesWon"));
 			Transform rows = g.gameManager.playerResultsParentTF;
 			Assert.Equal("Driver", rows.GetChild(0).Find("Text_Name").GetComponent<Text>().text);
-			// 10 s on, the room's next round: the results close, nothing throws
+			// 10 s on, the room's next round: the results close, nothing throws, and the other bot still drives to its finish
 			Engine.Run(11);
 			Assert.False(g.gameManager.panelResults.activeSelf);
+			Until(() => BotManager.s.bots[0].botIsFinished, 60);
+			Assert.Equal(3, BotManager.s.bots[0].rankWon);
 			Assert.Empty(Engine.errors);
 		}
 
