@@ -170,6 +170,11 @@ namespace Zalritor {
 
                         terrainManager.paintRoadAndPlantTrees();
                     }
+                    else if (!planetMode && terrains.Count > 1) terrainManager.stitchTerrainWithNeighbors(); // a generative tile: no road, the same edges
+                    if (extensionTiles != null) { // again: this apply brought the tile's new heights (the buildings go onto the stitched ones)
+                        terrainStitcher.StitchTerrain(extensionTiles.ToArray());
+                        terrainManager.applyTerrainDataToHeights();
+                    }
 
                     if (planetMode) {
                         if (planets.Count == 0) {
@@ -267,7 +272,7 @@ namespace Zalritor {
         //This should only be called for the first terrain
         public void buildTerrainExtensions(Terrain centerTerrain) {
             hasBuiltTerrainExtensions = true;
-            List<Terrain> tiles = new List<Terrain>();
+            List<Terrain> tiles = extensionTiles = new List<Terrain>();
             tiles.Add(centerTerrain);
 
             foreach (var extPos in flatDirection9Vs) {
@@ -428,6 +433,7 @@ namespace Zalritor {
                 flatRelPlayerPos = g.client.tf.position;
                 g.client.tf.position = Vector3.zero;
             }
+            g.client.curEntity.tf.position = g.client.tf.position; // the player's car (the Player follows it)
 
             worldTF.Translate(-flatRelPlayerPos);
             Camera.main.transform.position = g.client.tf.position + posRelativeToPlayer;
@@ -468,6 +474,7 @@ namespace Zalritor {
 
         private Vector3[] flatDirection9Vs = new Vector3[] { Vector3.zero, Vector3.back, Vector3.forward, Vector3.left, Vector3.right, Vector3.back + Vector3.left, Vector3.back + Vector3.right, Vector3.forward + Vector3.left, Vector3.forward + Vector3.right };
         bool hasBuiltTerrainExtensions = false;
+        List<Terrain> extensionTiles; // the single tile and its flat extensions, stitched together
 
         void OnEnable() { MapMagic.MapMagic.OnGenerateStarted += mapMagicGenerateStarted; MapMagic.MapMagic.OnApplyCompleted += mapMagicApplyCompleted; }
         void OnDisable() { MapMagic.MapMagic.OnGenerateStarted -= mapMagicGenerateStarted; MapMagic.MapMagic.OnApplyCompleted -= mapMagicApplyCompleted; }

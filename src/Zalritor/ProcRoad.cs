@@ -89,6 +89,7 @@ namespace Zalritor
 
                 case RoadType.City:
                     print("RoadType.City: paveCity");
+                    while (!Game.s.client) yield return null; // the car goes on the first intersection: wait for the room's client
                     paveCity(terrainManager);
                     break;
             }

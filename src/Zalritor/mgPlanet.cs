@@ -1,3 +1,4 @@
+using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -34,8 +35,9 @@ namespace Zalritor {
 			rbs = new List<Rigidbody>();
 		}
 
-		void Start()
+		IEnumerator Start()
 		{
+			while (!g.client) yield return null; // the room's client comes after the scene's start
 			prevPlayerPos = g.client.tf.position;
 			origPlayerPos = g.client.tf.position;
 		}

@@ -130,6 +130,12 @@ namespace Start
 			mg.jumpForce = 0.01f;
 			mg.hasFloatTires = false;
 			mg.deathOrbPrefab = orb;
+			// the trigger a lake takes the car by (Lake), as the jets have theirs
+			var net = Engine.Child(car, "NetSphere", typeof(SphereCollider)).GetComponent<SphereCollider>();
+			net.transform.localPosition = new Vector3(0, 1, 0);
+			net.isTrigger = true;
+			net.radius = 1.5f;
+			mg.netSphereCol = net;
 
 			var ctrl = car.AddComponent<OffroadCarController>();
 			ctrl.Wheels = offroadWheels;

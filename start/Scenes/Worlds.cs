@@ -16,16 +16,32 @@ namespace Start
 			Engine.RegisterScene("Planet", BuildPlanet);
 		}
 
-		/// The road editor's edit mode: after the maps, as it is no map of mapNames.
-		public static void RegisterEditor() => Engine.RegisterScene("RoadEditor", () => Build(RoadEditorMap()));
+		/// The road editor's edit mode: after the maps, as it is no map of mapNames. Its car on the "Player" spawn makes
+		/// Game.Start play it offline, single player (RoadEditor.isActive then freezes the car).
+		public static void RegisterEditor() => Engine.RegisterScene("RoadEditor", () =>
+		{
+			// the edited map stands in the scene, before the Game: its RoadEditor is on when Game.Start makes the client
+			GameObject map = RoadEditorMap();
+			Object.Instantiate(map);
+			Game g = Build(map);
+			g.GetComponent<GameManager>().mapManagers = new GameObject[0];
+			Object.DestroyImmediate(g.GetComponent<Optimizer>()); // GameManager.startGame, at Game.Start, would start it on a tile not yet made
+			Vector3 spawn = new Vector3(1350, 600, 1350);
+			Kit.Obj("PlayerSpawn", spawn).tag = "Player";
+			Object.Instantiate(Boot.settings.carPrefabs[0], spawn, Quaternion.identity);
+		});
 
 		/// The map scene with the map prefab at every map number up to the chosen one (GameManager.doStart takes
 		/// mapManagers[chosenMapID - 1]); the quality optimizer GameManager starts with the game; the sky with its
 		/// time of day and the materials it turns to night; a screen playing the video.
-		static void Build(GameObject map)
+		static Game Build(GameObject map)
 		{
 			Game g = MapScene.Build(PlayMode.Arena, ArenaMode.TeamDeathMatch, map);
-			g.GetComponent<GameManager>().mapManagers = Enumerable.Repeat(map, Mathf.Max(1, ClientData.chosenMapID)).ToArray();
+			var gm = g.GetComponent<GameManager>();
+			gm.mapManagers = Enumerable.Repeat(map, Mathf.Max(1, ClientData.chosenMapID)).ToArray();
+			gm.playerPrefab = PlayerPrefab.prefab; // the arena's player, no bots and HUD (MapScene.Arena)
+			g.GetComponent<BotManager>().totalBots = 0;
+			ArenaHud.Build(g, gm);
 			g.gameObject.AddComponent<Optimizer>();
 
 			var sky = new GameObject("Sky");
@@ -40,6 +56,7 @@ namespace Start
 			screen.AddComponent<MeshRenderer>();
 			screen.AddComponent<UnityEngine.Video.VideoPlayer>().playOnAwake = false;
 			screen.AddComponent<VideoStream>();
+			return g;
 		}
 
 		/// A closed circuit around the middle of a single tile.
@@ -66,12 +83,17 @@ namespace Start
 			return map;
 		}
 
-		/// The generative map: the graph's RoadGenerator shapes the tile, no paved road.
+		/// The generative map: the graph's RoadGenerator shapes the tiles, no paved road.
 		public static GameObject Generative()
 		{
 			GameObject map = MapPrefab.Make();
 			map.name = "MapGenerative";
-			map.GetComponent<MapManager>().roadType = RoadType.Generative;
+			var mm = map.GetComponent<MapManager>();
+			mm.roadType = RoadType.Generative;
+			// endless: the tiles around the camera (MapMagic's range) instead of flat extensions, the origin following the player
+			mm.extendSingleTerrain = false;
+			mm.centerOnPlayerDist = 2000;
+			map.GetComponentInChildren<MapMagic.MapMagic>().generateInfinite = true;
 			return map;
 		}
 
@@ -84,6 +106,7 @@ namespace Start
 			mm.planetMode = true;
 			mm.roadType = RoadType.Generative;
 			mm.extendSingleTerrain = false;
+			map.GetComponentInChildren<MapMagic.MapMagic>().terrains.Nail(new MapMagic.Coord(0, 0)); // the pinned first tile, before the room is joined
 			return map;
 		}
 

@@ -8,17 +8,34 @@ using MM = MapMagic.MapMagic;
 
 namespace Game.Tests
 {
-	/// The other worlds from their scenes (start/Scenes/Worlds.cs): circuit, city, generative and planet maps,
-	/// the road editor, rivers, the quality optimizer, day and night.
-	public class MoreWorldsTests : EngineTest
+	/// The other worlds as a player reaches them (start/Scenes/Worlds.cs): circuit, city, generative and planet maps
+	/// hosted from the lobby, the road editor started by its scene's name; rivers, the quality optimizer, day and night.
+	public class MoreWorldsTests : GameTest
 	{
 		static (Player player, mgCar car) StartWorld(string scene, Action<MapManager, MM> adjust = null) => WorldTests.StartWorld(scene, adjust);
-
-		static void Until(Func<bool> condition, float seconds = 60) => WorldTests.Until(condition, seconds);
 
 		static TerrainManager Tile(int x, int z) => WorldTests.Tile(x, z);
 
 		static bool Done(int x, int z) => Tile(x, z) != null && Tile(x, z).buildingCompleted;
+
+		/// Hosts a room on the world (its index in mapNames) from the lobby and the garage: the client's car once the
+		/// world has placed it.
+		mgCar InWorld(int map)
+		{
+			mgCar car = Host("driver", map).drivingCar;
+			Until(() => ProcRoad.s.hasSetCarPos, 60);
+			return car;
+		}
+
+		/// Holds W for the seconds; how far the car went.
+		static float Drive(mgCar car, float seconds)
+		{
+			Vector3 from = car.tf.position;
+			Input.PressKey(KeyCode.W);
+			Engine.Run(seconds);
+			Input.ReleaseKey(KeyCode.W);
+			return (car.tf.position - from).magnitude;
+		}
 
 		/// The car stands on the given road or ground object.
 		static void OnGround(mgCar car, GameObject ground)
@@ -29,9 +46,9 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void CircuitIsAClosedRoadAroundTheTileAndTheCarStartsOnIt()
+		public void CircuitIsAClosedRoadAroundTheTileStitchedToItsExtensionsAndTheCarDrivesOnIt()
 		{
-			var (player, car) = StartWorld("Circuit", (mm, magic) => mm.randomSeed = 3);
+			mgCar car = InWorld(2);
 			Until(() => Done(0, 0));
 			TerrainManager tm = Tile(0, 0);
 			Assert.True(tm.containsRoad && tm.hasPavedRoads);
@@ -47,7 +64,11 @@ namespace Game.Tests
 			}
 			OnGround(car, tm.roadObj);
 			Assert.True(tm.roadObj.GetComponent<MeshRenderer>().enabled);
-			Engine.Run(1);
+			// the flat extension beyond the far edge meets the tile as the road's heights left it (no step to fall down)
+			Terrain ext = UnityEngine.Object.FindObjectsOfType<Terrain>().Single(t => t.GetPosition() == new Vector3(0, 0, 2700));
+			for (float x = 10; x < 2700; x += 100)
+				Assert.True(Mathf.Abs(tm.terrain.SampleHeight(new Vector3(x, 0, 2699.9f)) - ext.SampleHeight(new Vector3(x, 0, 2700.1f))) < 1, "step at x " + x);
+			Assert.True(Drive(car, 4) > 50);
 			Assert.True(car.tf.position.y > tm.terrain.SampleHeight(car.tf.position) - 1);
 			Assert.Empty(Engine.errors);
 		}
@@ -55,7 +76,7 @@ namespace Game.Tests
 		[Fact]
 		public void CityIsAGridOfIntersectionsWithRoadsAndBuildings()
 		{
-			var (player, car) = StartWorld("City", (mm, magic) => mm.randomSeed = 4);
+			mgCar car = InWorld(3);
 			Until(() => Done(0, 0));
 			TerrainManager tm = Tile(0, 0);
 			ProcRoad road = ProcRoad.s;
@@ -79,27 +100,36 @@ namespace Game.Tests
 			Assert.NotEmpty(buildings);
 			foreach (Building b in buildings)
 				Assert.True(Mathf.Abs(b.transform.position.y - tm.terrain.SampleHeight(b.transform.position)) < 2, b.name + " off the ground");
-			// the car starts on the first intersection
-			Assert.True(road.hasSetCarPos);
+			// the car starts on the first intersection, once the room's client is in, and drives up its road
 			OnGround(car, road.intersections.Values.First().meshObj);
+			Assert.True(Drive(car, 4) > 50);
 			Assert.Empty(Engine.errors);
 		}
 
 		[Fact]
-		public void GenerativeMapTakesTheRoadGeneratorsHeightsAndPlacesTheCarOnTheGround()
+		public void GenerativeWorldMakesAndStitchesTheTilesAheadAndMovesTheOriginToTheCar()
 		{
-			int applies = 0;
-			var (player, car) = StartWorld("Generative", (mm, magic) => { mm.randomSeed = 9; mm.extendSingleTerrain = false; });
-			MM.OnApplyCompleted += (t, c) => applies++;
-			Until(() => Done(0, 0));
-			TerrainManager tm = Tile(0, 0);
-			Assert.Equal(2, applies);
-			Assert.False(tm.containsRoad);
-			Assert.True(ProcRoad.s.hasSetCarPos);
-			Near(new Vector3(1350, 0, 1350), new Vector3(car.tf.position.x, 0, car.tf.position.z), 50);
-			OnGround(car, tm.terrain.gameObject);
-			int n = tm.terrain.terrainData.heightmapResolution;
-			Assert.Equal(tm.allHeights[n / 2, n / 3], tm.terrain.terrainData.GetHeights(0, 0, n, n)[n / 2, n / 3], 4);
+			mgCar car = InWorld(4);
+			TerrainManager first = Tile(0, 0);
+			Assert.False(first.containsRoad);
+			Near(new Vector3(1350, 0, 1350), new Vector3(car.tf.position.x, 0, car.tf.position.z), 50); // the tile's centre
+			OnGround(car, first.terrain.gameObject);
+			int n = first.terrain.terrainData.heightmapResolution;
+			Assert.Equal(first.allHeights[n / 2, n / 3], first.terrain.terrainData.GetHeights(0, 0, n, n)[n / 2, n / 3], 4); // the RoadGenerator's
+
+			// north over the tile's edge: the origin follows the car, the tile ahead is made and stitched to this one
+			Input.PressKey(KeyCode.W);
+			Until(() => MapManager.s.getTilePosAtWorldPos(car.tf.position).z == 1, 60);
+			Engine.Run(2);
+			Input.ReleaseKey(KeyCode.W);
+			Assert.True(MapManager.s.worldTF.position.z < -1000, "world at " + MapManager.s.worldTF.position);
+			Assert.True(car.tf.position.magnitude < 2000, "car at " + car.tf.position);
+			TerrainManager ahead = Tile(0, 1);
+			Assert.True(ahead.buildingCompleted && MapManager.s.queueStitchTerrainPairs.Count == 0);
+			float[,] ha = first.terrain.terrainData.GetHeights(0, 0, n, n), hb = ahead.terrain.terrainData.GetHeights(0, 0, n, n);
+			for (int x = 0; x < n; x++)
+				Assert.True(Math.Abs(ha[n - 1, x] - hb[0, x]) < 0.001f, $"seam at x {x}: {ha[n - 1, x]} / {hb[0, x]}");
+			Assert.True(car.tf.position.y > ahead.terrain.SampleHeight(car.tf.position) - 1, "fell to " + car.tf.position);
 			Assert.Empty(Engine.errors);
 		}
 
@@ -111,7 +141,6 @@ namespace Game.Tests
 			{
 				mm.roadType = RoadType.Procedural;
 				mm.randomSeed = 5;
-				mm.extendSingleTerrain = false;
 				magic.terrains.Nail(new MapMagic.Coord(0, 0));
 				magic.terrains.Nail(new MapMagic.Coord(1, 0));
 			});
@@ -130,9 +159,11 @@ namespace Game.Tests
 
 		static void EditOneIntersection()
 		{
-			StartWorld("RoadEditor", (mm, magic) => mm.randomSeed = 2);
+			Boot.Start("RoadEditor"); // as the README's command starts it
 			Until(() => Tile(0, 0) != null);
 			Engine.Frames(2);
+			// the scene's "Player" car plays it offline, frozen for editing
+			Assert.True(Zalritor.Game.netOff && Zalritor.Game.s.client.drivingCar.rb.isKinematic);
 			Transform cam = Camera.main.transform;
 			Near(new Vector3(512, 1024, 512), cam.position);
 			Near(Vector3.down, cam.forward);
@@ -154,9 +185,8 @@ namespace Game.Tests
 		[Fact]
 		public void PlanetIsSixStitchedCubeFacesMeshedOntoASphereWithGravityAndDrag()
 		{
-			var (player, car) = StartWorld("Planet", (mm, magic) => mm.randomSeed = 6);
-			Until(() => MapManager.s != null && MapManager.s.planets != null && MapManager.s.planets.Count == 1
-				&& MapManager.s.planets[Vector3.zero].transform.childCount == 6, 120);
+			mgCar car = InWorld(5);
+			Until(() => MapManager.s.planets.Count == 1 && MapManager.s.planets[Vector3.zero].transform.childCount == 6, 120);
 			Transform planetTF = MapManager.s.planets[Vector3.zero].transform;
 			Assert.Equal(new Vector3(0, 3000, 0), planetTF.position);
 			Assert.Equal(6, MapManager.s.terrains.Count);
@@ -186,6 +216,7 @@ namespace Game.Tests
 			Assert.True(ProcRoad.s.hasSetCarPos);
 			TerrainManager first = MapManager.s.getTerrainManagerAtWorldPos(car.tf.position);
 			OnGround(car, first.terrain.gameObject);
+			Assert.True(Drive(car, 4) > 50);
 
 			// the planet's gravity pulls a body towards its centre; the atmosphere slows it
 			mgPlanet planet = Zalritor.Game.s.planet;
@@ -330,7 +361,7 @@ namespace Game.Tests
 		[Fact]
 		public void OptimizerLowersQualityWhenTheFrameRateDropsAndRaisesItAgain()
 		{
-			StartWorld("Generative", (mm, magic) => { mm.randomSeed = 9; mm.extendSingleTerrain = false; });
+			StartWorld("Generative", (mm, magic) => mm.randomSeed = 9);
 			Make("Probe").AddComponent<ReflectionProbe>();
 			QualitySettings.SetQualityLevel(4);
 			Until(() => Done(0, 0));
@@ -358,7 +389,7 @@ namespace Game.Tests
 		[Fact]
 		public void DistanceAndFrameRateComponentsHideCullAndDisableFarThings()
 		{
-			StartWorld("Generative", (mm, magic) => { mm.randomSeed = 9; mm.extendSingleTerrain = false; });
+			StartWorld("Generative", (mm, magic) => mm.randomSeed = 9);
 			Until(() => Done(0, 0));
 			Transform cam = Camera.main.transform;
 			cam.position = new Vector3(0, 500, 0);
@@ -421,7 +452,7 @@ namespace Game.Tests
 		[Fact]
 		public void SkyTurnsTheMaterialsToNightAndBackAndTheScreenPlaysItsVideo()
 		{
-			StartWorld("Generative", (mm, magic) => { mm.randomSeed = 9; mm.extendSingleTerrain = false; });
+			StartWorld("Generative", (mm, magic) => mm.randomSeed = 9);
 			Engine.Frames(2);
 			float fog = RenderSettings.fogColor.r; // the zone's, at noon
 			var night = UnityEngine.Object.FindObjectOfType<NightTexture>();

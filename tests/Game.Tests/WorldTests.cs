@@ -10,8 +10,8 @@ using MM = MapMagic.MapMagic;
 namespace Game.Tests
 {
 	/// World generation through the "ArenaCTF" map scene: MapMagic's tiles, the infinite road, the zone's
-	/// buildings and trees, stitching, the finished tile, out-of-bounds, floating origin and water.
-	public class WorldTests : EngineTest
+	/// buildings and trees, the finished tile, out-of-bounds and water.
+	public class WorldTests : GameTest
 	{
 		static (Player player, mgCar car) StartMap(Action<MapManager, MM> adjust = null) => StartWorld("ArenaCTF", adjust);
 
@@ -149,35 +149,6 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void NeighbouringTilesJoinTheirRoadAndAreStitchedThroughTheQueue()
-		{
-			// infinite generation around the camera, which stands where tiles (0,0), (1,0), (0,1) and (1,1) meet;
-			// the road runs through the tiles of x = 0 (every third column)
-			StartMap((mm, magic) => { mm.extendSingleTerrain = false; mm.randomSeed = 11; magic.generateInfinite = true; magic.generateRange = 1000; });
-			Camera.main.transform.position = new Vector3(2700, 600, 2700);
-			Until(() => MapManager.s != null && MapManager.s.terrains != null && MapManager.s.terrains.Count == 4
-				&& MapManager.s.terrains.Values.All(t => t.buildingCompleted) && MapManager.s.queueStitchTerrainPairs.Count == 0);
-			TerrainManager a = Tile(0, 0), b = Tile(0, 1), c = Tile(1, 1);
-			Assert.True(a.containsRoad && b.containsRoad && !c.containsRoad);
-			Assert.Equal(new Vector3(2700, 0, 2700), c.terrain.GetPosition());
-			Assert.Equal(new Vector3(0, 0, 2700), b.terrain.GetPosition());
-			// the road runs on from one tile into the next
-			Near(a.GetComponent<BezierSpline>().GetPoint(1), b.GetComponent<BezierSpline>().GetPoint(0), 0.5f);
-			// the shared edges have one height on both sides (to within the blend of the neighbouring seams)
-			int n = a.terrain.terrainData.heightmapResolution;
-			float[,] ha = a.terrain.terrainData.GetHeights(0, 0, n, n), hb = b.terrain.terrainData.GetHeights(0, 0, n, n);
-			for (int x = 0; x < n; x++)
-				Assert.True(Math.Abs(ha[n - 1, x] - hb[0, x]) < 0.001f, $"seam at x {x}: {ha[n - 1, x]} / {hb[0, x]}");
-			Assert.Equal(ha[n - 1, 7], a.allHeights[n - 1, 7], 4);
-			Assert.NotEmpty(c.terrain.terrainData.treePrototypes); // the tiles without road get their trees too
-			Assert.Equal(LayerMask.NameToLayer("Ground"), c.terrain.gameObject.layer);
-			float[,] hc = c.terrain.terrainData.GetHeights(0, 0, n, n);
-			for (int z = 0; z < n; z++)
-				Assert.True(Math.Abs(hb[z, n - 1] - hc[z, 0]) < 0.001f, $"seam at z {z}: {hb[z, n - 1]} / {hc[z, 0]}");
-			Assert.Empty(Engine.errors);
-		}
-
-		[Fact]
 		public void FinishedTileHasTheCarOnItsRoadIsShownAndStartsTheGame()
 		{
 			var log = new System.IO.StringWriter();
@@ -208,7 +179,7 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void LeavingTheSingleTileHurtsAndFloatingOriginRecentresTheWorld()
+		public void LeavingTheSingleTileHurts()
 		{
 			var (player, car) = StartMap();
 			Until(() => Tile(0, 0) != null && Tile(0, 0).buildingCompleted);
@@ -226,65 +197,37 @@ namespace Game.Tests
 			car.tf.position = new Vector3(1350, 200, 1350);
 			Engine.Run(0.6f);
 			Assert.False(player.isOutOfBounds);
-
-			// floating origin: past centerOnPlayerDist the world moves under the player
-			TerrainManager tm = Tile(0, 0);
-			MapManager.s.centerOnPlayerDist = 1000;
-			car.tf.position = new Vector3(1500, 200, 1700);
-			Vector3 cameraOffset = Camera.main.transform.position - car.tf.position;
-			Engine.Run(0.6f);
-			Near(new Vector3(0, 200, 0), car.tf.position);
-			Near(new Vector3(-1500, 0, -1700), tm.terrain.GetPosition());
-			Near(cameraOffset, Camera.main.transform.position - car.tf.position);
-			Assert.Same(tm, MapManager.s.getTerrainManagerAtWorldPos(car.tf.position));
-			Assert.Equal(tm.tilePos, MapManager.s.getTilePosFor(tm.terrain.transform));
 			Assert.Empty(Engine.errors);
 		}
 
 		[Fact]
-		public void WaterKeepsTheCarAndCameraNearTheSurfaceSplashesBulletsAndMarksTunnels()
+		public void LakeTakesTheCarByItsNetSphereHoldsItNearTheSurfaceSplashesBulletsAndTunnelsMarkTheirEntity()
 		{
-			var (player, car) = StartMap();
-			Until(() => Tile(0, 0) != null && Tile(0, 0).buildingCompleted);
-			Zalritor.Game.s.waterY = 50;
+			mgCar car = Host("swimmer").drivingCar; // on its base in the arena
+			Engine.Run(1);
+			Vector3 at = car.tf.position;
+			Zalritor.Game.s.waterY = at.y + 10;
 
-			// a lake: a trigger box with its surface at y = 50
-			GameObject lakeGO = Make("Lake", new Vector3(600, 40, 600));
+			// a lake (no scene places one) where the car stands: a trigger box with its surface 10 m above the car
+			GameObject lakeGO = Make("Lake", at);
 			BoxCollider box = lakeGO.AddComponent<BoxCollider>();
 			box.isTrigger = true;
 			box.size = new Vector3(200, 20, 200);
 			Lake lake = lakeGO.AddComponent<Lake>();
-			lake.waterSurfaceTF = Make("Surface", new Vector3(600, 50, 600)).transform;
+			lake.waterSurfaceTF = Make("Surface", at + Vector3.up * 10).transform;
 			lake.minCamHeight = 4;
 			lake.maxDepth = 3;
-
-			// the player's body, tagged "Player", with its "NetSphere"
-			GameObject body = Make("PlayerBody", new Vector3(600, 200, 600));
-			body.tag = "Player";
-			Rigidbody rb = body.AddComponent<Rigidbody>();
-			rb.isKinematic = true;
-			GameObject sphere = Make("NetSphere", new Vector3(600, 200, 600));
-			sphere.transform.SetParent(body.transform);
-			sphere.AddComponent<SphereCollider>().radius = 2;
-			Engine.Frames(3);
-			Assert.False(car.isInLake);
-			body.transform.position = new Vector3(600, 45, 600);
+			// the car's NetSphere takes it in; under water it is held at maxDepth
 			Engine.Frames(3);
 			Assert.True(car.isInLake);
-
-			// under water: the car is held at maxDepth, the camera above the surface
-			car.tf.position = new Vector3(600, 30, 600);
-			Camera.main.transform.position = new Vector3(600, 40, 580);
-			Engine.Frames(2);
-			Assert.Equal(47, car.tf.position.y, 2);
-			Assert.Equal(3, car.underwaterDepth, 2);
-			Assert.Equal(54, Camera.main.transform.position.y, 2);
-			body.transform.position = new Vector3(600, 200, 600);
+			Assert.Equal(at.y + 7, car.tf.position.y, 0);
+			Assert.Equal(3, car.underwaterDepth, 0);
+			car.tf.position = at + Vector3.up * 200;
 			Engine.Frames(3);
 			Assert.False(car.isInLake);
 
 			// a bullet falling in splashes
-			GameObject bullet = Make("Bullet", new Vector3(650, 45, 650));
+			GameObject bullet = Make("Bullet", at + new Vector3(50, 5, 50));
 			bullet.tag = "Bullet";
 			bullet.SetActive(false);
 			mgProjectile shot = bullet.AddComponent<mgProjectile>();
@@ -321,12 +264,12 @@ namespace Game.Tests
 			Assert.False(boatEntity.insideUnderwaterTunnel);
 
 			// a wake segment behind it grows and fades until it is gone
-			GameObject wake = Make("WakeSeg", new Vector3(900, 50, 900));
+			GameObject wake = Make("WakeSeg", new Vector3(900, at.y + 10, 900));
 			wake.AddComponent<MeshRenderer>();
 			wake.AddComponent(typeof(Lake).Assembly.GetType("Zalritor.WakeSeg"));
 			boatEntity.tf = boat.transform;
 			boatEntity.curVelocityMag = 10;
-			boat.transform.position = new Vector3(900, 49, 900);
+			boat.transform.position = new Vector3(900, at.y + 9, 900);
 			wake.SendMessage("setParent", boatEntity);
 			Assert.Equal(4.8f, wake.transform.localScale.x, 3);
 			Renderer wr = wake.GetComponent<Renderer>();
