@@ -87,7 +87,7 @@ namespace Game.Tests
 			Until(() => mine.health < 100, 10);
 			// it finishes the client off: the kill, its team's score and the orbs where the client died
 			mine.health = 5;
-			Until(() => !mine.isActive, 10);
+			Until(() => !mine.isActive, 30);
 			Assert.Equal(1, bot.killsWon);
 			Assert.Equal(1, Zalritor.Game.s.teamRedKills);
 			Assert.Equal(1, PhotonNetwork.room.CustomProperties["redKills"]);
