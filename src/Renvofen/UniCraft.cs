@@ -34,6 +34,7 @@ namespace Renvofen
         Dictionary<Vector2, int> alteredHeights = new Dictionary<Vector2, int>();
         Dictionary<Vector3, float> marchingDensities = new Dictionary<Vector3, float>();
         List<Block> builtBlocks = new List<Block>(); // blocks built by addBlock, in build order
+        Dictionary<Block, GameObject> partObjects = new Dictionary<Block, GameObject>(); // the object of each axel, wheel and seat
         bool chunksReady;
 
         void Awake() {
@@ -132,9 +133,10 @@ namespace Renvofen
             if (isPlayerEdited) blueprintIsChangedFromOriginal = true;
             if (b.type == BlockType.air) {
                 Block old = getSolidBlock(pos);
-                blocks[pos] = b;
                 if (old != null) builtBlocks.Remove(old);
-                chunkManager.removeBlockAt(pos, redraw);
+                if (old != null && partObjects.Remove(old, out GameObject part)) Destroy(part);
+                chunkManager.removeBlockAt(pos, redraw); // a chunk's first removal puts its ground blocks into blocks
+                blocks[pos] = b;
                 if (old != null && old.dependants != null) {
                     foreach (Block d in old.dependants) {
                         if (d.supportBlocks != null) d.supportBlocks.Remove(old);
@@ -153,6 +155,7 @@ namespace Renvofen
                 Collider entry = Array.Find(Physics.OverlapSphere(pos, 0.1f), c => c.name == "EntrySphere");
                 Transform holder = entry != null ? entry.transform.parent : (ch != null ? ch.tf : null);
                 GameObject go = Instantiate(blockPrefabs[(int)b.type - 1], pos, rot, holder);
+                partObjects[b] = go;
                 if (b.type == BlockType.driver && uniPlayer != null) uniPlayer.curDriverBlock = go.transform;
             }
             linkSupports(b);

@@ -84,15 +84,25 @@ namespace Game.Tests
 			Engine.Frames(1);
 		}
 
+		/// Holds the heat ray (the right button) on what the player aims at until the block at cell vaporizes.
+		static void HeatAway(UniCraft uc, Vector3 cell)
+		{
+			Input.PressMouse(1);
+			Until(() => uc.getSolidBlock(cell) == null, 3);
+			Input.ReleaseMouse(1);
+			Engine.Frames(2);
+		}
+
 		[Fact]
 		public void PlayerPlacesAndHeatsAwayBlocks()
 		{
 			UniCraft uc = Start();
 			RaycastHit hit = LookDown(uc);
-			Vector3 cell = hit.point + hit.normal * 0.5f;
-			cell = new Vector3(Mathf.RoundToInt(cell.x), Mathf.RoundToInt(cell.y), Mathf.RoundToInt(cell.z));
-			Tap(KeyCode.Alpha2); // the cube
+			Tap(KeyCode.Alpha2); // the cube (the terraform tool in slot 1 sculpts rather than heats)
 			Assert.Equal(BlockType.cube, uc.uniPlayer.curBlockType);
+			Vector3 cell = new int3(hit.point - hit.normal * 0.2f).v(); // the ground block aimed at, the first heated away in its chunk
+			HeatAway(uc, cell);
+			Assert.Equal(cell, AimCell()); // its cell is free: a block goes there
 			Tap(KeyCode.Mouse0);
 			Block placed = uc.getSolidBlock(cell);
 			Assert.NotNull(placed);
@@ -101,14 +111,16 @@ namespace Game.Tests
 			Chunk ch = uc.chunkManager.getChunkContaining(cell);
 			Assert.Same(placed, ch.blocks[(int)(cell.x - ch.pos.x), (int)(cell.y - ch.pos.y), (int)(cell.z - ch.pos.z)]);
 
-			// the heat ray on it (hold the right button) vaporizes it
-			Engine.Frames(2);
-			Input.PressMouse(1);
-			Until(() => uc.getSolidBlock(cell) == null, 3);
-			Input.ReleaseMouse(1);
-			Engine.Frames(2);
+			HeatAway(uc, cell); // the heat ray on it vaporizes it
 			Assert.Equal(BlockType.air, uc.getBlockAt(cell).type);
 			Assert.Null(ch.blocks[(int)(cell.x - ch.pos.x), (int)(cell.y - ch.pos.y), (int)(cell.z - ch.pos.z)]);
+
+			Tap(KeyCode.Alpha6); // an axel there: its object goes with its block
+			Tap(KeyCode.Mouse0);
+			Assert.Equal(BlockType.axel, uc.getSolidBlock(cell)?.type);
+			Assert.Single(ch.GetComponentsInChildren<BlockObj>());
+			HeatAway(uc, cell);
+			Assert.Empty(ch.GetComponentsInChildren<BlockObj>());
 			Assert.Empty(Engine.errors);
 		}
 	
