@@ -26,7 +26,7 @@ namespace Game.Tests
 
 		[Theory]
 		[InlineData("http://elsewhere.example/play", true)]
-		[InlineData("http://127.0.0.1/games/play", false)]
+		[InlineData("https://games.example/play", false)]
 		public void SitelockQuitsAWebBuildOutsideTheAllowedDomains(string url, bool quits)
 		{
 			Zalritor.Game.isWebBuild = true;
