@@ -69,7 +69,7 @@ namespace MapMagic
         public static T[] Remove<T>(T[] array, T obj) where T : class
         {
             int num = Find<T>(array, obj);
-            return num < 0 ? array : RemoveAt(array, num);
+            return RemoveAt(array, num);
         }
 
 

@@ -108,7 +108,7 @@ public MainMenu mainMenu;
         
         
         phpLogin.formPassword=phpLogin.formNickname;
-        mainMenu.GetComponent<phpLogin>().startLogin();
+        GameObject.Find("Photon").GetComponent<phpLogin>().startLogin();
         
         StartCoroutine(openMapPanelAfterLogin());
         return;

@@ -15,8 +15,6 @@ namespace Start
 		{
 			GameObject root = Kit.Obj("PanelMenu", canvas, typeof(RectTransform));
 			var c = root.AddComponent<MainMenuControler>();
-			// The one phpLogin of the scene sits on "Game" with MainMenu; the controller reaches it
-			// through its MainMenu reference (no second phpLogin on a "Photon" object).
 			c.mainMenu = g.GetComponent<MainMenu>();
 			Transform r = root.transform;
 

@@ -23,6 +23,7 @@ namespace Start
 			// in back to "Splash" after 0.5 s (GameManager.doStart), which would reload the lobby
 			// under the login form again and again; it only runs in the match scenes.
 			Game g = Kit.Managers(skin, false);
+			g.name = "Photon"; // where MainMenuControler finds the phpLogin (beside MainMenu, as MainMenu looks it up)
 			mgChat chat = g.GetComponent<mgChat>();
 
 			GameObject canvas = Kit.Obj("Canvas", null, typeof(RectTransform), typeof(Canvas));

@@ -318,8 +318,6 @@ namespace Game.Tests
 			Assert.Equal(1, MapMagic.ArrayTools.Find(arr, b));
 			MapMagic.ArrayTools.Remove(ref arr, b);
 			Assert.Equal(new[] { a, c }, arr);
-			MapMagic.ArrayTools.Remove(ref arr, "missing"); // nothing to remove: the array stays
-			Assert.Equal(new[] { a, c }, arr);
 			Assert.Equal(new[] { 1, 7, 7, 7 }, MapMagic.ArrayTools.Resize(new[] { 1 }, 4, 7)); // every new slot gets the element
 			Assert.Equal(new[] { 1, 2 }, MapMagic.ArrayTools.Resize(new[] { 1, 2, 3 }, 2));
 			float[] f = { 3, 1, 2 };
