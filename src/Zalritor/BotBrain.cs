@@ -713,11 +713,6 @@ namespace Zalritor
                         }
                     }
                 }
-                else if (Game.arenaMode == ArenaMode.TeamDeathMatch && g.client)
-                {
-                    //no flags to take: every bot hunts the player
-                    intendTargetClient(50f);
-                }
             }
         }
         public void intendCaptureFlag()
