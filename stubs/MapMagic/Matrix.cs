@@ -73,8 +73,6 @@ namespace MapMagic
 				set => array[(z - rect.offset.z) * rect.size.x + x - rect.offset.x] = value;
 			}
 
-			public void Fill(float value) { for (int i = 0; i < count; i++) array[i] = value; }
-
 			public void Clamp01() { for (int i = 0; i < count; i++) array[i] = array[i] < 0 ? 0 : (array[i] > 1 ? 1 : array[i]); }
 		}
 	}

@@ -40,7 +40,6 @@ public static class PhotonNetwork
 	public static int sendRate = 20;
 	public static int sendRateOnSerialize = 10;
 	public static bool isMessageQueueRunning = true;
-	public static PhotonLogLevel logLevel = PhotonLogLevel.ErrorsOnly;
 	/// GameObjects the callbacks go to; null: every running behaviour.
 	public static HashSet<GameObject> SendMonoMessageTargets;
 
@@ -69,10 +68,7 @@ public static class PhotonNetwork
 	public static bool isMasterClient => offline || (current != null && current.masterId == local.ID);
 	public static PhotonPlayer[] playerList => current == null ? new[] { local } : current.players.ToArray();
 	public static PhotonPlayer[] otherPlayers => current == null ? new PhotonPlayer[0] : current.players.Where(p => !p.IsLocal).ToArray();
-	public static int countOfRooms => rooms.Count;
-	public static int countOfPlayers => rooms.Sum(r => r.players.Count) + (connected && current == null && !offline ? 1 : 0);
 	public static double time => Time.realtimeSinceStartup;
-	public static int GetPing() => 0;
 
 	/// The lobby's room list: visible rooms with their lobby-visible properties.
 	public static RoomInfo[] GetRoomList() => insideLobby ? rooms.Where(r => r.IsVisible).Select(r => r.Listing()).ToArray() : new RoomInfo[0];
@@ -238,23 +234,6 @@ public static class PhotonNetwork
 		RoomListChanged();
 		return true;
 	}
-
-	public static bool SetMasterClient(PhotonPlayer masterClientPlayer)
-	{
-		if (current == null || !isMasterClient || masterClientPlayer == null || !current.Has(masterClientPlayer)) return false;
-		current.masterId = masterClientPlayer.ID;
-		Enqueue(() => SendToAll("OnMasterClientSwitched", masterClientPlayer));
-		return true;
-	}
-
-	public static bool CloseConnection(PhotonPlayer kickPlayer)
-	{
-		if (!isMasterClient || kickPlayer == null || kickPlayer.IsLocal) return false;
-		PhotonStandIn.RemoveRemotePlayer(kickPlayer);
-		return true;
-	}
-
-	public static void SetPlayerCustomProperties(Hashtable customProperties) => local.SetCustomProperties(customProperties ?? new Hashtable());
 
 	// ---- networked objects ----
 	public static GameObject Instantiate(string prefabName, Vector3 position, Quaternion rotation, byte group) => Instantiate(prefabName, position, rotation, group, null);

@@ -1,5 +1,5 @@
 // Photon stand-in: the stand-in API (not PUN's) that plays the other clients: remote players joining
-// and leaving, their networked objects and RPCs, rooms made by others, a lost or refused connection.
+// and leaving, their networked objects and RPCs, rooms made by others, a refused connection.
 // Its calls stand for the arrival of the network's message: state changes at once, the callbacks
 // (OnPhotonPlayerConnected, ...) come at the next frame.
 using System;
@@ -89,11 +89,5 @@ public static class PhotonStandIn
 		PhotonNetwork.rooms.Add(room);
 		for (int i = 0; i < Math.Max(1, playerCount); i++) Join(room, "Player " + (i + 1), null);
 		return room;
-	}
-
-	/// The connection drops: OnLeftRoom (when in one), OnConnectionFail(cause), OnDisconnectedFromPhoton.
-	public static void LoseConnection(DisconnectCause cause = DisconnectCause.DisconnectByServerTimeout)
-	{
-		if (PhotonNetwork.connected && !PhotonNetwork.offlineMode) PhotonNetwork.Enqueue(() => PhotonNetwork.Drop(cause));
 	}
 }

@@ -36,8 +36,6 @@ public class RoomOptions
 	public byte maxPlayers { get => MaxPlayers; set => MaxPlayers = value; }
 	public bool isVisible { get => IsVisible; set => IsVisible = value; }
 	public bool isOpen { get => IsOpen; set => IsOpen = value; }
-	public Hashtable customRoomProperties { get => CustomRoomProperties; set => CustomRoomProperties = value; }
-	public string[] customRoomPropertiesForLobby { get => CustomRoomPropertiesForLobby; set => CustomRoomPropertiesForLobby = value; }
 }
 
 /// A room as the lobby lists it: only its lobby-visible custom properties.
@@ -92,7 +90,6 @@ public class Room : RoomInfo
 	public new bool IsVisible { get => visibleField; set { visibleField = value; PhotonNetwork.RoomListChanged(); } }
 	public new bool open { get => IsOpen; set => IsOpen = value; }
 	public new bool visible { get => IsVisible; set => IsVisible = value; }
-	public string[] PropertiesListedInLobby => lobbyProps;
 	public string[] propertiesListedInLobby => lobbyProps;
 
 	/// Merges the properties (a null value removes its key) and tells everyone.
@@ -183,9 +180,6 @@ public class PhotonStream
 	public bool isReading => !isWriting;
 
 	public PhotonStream(bool write, object[] incomingData) { isWriting = write; data = incomingData == null ? new List<object>() : new List<object>(incomingData); }
-
-	public void SendNext(object obj) { if (isWriting) data.Add(obj); else UnityEngine.Debug.LogError("Error: you cannot write/send to a stream that is in read mode"); }
-	public object ReceiveNext() => isReading && readPos < data.Count ? data[readPos++] : null;
 
 	public void Serialize<T>(ref T value)
 	{

@@ -12,9 +12,7 @@ public class PhotonView : Photon.MonoBehaviour
 	int id;
 	public int ownerId;
 	public object[] instantiationData;
-	public ViewSynchronization synchronization;
 	public OwnershipOption ownershipTransfer = OwnershipOption.Fixed;
-	public List<Component> ObservedComponents = new List<Component>();
 
 	public int viewID
 	{
@@ -50,7 +48,6 @@ public class PhotonView : Photon.MonoBehaviour
 
 	public void TransferOwnership(PhotonPlayer newOwner) => TransferOwnership(newOwner == null ? 0 : newOwner.ID);
 	public void TransferOwnership(int newOwnerId) => ownerId = newOwnerId;
-	public void RequestOwnership() { if (ownershipTransfer == OwnershipOption.Takeover) ownerId = PhotonNetwork.player.ID; }
 
 	public void RPC(string methodName, PhotonTargets target, params object[] parameters) => PhotonNetwork.SendRpc(this, methodName, target, null, parameters ?? new object[0]);
 	public void RPC(string methodName, PhotonPlayer targetPlayer, params object[] parameters) => PhotonNetwork.SendRpc(this, methodName, null, targetPlayer, parameters ?? new object[0]);

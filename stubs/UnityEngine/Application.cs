@@ -12,10 +12,7 @@ namespace UnityEngine
 	{
 		public static bool isEditor => false;
 		public static bool isPlaying => true;
-		public static bool isMobilePlatform => false;
-		public static RuntimePlatform platform => RuntimePlatform.LinuxPlayer;
 		public static int targetFrameRate { get; set; } = -1;
-		public static bool runInBackground { get; set; }
 		public static string absoluteURL { get; set; } = "";
 		public static string streamingAssetsPath { get; set; } = System.IO.Path.Combine(AppContext.BaseDirectory, "StreamingAssets");
 		public static int loadedLevel => Engine.activeScene.buildIndex;
@@ -40,8 +37,6 @@ namespace UnityEngine
 		public static void LogError(object message) => Console.WriteLine("Error: " + message);
 		public static void LogError(object message, Object context) => LogError(message);
 		public static void LogException(Exception exception) => Console.WriteLine("Exception: " + exception);
-		public static void DrawLine(Vector3 start, Vector3 end, Color color = default, float duration = 0f, bool depthTest = true) { }
-		public static void DrawRay(Vector3 start, Vector3 dir, Color color = default, float duration = 0f, bool depthTest = true) { }
 	}
 
 	public static class PlayerPrefs
@@ -55,7 +50,6 @@ namespace UnityEngine
 		public static float GetFloat(string key, float defaultValue = 0f) => prefs.TryGetValue(key, out var v) && v is float f ? f : defaultValue;
 		public static string GetString(string key, string defaultValue = "") => prefs.TryGetValue(key, out var v) && v is string s ? s : defaultValue;
 		public static bool HasKey(string key) => prefs.ContainsKey(key);
-		public static void DeleteKey(string key) => prefs.Remove(key);
 		public static void DeleteAll() => prefs.Clear();
 		public static void Save() { }
 	}
@@ -75,6 +69,5 @@ namespace UnityEngine
 			return o != null && systemTypeInstance.IsInstanceOfType(o) ? o : null;
 		}
 		public static T[] LoadAll<T>(string path) where T : Object => Engine.ResourcesUnder(path).OfType<T>().ToArray();
-		public static AsyncOperation UnloadUnusedAssets() { var op = new AsyncOperation(); op.Finish(); return op; }
 	}
 }

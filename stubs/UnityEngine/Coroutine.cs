@@ -53,7 +53,6 @@ namespace UnityEngine
 		internal Action onDone;
 		public bool isDone { get; internal set; }
 		public float progress => isDone ? 1f : 0f;
-		public bool allowSceneActivation { get; set; } = true;
 		public int priority { get; set; }
 		internal void Finish() { isDone = true; onDone?.Invoke(); }
 	}

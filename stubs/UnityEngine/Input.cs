@@ -26,7 +26,6 @@ namespace UnityEngine
 		public static Vector3 mousePosition { get; private set; }
 		public static Vector2 mouseScrollDelta { get; private set; }
 		public static bool anyKey => held.Count > 0;
-		public static bool anyKeyDown => downFrame.Values.Any(f => f == Time.frameCount);
 
 		// ---- stand-in API ----
 		public static void PressKey(KeyCode key) { if (held.Add(key)) downFrame[key] = Time.frameCount + 1; }

@@ -16,7 +16,6 @@ namespace UnityEngine
 		string objName = "";
 
 		public virtual string name { get => objName; set => objName = value ?? ""; }
-		public HideFlags hideFlags { get; set; }
 
 		public int GetInstanceID() => id;
 		public override string ToString() => name + " (" + GetType().Name + ")";

@@ -31,8 +31,6 @@ namespace UnityEngine
 			}
 		}
 
-		public static Resolution currentResolution => new Resolution { width = 1920, height = 1080, refreshRate = 60 };
-
 		public static void SetResolution(int width, int height, bool fullscreen) => SetResolution(width, height, fullscreen, 0);
 
 		public static void SetResolution(int width, int height, bool fullscreen, int preferredRefreshRate)

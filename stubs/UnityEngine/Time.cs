@@ -14,13 +14,10 @@ namespace UnityEngine
 		public static int frameCount { get; internal set; }
 
 		public static float time => inFixedStep ? fixedTimeNow : frameTime;
-		public static float fixedTime => fixedTimeNow;
 		public static float deltaTime { get => inFixedStep ? fixedDeltaTime : scaledDelta; internal set => scaledDelta = value; }
 		public static float smoothDeltaTime => smoothDelta;
 		public static float unscaledTime => realTime;
-		public static float unscaledDeltaTime => unscaledDelta;
 		public static float realtimeSinceStartup => realTime;
-		public static float timeSinceLevelLoad => frameTime - Engine.levelLoadTime;
 
 		internal static void Reset()
 		{

@@ -15,7 +15,6 @@ namespace UnityEngine
 		public Vector3 localPosition { get; set; }
 		public Quaternion localRotation { get; set; } = Quaternion.identity;
 		public Vector3 localScale { get; set; } = Vector3.one;
-		public bool hasChanged { get; set; }
 
 		public Transform parent { get => parentTF; set => SetParent(value, true); }
 
@@ -49,7 +48,6 @@ namespace UnityEngine
 		public Vector3 up { get => rotation * Vector3.up; set => rotation = Quaternion.FromToRotation(Vector3.up, value); }
 
 		public Matrix4x4 localToWorldMatrix => parentTF == null ? Matrix4x4.TRS(localPosition, localRotation, localScale) : parentTF.localToWorldMatrix * Matrix4x4.TRS(localPosition, localRotation, localScale);
-		public Matrix4x4 worldToLocalMatrix => localToWorldMatrix.inverse;
 
 		public Vector3 TransformPoint(Vector3 p)
 		{
@@ -141,14 +139,6 @@ namespace UnityEngine
 			return t;
 		}
 
-		public Transform FindChild(string n) => Find(n);
-
-		public bool IsChildOf(Transform p)
-		{
-			for (Transform t = this; t != null; t = t.parentTF) if (t == p) return true;
-			return false;
-		}
-
 		public void SetParent(Transform p) => SetParent(p, true);
 
 		public void SetParent(Transform p, bool worldPositionStays)
@@ -186,10 +176,6 @@ namespace UnityEngine
 			}
 		}
 
-		public void DetachChildren() { foreach (Transform c in children.ToArray()) c.parent = null; }
-
-		public int GetSiblingIndex() => parentTF == null ? 0 : parentTF.children.IndexOf(this);
-
 		public void SetSiblingIndex(int index)
 		{
 			if (parentTF == null) return;
@@ -198,6 +184,5 @@ namespace UnityEngine
 		}
 
 		public void SetAsLastSibling() => SetSiblingIndex(int.MaxValue);
-		public void SetAsFirstSibling() => SetSiblingIndex(0);
 	}
 }

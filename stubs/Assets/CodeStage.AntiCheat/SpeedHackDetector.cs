@@ -21,8 +21,6 @@ namespace CodeStage.AntiCheat.Detectors
 		int lastFrame;
 		float lastReal, startGame, realElapsed, expected;
 
-		public bool IsRunning => running;
-
 		public static void StartDetection(Action callback)
 		{
 			if (Instance == null)

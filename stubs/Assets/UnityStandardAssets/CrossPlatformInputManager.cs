@@ -8,9 +8,7 @@ namespace UnityStandardAssets.CrossPlatformInput
 	{
 		public static float GetAxis(string name) => Input.GetAxis(name);
 		public static float GetAxisRaw(string name) => Input.GetAxisRaw(name);
-		public static bool GetButton(string name) => Keys(name, Input.GetKey);
 		public static bool GetButtonDown(string name) => Keys(name, Input.GetKeyDown);
-		public static bool GetButtonUp(string name) => Keys(name, Input.GetKeyUp);
 
 		/// The default input manager's buttons and their keys.
 		static bool Keys(string name, System.Func<KeyCode, bool> test)

@@ -37,15 +37,12 @@ namespace UnityEngine
 		public AudioClip clip { get; set; }
 		public float volume { get; set; } = 1f;
 		public bool loop { get; set; }
-		public bool mute { get; set; }
 		public bool playOnAwake { get; set; } = true;
 		public float spatialBlend { get; set; }
 		public float dopplerLevel { get; set; } = 1f;
 		public float minDistance { get; set; } = 1f;
 		public float maxDistance { get; set; } = 500f;
 		public int priority { get; set; } = 128;
-		public float panStereo { get; set; }
-		public AudioRolloffMode rolloffMode { get; set; }
 
 		public float pitch { get => pitchValue; set { Advance(); pitchValue = value; } }
 
@@ -102,8 +99,6 @@ namespace UnityEngine
 		public void Stop() { playing = paused = false; position = 0f; oneShotEnds.Clear(); }
 
 		public void Pause() { Advance(); if (playing) paused = true; }
-
-		public void UnPause() { Advance(); paused = false; }
 
 		/// As Unity: a "One shot audio" object at the point plays the clip and is destroyed after it.
 		public static void PlayClipAtPoint(AudioClip clip, Vector3 position) => PlayClipAtPoint(clip, position, 1f);

@@ -13,18 +13,14 @@ namespace UnityEngine
         public static float Sin(float f) { return (float)System.Math.Sin(f); }
         public static float Cos(float f) { return (float)System.Math.Cos(f); }
         public static float Tan(float f) { return (float)System.Math.Tan(f); }
-        public static float Asin(float f) { return (float)System.Math.Asin(f); }
         public static float Acos(float f) { return (float)System.Math.Acos(f); }
-        public static float Atan(float f) { return (float)System.Math.Atan(f); }
         public static float Atan2(float y, float x) { return (float)System.Math.Atan2(y, x); }
         public static float Sqrt(float f) { return (float)System.Math.Sqrt(f); }
         public static float Abs(float f) { return System.Math.Abs(f); }
         public static int Abs(int value) { return System.Math.Abs(value); }
         public static float Pow(float f, float p) { return (float)System.Math.Pow(f, p); }
-        public static float Exp(float power) { return (float)System.Math.Exp(power); }
         public static float Log(float f) { return (float)System.Math.Log(f); }
         public static float Log(float f, float p) { return (float)System.Math.Log(f, p); }
-        public static float Log10(float f) { return (float)System.Math.Log10(f); }
         public static float Floor(float f) { return (float)System.Math.Floor(f); }
         public static float Ceil(float f) { return (float)System.Math.Ceiling(f); }
         public static float Round(float f) { return (float)System.Math.Round(f); }
@@ -92,12 +88,6 @@ namespace UnityEngine
             if (a != b) return Clamp01((value - a) / (b - a));
             return 0f;
         }
-        public static float LerpAngle(float a, float b, float t)
-        {
-            float delta = Repeat(b - a, 360f);
-            if (delta > 180f) delta -= 360f;
-            return a + delta * Clamp01(t);
-        }
         public static float MoveTowards(float current, float target, float maxDelta)
         {
             if (Abs(target - current) <= maxDelta) return target;
@@ -106,12 +96,6 @@ namespace UnityEngine
         public static float Repeat(float t, float length)
         {
             return Clamp(t - Floor(t / length) * length, 0f, length);
-        }
-        public static float DeltaAngle(float current, float target)
-        {
-            float delta = Repeat(target - current, 360f);
-            if (delta > 180f) delta -= 360f;
-            return delta;
         }
         public static bool Approximately(float a, float b)
         {

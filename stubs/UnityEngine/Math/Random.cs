@@ -97,7 +97,5 @@ namespace UnityEngine
                                       (float)(b * System.Math.Sin(u3)), (float)(b * System.Math.Cos(u3)));
             }
         }
-
-        public static Quaternion rotationUniform { get { return rotation; } }
     }
 }

@@ -29,8 +29,6 @@ namespace UnityEngine
 		public float latitude { get; internal set; }
 		public float longitude { get; internal set; }
 		public float altitude { get; internal set; }
-		public float horizontalAccuracy { get; internal set; }
-		public float verticalAccuracy { get; internal set; }
 		public double timestamp { get; internal set; }
 	}
 

@@ -40,8 +40,6 @@ namespace UnityEngine.Networking
 		public Result result { get; private set; } = Result.InProgress;
 		public long responseCode { get; private set; }
 		public string error { get; private set; }
-		public bool isNetworkError => result == Result.ConnectionError;
-		public bool isHttpError => result == Result.ProtocolError;
 
 		internal UnityWebRequest(string url, string method)
 		{
@@ -59,8 +57,6 @@ namespace UnityEngine.Networking
 			foreach (var h in formData.headers) request.requestHeaders[h.Key] = h.Value;
 			return request;
 		}
-
-		public void SetRequestHeader(string name, string value) => requestHeaders[name] = value;
 
 		public UnityWebRequestAsyncOperation SendWebRequest()
 		{

@@ -19,8 +19,6 @@ namespace UnityEngine
 
 		public void AddField(string fieldName, string value) => fields.Add((fieldName, Encoding.UTF8.GetBytes(value ?? ""), null, null));
 		public void AddField(string fieldName, int i) => AddField(fieldName, i.ToString(CultureInfo.InvariantCulture));
-		public void AddBinaryData(string fieldName, byte[] contents, string fileName = null, string mimeType = null) =>
-			fields.Add((fieldName, contents ?? new byte[0], fileName ?? "file.dat", mimeType ?? "application/octet-stream"));
 
 		public Dictionary<string, string> headers => new Dictionary<string, string>
 		{
@@ -106,8 +104,5 @@ namespace UnityEngine
 		{
 			if (!done) { done = true; response = new HttpResult { networkError = "Request aborted" }; }
 		}
-
-		public static string EscapeURL(string s) => s == null ? null : Uri.EscapeDataString(s).Replace("%20", "+");
-		public static string UnEscapeURL(string s) => s == null ? null : Uri.UnescapeDataString(s.Replace('+', ' '));
 	}
 }

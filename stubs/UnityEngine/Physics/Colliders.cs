@@ -9,7 +9,6 @@ namespace UnityEngine
 		public PhysicMaterial() { }
 		public PhysicMaterial(string name) { this.name = name; }
 		public float dynamicFriction { get; set; } = 0.6f;
-		public float staticFriction { get; set; } = 0.6f;
 		public float bounciness { get; set; }
 	}
 

@@ -48,13 +48,6 @@ namespace UnityEngine
 
 		public static string LayerToName(int layer) => layer >= 0 && layer < 32 ? names[layer] ?? "" : "";
 
-		public static int GetMask(params string[] layerNames)
-		{
-			int mask = 0;
-			foreach (string n in layerNames) { int l = NameToLayer(n); if (l >= 0) mask |= 1 << l; }
-			return mask;
-		}
-
 		internal static void Define(int layer, string name) => names[layer] = name;
 	}
 
@@ -66,7 +59,6 @@ namespace UnityEngine
 
 	public static partial class Physics
 	{
-		public const int IgnoreRaycastLayer = 4;
 		public const int DefaultRaycastLayers = -5;
 		public const int AllLayers = -1;
 
@@ -82,17 +74,8 @@ namespace UnityEngine
 			else { ignored.Remove((collider1, collider2)); ignored.Remove((collider2, collider1)); }
 		}
 
-		public static bool GetIgnoreCollision(Collider collider1, Collider collider2) => ignored.Contains((collider1, collider2));
-
 		// The layer collision matrix: bit l2 of row l1 set when the layers ignore each other.
 		static readonly int[] layerIgnores = new int[32];
-
-		public static void IgnoreLayerCollision(int layer1, int layer2, bool ignore = true)
-		{
-			if (layer1 < 0 || layer1 > 31 || layer2 < 0 || layer2 > 31) return;
-			if (ignore) { layerIgnores[layer1] |= 1 << layer2; layerIgnores[layer2] |= 1 << layer1; }
-			else { layerIgnores[layer1] &= ~(1 << layer2); layerIgnores[layer2] &= ~(1 << layer1); }
-		}
 
 		public static bool GetIgnoreLayerCollision(int layer1, int layer2) =>
 			layer1 >= 0 && layer1 < 32 && layer2 >= 0 && layer2 < 32 && (layerIgnores[layer1] & (1 << layer2)) != 0;
@@ -206,9 +189,6 @@ namespace UnityEngine
 
 		public static Collider[] OverlapSphere(Vector3 position, float radius, int layerMask = AllLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal) =>
 			Candidates(layerMask, queryTriggerInteraction).Where(c => Overlaps(c, position, radius)).ToArray();
-
-		public static bool CheckSphere(Vector3 position, float radius, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal) =>
-			Candidates(layerMask, queryTriggerInteraction).Any(c => Overlaps(c, position, radius));
 
 		static bool Overlaps(Collider c, Vector3 p, float r)
 		{

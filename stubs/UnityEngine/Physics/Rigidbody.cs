@@ -80,9 +80,6 @@ namespace UnityEngine
 		public Vector3 position { get => transform.position; set => transform.position = value; }
 		public Quaternion rotation { get => transform.rotation; set => transform.rotation = value; }
 
-		public void MovePosition(Vector3 p) => transform.position = p;
-		public void MoveRotation(Quaternion q) => transform.rotation = q;
-
 		public bool IsSleeping() => calmSteps >= Physics.StepsToSleep;
 		public void Sleep() { calmSteps = Physics.StepsToSleep; vel = angVel = force = torque = Vector3.zero; }
 		public void WakeUp() => calmSteps = 0;

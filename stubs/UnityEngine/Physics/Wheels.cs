@@ -10,7 +10,6 @@ namespace UnityEngine
 	public struct JointMotor
 	{
 		public float targetVelocity, force;
-		public bool freeSpin;
 	}
 
 	public struct JointLimits
@@ -64,14 +63,6 @@ namespace UnityEngine
 		{
 			hit = grounded ? lastHit : default;
 			return grounded && Active;
-		}
-
-		/// The wheel's centre on its suspension and its turn (steer, then roll).
-		public void GetWorldPose(out Vector3 pos, out Quaternion quat)
-		{
-			Transform t = transform;
-			pos = t.TransformPoint(center) - t.up * (grounded ? travel : suspensionDistance);
-			quat = t.rotation * Quaternion.AngleAxis(steerAngle, Vector3.up) * Quaternion.AngleAxis(spin, Vector3.right);
 		}
 
 		internal override bool Solid => false;
@@ -148,21 +139,14 @@ namespace UnityEngine
 	{
 		public Rigidbody connectedBody { get; set; }
 		public Vector3 anchor { get; set; }
-		public Vector3 connectedAnchor { get; set; }
 		public Vector3 axis { get; set; } = Vector3.right;
-		public float breakForce { get; set; } = float.PositiveInfinity;
-		public float breakTorque { get; set; } = float.PositiveInfinity;
-		public bool enableCollision { get; set; }
 	}
 
 	/// Held as data; velocity and angle are read from the bodies' motion about the axis.
 	public sealed class HingeJoint : Joint
 	{
-		public bool useSpring { get; set; }
 		public JointSpring spring { get; set; }
-		public bool useMotor { get; set; }
 		public JointMotor motor { get; set; }
-		public bool useLimits { get; set; }
 		public JointLimits limits { get; set; }
 
 		/// Degrees per second about the hinge axis, relative to the connected body.

@@ -27,8 +27,6 @@ namespace UnityEngine
 		public Vector3 relativeVelocity { get; internal set; }
 		public Vector3 impulse { get; internal set; }
 		public ContactPoint[] contacts => contactList;
-		public int contactCount => contactList.Length;
-		public ContactPoint GetContact(int index) => contactList[index];
 	}
 
 	public static partial class Physics

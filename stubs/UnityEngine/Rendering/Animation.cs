@@ -16,7 +16,6 @@ namespace UnityEngine
 		public AnimationClip() { }
 
 		public float length => clipLength;
-		public float frameRate { get; set; } = 60f;
 		public WrapMode wrapMode { get; set; }
 		public bool legacy { get; set; } = true;
 		public bool empty => clipLength <= 0f;
@@ -67,8 +66,6 @@ namespace UnityEngine
 			set => startTime = Time.time - (speedValue != 0f ? value / speedValue : 0f);
 		}
 
-		public float normalizedTime { get => length > 0f ? time / length : 0f; set => time = value * length; }
-
 		public bool enabled
 		{
 			get { Update(); return playing; }
@@ -90,7 +87,6 @@ namespace UnityEngine
 		List<AnimationState> states = new List<AnimationState>();
 
 		public AnimationClip clip { get; set; }
-		public bool playAutomatically { get; set; } = true;
 		public WrapMode wrapMode { get; set; }
 
 		public AnimationState this[string name] => states.Find(s => s.name == name);
@@ -137,8 +133,6 @@ namespace UnityEngine
 
 		public void RemoveClip(string clipName) => states.RemoveAll(s => s.name == clipName);
 		public void RemoveClip(AnimationClip clip) => states.RemoveAll(s => s.clip == clip);
-		public AnimationClip GetClip(string name) => this[name]?.clip;
-		public int GetClipCount() => states.Count;
 
 		public IEnumerator GetEnumerator() => states.ToArray().GetEnumerator();
 	}

@@ -11,7 +11,6 @@ namespace UnityEngine
 	{
 		public static Camera main => Object.FindObjectsOfType<Camera>().FirstOrDefault(c => c.enabled && c.CompareTag("MainCamera"));
 		public static Camera[] allCameras => Object.FindObjectsOfType<Camera>().Where(c => c.enabled).ToArray();
-		public static int allCamerasCount => allCameras.Length;
 
 		float? aspectSet;
 
@@ -20,8 +19,6 @@ namespace UnityEngine
 		public float farClipPlane { get; set; } = 1000f;
 		public bool orthographic { get; set; }
 		public float orthographicSize { get; set; } = 5f;
-		public CameraClearFlags clearFlags { get; set; } = CameraClearFlags.Skybox;
-		public Color backgroundColor { get; set; } = new Color(0.19f, 0.3f, 0.47f, 0f);
 		public float depth { get; set; }
 		public int cullingMask { get; set; } = -1;
 		public Rect rect { get; set; } = new Rect(0, 0, 1, 1);
@@ -33,7 +30,6 @@ namespace UnityEngine
 
 		/// Width over height of the view (Screen.width/height times the rect) unless set.
 		public float aspect { get => aspectSet ?? (float)pixelWidth / pixelHeight; set => aspectSet = value; }
-		public void ResetAspect() => aspectSet = null;
 
 		// Camera space: x right, y up, z along the view (no scale).
 		Vector3 ToCamera(Vector3 world) => Quaternion.Inverse(transform.rotation) * (world - transform.position);
@@ -74,7 +70,6 @@ namespace UnityEngine
 		}
 
 		public Vector3 WorldToScreenPoint(Vector3 position) => ViewportToScreenPoint(WorldToViewportPoint(position));
-		public Vector3 ScreenToWorldPoint(Vector3 position) => ViewportToWorldPoint(ScreenToViewportPoint(position));
 
 		/// From the near plane through the point.
 		public Ray ViewportPointToRay(Vector3 position)

@@ -8,7 +8,6 @@ namespace UnityEngine
 	{
 		public float spotAngle { get; set; } = 30f;
 		public LightShadows shadows { get; set; } = LightShadows.None;
-		public float shadowStrength { get; set; } = 1f;
 		public int cullingMask { get; set; } = -1;
 	}
 
@@ -28,6 +27,5 @@ namespace UnityEngine
 		public string text { get; set; } = "";
 		public Color color { get; set; } = Color.white;
 		public int fontSize { get; set; }
-		public float characterSize { get; set; } = 1f;
 	}
 }

@@ -1,4 +1,4 @@
-// Engine stand-in: Material and Shader. A material holds the property values and keywords scripts set
+// Engine stand-in: Material and Shader. A material holds the property values scripts set
 // (by name or by Shader.PropertyToID id); nothing is compiled or drawn.
 using System.Collections.Generic;
 
@@ -34,7 +34,6 @@ namespace UnityEngine
 		// Lists (not dictionaries) so that Instantiate copies them.
 		List<string> propNames = new List<string>();
 		List<object> propValues = new List<object>();
-		List<string> keywords = new List<string>();
 
 		Material() { }
 
@@ -47,7 +46,6 @@ namespace UnityEngine
 			renderQueue = source.renderQueue;
 			propNames = new List<string>(source.propNames);
 			propValues = new List<object>(source.propValues);
-			keywords = new List<string>(source.keywords);
 		}
 
 		public Shader shader { get; set; }
@@ -96,9 +94,5 @@ namespace UnityEngine
 		public void SetTexture(int nameID, Texture value) => Set(Shader.IdToName(nameID), value);
 		public Texture GetTexture(string name) => Get<Texture>(name, null);
 		public Texture GetTexture(int nameID) => GetTexture(Shader.IdToName(nameID));
-
-		public void EnableKeyword(string keyword) { if (!keywords.Contains(keyword)) keywords.Add(keyword); }
-		public void DisableKeyword(string keyword) => keywords.Remove(keyword);
-		public bool IsKeywordEnabled(string keyword) => keywords.Contains(keyword);
 	}
 }

@@ -26,7 +26,6 @@ namespace UnityEngine
 
 		public Mesh() { }
 
-		public Rendering.IndexFormat indexFormat { get; set; }
 		public int vertexCount => verts.Length;
 		public Bounds bounds { get => box; set => box = value; }
 
@@ -71,7 +70,6 @@ namespace UnityEngine
 		}
 
 		public int[] GetTriangles(int submesh) => (int[])subs[submesh].Clone();
-		public int[] GetIndices(int submesh) => GetTriangles(submesh);
 
 		public void SetTriangles(int[] tris, int submesh) => SetTriangles(tris, submesh, true);
 
@@ -91,13 +89,8 @@ namespace UnityEngine
 
 		public void SetTriangles(List<int> tris, int submesh) => SetTriangles(tris?.ToArray(), submesh, true);
 
-		public void SetVertices(List<Vector3> inVertices) => vertices = inVertices?.ToArray();
-		public void SetNormals(List<Vector3> inNormals) => normals = inNormals?.ToArray();
-		public void SetUVs(int channel, List<Vector2> uvs) { if (channel == 0) uv = uvs?.ToArray(); else if (channel == 1) uv2 = uvs?.ToArray(); }
 		public void SetColors(List<Color> inColors) => colors = inColors?.ToArray();
 		public void SetColors(List<Color32> inColors) => colors32 = inColors?.ToArray();
-
-		public void GetVertices(List<Vector3> into) { into.Clear(); into.AddRange(verts); }
 
 		public void Clear() => Clear(true);
 
@@ -133,15 +126,6 @@ namespace UnityEngine
 			for (int i = 0; i < n.Length; i++) n[i] = n[i].normalized;
 			norms = n;
 		}
-
-		public void RecalculateTangents()
-		{
-			tans = norms.Select(nn => { Vector3 tt = Vector3.Cross(nn, Mathf.Abs(nn.y) < 0.99f ? Vector3.up : Vector3.forward).normalized; return new Vector4(tt.x, tt.y, tt.z, -1f); }).ToArray();
-		}
-
-		public void MarkDynamic() { }
-		public void Optimize() { }
-		public void UploadMeshData(bool markNoLongerReadable) { }
 	}
 
 	public sealed class MeshFilter : Component

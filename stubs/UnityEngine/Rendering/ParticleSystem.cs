@@ -19,7 +19,6 @@ namespace UnityEngine
 		MinMaxGradient color = Color.white;
 		int maxCount = 1000;
 		ParticleSystemSimulationSpace space;
-		ParticleSystemShapeType shapeKind = ParticleSystemShapeType.Cone;
 		float shapeRadius = 1f, shapeAngle = 25f;
 
 		public MainModule main => new MainModule(this);
@@ -28,13 +27,9 @@ namespace UnityEngine
 
 		public bool isPlaying => playing && !paused;
 		public bool isPaused => paused;
-		public bool isStopped => !playing && !paused;
-		public bool isEmitting => playing && !paused && emissionOn;
-		public int particleCount => count;
 		public float time { get; set; }
 
 		// ---- legacy properties ----
-		public bool enableEmission { get => emissionOn; set => emissionOn = value; }
 		public float emissionRate { get => rateTime.Multiplier; set => rateTime.Multiplier = value; }
 		public Color startColor { get => color.color; set => color = value; }
 		public float startSize { get => size.Multiplier; set => size.Multiplier = value; }
@@ -69,14 +64,10 @@ namespace UnityEngine
 			public bool loop { get => ps.looping; set => ps.looping = value; }
 			public bool playOnAwake { get => ps.playOnAwake; set => ps.playOnAwake = value; }
 			public MinMaxCurve startLifetime { get => ps.lifetime; set => ps.lifetime = value; }
-			public float startLifetimeMultiplier { get => ps.lifetime.Multiplier; set => ps.lifetime.Multiplier = value; }
 			public MinMaxCurve startSpeed { get => ps.speed; set => ps.speed = value; }
-			public float startSpeedMultiplier { get => ps.speed.Multiplier; set => ps.speed.Multiplier = value; }
 			public MinMaxCurve startSize { get => ps.size; set => ps.size = value; }
-			public float startSizeMultiplier { get => ps.size.Multiplier; set => ps.size.Multiplier = value; }
 			public MinMaxGradient startColor { get => ps.color; set => ps.color = value; }
 			public MinMaxCurve gravityModifier { get => ps.gravity; set => ps.gravity = value; }
-			public float gravityModifierMultiplier { get => ps.gravity.Multiplier; set => ps.gravity.Multiplier = value; }
 			public ParticleSystemSimulationSpace simulationSpace { get => ps.space; set => ps.space = value; }
 			public float simulationSpeed { get => ps.simulationSpeed; set => ps.simulationSpeed = value; }
 			public int maxParticles { get => ps.maxCount; set => ps.maxCount = value; }
@@ -88,9 +79,7 @@ namespace UnityEngine
 			internal EmissionModule(ParticleSystem ps) { this.ps = ps; }
 
 			public bool enabled { get => ps.emissionOn; set => ps.emissionOn = value; }
-			public MinMaxCurve rateOverTime { get => ps.rateTime; set => ps.rateTime = value; }
 			public float rateOverTimeMultiplier { get => ps.rateTime.Multiplier; set => ps.rateTime.Multiplier = value; }
-			public MinMaxCurve rateOverDistance { get => ps.rateDistance; set => ps.rateDistance = value; }
 			public float rateOverDistanceMultiplier { get => ps.rateDistance.Multiplier; set => ps.rateDistance.Multiplier = value; }
 		}
 
@@ -100,7 +89,6 @@ namespace UnityEngine
 			internal ShapeModule(ParticleSystem ps) { this.ps = ps; }
 
 			public bool enabled { get => ps.shapeOn; set => ps.shapeOn = value; }
-			public ParticleSystemShapeType shapeType { get => ps.shapeKind; set => ps.shapeKind = value; }
 			public float radius { get => ps.shapeRadius; set => ps.shapeRadius = value; }
 			public float angle { get => ps.shapeAngle; set => ps.shapeAngle = value; }
 		}

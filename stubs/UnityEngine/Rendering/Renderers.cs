@@ -17,10 +17,6 @@ namespace UnityEngine
 		// Copies made by this renderer (readonly: a clone of the object makes its own again).
 		readonly List<Material> own = new List<Material>();
 
-		public ShadowCastingMode shadowCastingMode { get; set; } = ShadowCastingMode.On;
-		public bool receiveShadows { get; set; } = true;
-		public int sortingOrder { get; set; }
-		public int sortingLayerID { get; set; }
 		public bool isVisible => enabled && gameObject != null && gameObject.activeInHierarchy;
 
 		public Material sharedMaterial
@@ -83,8 +79,6 @@ namespace UnityEngine
 	public class SkinnedMeshRenderer : Renderer
 	{
 		public Mesh sharedMesh { get; set; }
-		public Transform[] bones { get; set; } = new Transform[0];
-		public Transform rootBone { get; set; }
 		public bool updateWhenOffscreen { get; set; }
 
 		internal override Mesh LocalMesh() => sharedMesh;
@@ -96,7 +90,6 @@ namespace UnityEngine
 		public float startWidth { get; set; } = 1f;
 		public float endWidth { get; set; } = 1f;
 		public float widthMultiplier { get; set; } = 1f;
-		public bool emitting { get; set; } = true;
 		public void Clear() { }
 	}
 
@@ -107,13 +100,8 @@ namespace UnityEngine
 		public float startWidth { get; set; } = 1f;
 		public float endWidth { get; set; } = 1f;
 		public float widthMultiplier { get; set; } = 1f;
-		public bool useWorldSpace { get; set; } = true;
 		public Color startColor { get; set; } = Color.white;
-		public Color endColor { get; set; } = Color.white;
-		public int positionCount { get => points.Length; set => System.Array.Resize(ref points, System.Math.Max(0, value)); }
 
-		public void SetPosition(int index, Vector3 position) => points[index] = position;
 		public Vector3 GetPosition(int index) => points[index];
-		public void SetPositions(Vector3[] positions) { points = (Vector3[])positions.Clone(); }
 	}
 }

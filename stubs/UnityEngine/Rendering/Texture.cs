@@ -16,9 +16,7 @@ namespace UnityEngine
 
 		public virtual int width { get => w; set => w = value; }
 		public virtual int height { get => h; set => h = value; }
-		public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
 		public TextureWrapMode wrapMode { get; set; } = TextureWrapMode.Repeat;
-		public int anisoLevel { get; set; } = 1;
 	}
 
 	public class Texture2D : Texture
@@ -75,22 +73,6 @@ namespace UnityEngine
 
 		public Color GetPixel(int x, int y) => w == 0 || h == 0 ? Color.clear : pixels[Wrap(y, h) * w + Wrap(x, w)];
 
-		public void SetPixel(int x, int y, Color color)
-		{
-			if (x < 0 || y < 0 || x >= w || y >= h) return;
-			pixels[y * w + x] = Store(color);
-		}
-
-		public Color GetPixelBilinear(float u, float v)
-		{
-			float fx = u * w - 0.5f, fy = v * h - 0.5f;
-			int x0 = Mathf.FloorToInt(fx), y0 = Mathf.FloorToInt(fy);
-			float tx = fx - x0, ty = fy - y0;
-			Color a = Color.Lerp(GetPixel(x0, y0), GetPixel(x0 + 1, y0), tx);
-			Color b = Color.Lerp(GetPixel(x0, y0 + 1), GetPixel(x0 + 1, y0 + 1), tx);
-			return Color.Lerp(a, b, ty);
-		}
-
 		public Color[] GetPixels() => (Color[])pixels.Clone();
 		public Color[] GetPixels(int miplevel) => GetPixels();
 
@@ -112,13 +94,6 @@ namespace UnityEngine
 			for (int j = 0; j < blockHeight; j++)
 				for (int i = 0; i < blockWidth; i++)
 					pixels[(y + j) * w + x + i] = Store(colors[j * blockWidth + i]);
-		}
-
-		public Color32[] GetPixels32() => Array.ConvertAll(pixels, c => (Color32)c);
-		public void SetPixels32(Color32[] colors)
-		{
-			if (colors == null || colors.Length < pixels.Length) throw new ArgumentException("Array size must be at least width*height");
-			for (int i = 0; i < pixels.Length; i++) pixels[i] = Store(colors[i]);
 		}
 
 		public void Apply() { }
@@ -157,8 +132,6 @@ namespace UnityEngine
 
 	public class RenderTexture : Texture
 	{
-		bool created;
-
 		RenderTexture() { }
 
 		public RenderTexture(int width, int height, int depth) { w = width; h = height; this.depth = depth; }
@@ -166,9 +139,7 @@ namespace UnityEngine
 		public static RenderTexture active { get; set; }
 		public int depth { get; set; }
 
-		public bool Create() { created = true; return true; }
-		public void Release() => created = false;
-		public bool IsCreated() => created;
+		public bool Create() => true;
 	}
 
 	public sealed class Sprite : Object

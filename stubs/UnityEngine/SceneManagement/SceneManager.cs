@@ -11,15 +11,11 @@ namespace UnityEngine.SceneManagement
 		public string name { get; }
 		public int buildIndex { get; }
 		public Scene(string name, int buildIndex) { this.name = name; this.buildIndex = buildIndex; }
-		public bool isLoaded => buildIndex >= 0 && Engine.activeScene.buildIndex == buildIndex;
-		public bool IsValid() => buildIndex >= 0;
 	}
 
 	public static class SceneManager
 	{
 		public static event UnityAction<Scene, LoadSceneMode> sceneLoaded;
-
-		public static int sceneCountInBuildSettings => Engine.SceneCount;
 
 		public static Scene GetActiveScene() => Engine.activeScene;
 

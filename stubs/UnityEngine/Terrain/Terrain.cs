@@ -8,17 +8,11 @@ namespace UnityEngine
 	public sealed class TreePrototype
 	{
 		public GameObject prefab { get; set; }
-		public float bendFactor { get; set; }
 	}
 
 	public sealed class SplatPrototype
 	{
 		public Texture2D texture { get; set; }
-		public Texture2D normalMap { get; set; }
-		public Vector2 tileSize { get; set; } = new Vector2(15, 15);
-		public Vector2 tileOffset { get; set; }
-		public float metallic { get; set; }
-		public float smoothness { get; set; }
 	}
 
 	public sealed class TerrainData : Object
@@ -50,10 +44,6 @@ namespace UnityEngine
 			set => scale = new Vector3(value.x / (hres - 1), value.y, value.z / (hres - 1));
 		}
 
-		public Vector3 heightmapScale => new Vector3(scale.x, scale.y, scale.z);
-		public int heightmapWidth => hres;
-		public int heightmapHeight => hres;
-
 		public float[,] GetHeights(int xBase, int yBase, int width, int height)
 		{
 			var r = new float[height, width];
@@ -73,9 +63,6 @@ namespace UnityEngine
 					if (yy >= 0 && yy < hres && xx >= 0 && xx < hres) heights[yy, xx] = Mathf.Clamp01(values[y, x]);
 				}
 		}
-
-		/// The sample's height in world units above the terrain's base.
-		public float GetHeight(int x, int y) => heights[Mathf.Clamp(y, 0, hres - 1), Mathf.Clamp(x, 0, hres - 1)] * scale.y;
 
 		/// Bilinear height at normalized coordinates (0..1 across the terrain), in world units.
 		public float GetInterpolatedHeight(float x, float y)
@@ -185,11 +172,6 @@ namespace UnityEngine
 			if (terrainData == null) return 0;
 			Vector3 local = worldPosition - transform.position, size = terrainData.size;
 			return terrainData.GetInterpolatedHeight(size.x > 0 ? local.x / size.x : 0, size.z > 0 ? local.z / size.z : 0);
-		}
-
-		public void SetNeighbors(Terrain left, Terrain top, Terrain right, Terrain bottom)
-		{
-			leftNeighbor = left; topNeighbor = top; rightNeighbor = right; bottomNeighbor = bottom;
 		}
 
 		public void Flush() { }

@@ -9,7 +9,6 @@ namespace UnityEngine
 
 		public Vector2 anchorMin { get => min; set => min = value; }
 		public Vector2 anchorMax { get => max; set => max = value; }
-		public Vector2 sizeDelta { get => size; set => size = value; }
 		public Vector2 pivot { get => pivotPoint; set => pivotPoint = value; }
 
 		bool IsRootCanvas => !(parent is RectTransform) && GetComponent<Canvas>() != null;

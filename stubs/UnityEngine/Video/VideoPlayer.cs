@@ -11,7 +11,6 @@ namespace UnityEngine.Video
 	{
 		VideoClip() { }
 
-		public string originalPath { get; private set; } = "";
 		public double length { get; private set; }
 	}
 
@@ -30,14 +29,10 @@ namespace UnityEngine.Video
 		public string url { get => urlValue; set { urlValue = value ?? ""; prepared = false; } }
 		public VideoClip clip { get => clipValue; set { clipValue = value; prepared = false; } }
 		public bool playOnAwake { get; set; } = true;
-		public bool isLooping { get; set; }
 		public float playbackSpeed { get; set; } = 1f;
 		public double time { get; set; }
-		public VideoRenderMode renderMode { get; set; } = VideoRenderMode.MaterialOverride;
 		public RenderTexture targetTexture { get; set; }
-		public VideoAudioOutputMode audioOutputMode { get; set; } = VideoAudioOutputMode.Direct;
 
-		public bool isPrepared => prepared;
 		public bool isPlaying => playing && !paused;
 		public bool isPaused => paused;
 
