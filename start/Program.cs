@@ -10,6 +10,7 @@ namespace Start
 	/// Standard input takes the player's commands (PlayerConsole).
 	public static class Program
 	{
+		static Program() => UnityEngine.Random.InitState(Environment.TickCount); // each launch its own random world, as Unity seeds anew (Engine.Reset keeps the tests' fixed seed)
 		public static int Main(string[] args)
 		{
 			float seconds = args.Length > 0 ? float.Parse(args[0], CultureInfo.InvariantCulture) : float.PositiveInfinity;
