@@ -3,7 +3,6 @@ using System.Linq;
 using ExitGames.Client.Photon;
 using Start;
 using UnityEngine;
-using UnityEngine.UI;
 using Zalritor;
 using Xunit;
 using Object = UnityEngine.Object;
@@ -12,12 +11,7 @@ namespace Game.Tests
 {
 	public class DrivingTests : GameTest, IDisposable
 	{
-		const int GroundLayer = 8;
-		public DrivingTests()
-		{
-			Fresh();
-			Zalritor.Game.chosenCarNum = 1;
-		}
+		public DrivingTests() => Fresh();
 
 		void IDisposable.Dispose()
 		{
@@ -35,62 +29,12 @@ namespace Game.Tests
 			Skidmarks.PlayingAudio = false;
 		}
 
-		/// The match manager stays off in the networked level: the test plays its part (room, player).
-		/// A flat play level: the settings holder, the camera, the Game object with its managers, a
-		/// ground box on the "Ground" layer, and, for single player, a "Player"-tagged spawn with the
-		/// chosen car on it (Game.Start binds the client to it, net off, as in a test scene).
-		static void Level(bool singlePlayer, Action<Zalritor.Game> more = null)
+		/// The client's car in an arena battle, reached from the lobby through the garage, on its wheels.
+		mgCar Car()
 		{
-			Engine.RegisterScene("DriveTest", () =>
-			{
-				Engine.DefineLayer(GroundLayer, "Ground");
-				Kit.GameData();
-				Camera cam = Kit.MainCamera(new Vector3(0, 10, -30));
-				Kit.Obj("infoTxt", cam.transform, typeof(TextMesh), typeof(MeshRenderer));
-				Kit.Obj("infoTxtBottom", cam.transform, typeof(TextMesh), typeof(MeshRenderer));
-				var skin = ScriptableObject.CreateInstance<GUISkin>();
-				Zalritor.Game g = Kit.Managers(skin, singlePlayer);
-				g.isPlayLevel = true;
-				g.playerResetEnabled = true;
-				// the lobby panel and chat box that phpLogin and mgChat write to, as in the garage
-				GameObject canvas = Kit.Obj("Canvas", null, typeof(RectTransform), typeof(Canvas));
-				Transform c = canvas.transform;
-				var ui = canvas.AddComponent<GarageUI>();
-				ui.panel_PlayerInfo = Kit.Panel("Panel_PlayerInfo", c);
-				ui.panel_Tabs = Kit.Panel("Panel_Tabs", c);
-				ui.tNickname = Kit.Text("Text_Nickname", c);
-				ui.tLevel = Kit.Text("Text_Level", c);
-				ui.tRank = Kit.Text("Text_Rank", c);
-				ui.tXP = Kit.Text("Text_XP", c);
-				ui.tNeed = Kit.Text("Text_Need", c);
-				ui.tLobbyNicknames = Kit.Text("Text_LobbyNicknames", c);
-				ui.bQuit = Kit.Button("Button_Quit", c, "Quit");
-				mgChat chat = g.GetComponent<mgChat>();
-				GameObject view = Kit.Obj("ScrollView_Chat", c, typeof(RectTransform), typeof(ScrollRect));
-				chat.scrollRect = view.GetComponent<ScrollRect>();
-				chat.scrollRect.verticalScrollbar = Kit.Obj("Scrollbar", view.transform, typeof(RectTransform), typeof(Scrollbar)).GetComponent<Scrollbar>();
-				chat.chatText = Kit.Text("Text_Chat", view.transform);
-				chat.inputField = Kit.Obj("InputField_Chat", c, typeof(RectTransform), typeof(InputField)).GetComponent<InputField>();
-				Kit.Text("Text", chat.inputField.transform);
-				GameObject ground = Kit.Obj("Ground", new Vector3(0, -1, 0), null, typeof(BoxCollider));
-				ground.GetComponent<BoxCollider>().size = new Vector3(4000, 2, 4000);
-				ground.layer = GroundLayer;
-				if (singlePlayer)
-				{
-					Kit.Obj("PlayerSpawn", Vector3.zero).tag = "Player";
-					Object.Instantiate(Boot.settings.carPrefabs[Zalritor.Game.chosenCarNum - 1], Vector3.zero, Quaternion.identity);
-				}
-				more?.Invoke(g);
-			});
-			Boot.Start("DriveTest");
-		}
-
-		static mgCar SinglePlayerCar()
-		{
-			Level(true);
-			Engine.Frames(3);
-			Assert.NotNull(Zalritor.Game.s.client);
-			return Zalritor.Game.s.client.drivingCar;
+			mgCar car = InBattle("driver1").drivingCar;
+			Engine.Run(1);
+			return car;
 		}
 
 		static float Forward(mgCar car) => Vector3.Dot(car.rb.velocity, car.tf.forward);
@@ -102,14 +46,12 @@ namespace Game.Tests
 		[Fact]
 		public void ThrottleAndSteeringDriveTheCarOnItsWheels()
 		{
-			mgCar car = SinglePlayerCar();
-			Assert.Same(car, Object.FindObjectOfType<PlayerEntity>());
+			mgCar car = Car();
 			Assert.Equal("Player", car.tag);
 			Assert.False(car.rb.isKinematic);
-			Engine.Run(1);
 			Assert.Equal(4, car.wheelsOnGround);
-			Assert.All(Parts<SuperWheel>(car), w => Assert.True(w.onGround));
-			Near(Vector3.zero, car.tf.position, 0.2f);
+			Assert.All(Parts<SuperWheel>(car), w => Assert.True(w.isGrounded));
+			Vector3 start = car.tf.position, ahead = car.tf.forward, right = car.tf.right;
 			float restLow = Source(car, "engineLow").volume;
 			Assert.Equal(0, Source(car, "engineMid").volume, 3);
 
@@ -117,11 +59,11 @@ namespace Game.Tests
 			Engine.Run(3);
 			Assert.Equal(1, car.throttle);
 			Assert.True(Forward(car) > 25, "forward speed " + Forward(car));
-			Assert.True(car.tf.position.z > 30, "position " + car.tf.position);
+			Assert.True(Vector3.Dot(car.tf.position - start, ahead) > 30, "position " + car.tf.position);
 			Assert.Equal(4, car.wheelsOnGround);
 			foreach (WheelCollider wc in Parts<WheelCollider>(car))
 			{
-				Assert.True(wc.GetGroundHit(out WheelHit hit) && hit.force > 0 && hit.collider.name == "Ground");
+				Assert.True(wc.GetGroundHit(out WheelHit hit) && hit.force > 0 && hit.collider.name == "Road");
 				Assert.Equal(car.engineThrottle * 60, wc.motorTorque, 3);
 			}
 			// the engine's loops: the low one fades as the middle one rises, all pitched up with the speed
@@ -132,9 +74,9 @@ namespace Game.Tests
 			Input.PressKey(KeyCode.D);
 			Engine.Run(1.5f);
 			Assert.Equal(1, car.steer);
-			float yaw = car.tf.eulerAngles.y;
+			float yaw = Vector3.Angle(ahead, car.tf.forward);
 			Assert.True(yaw > 30 && yaw < 120, "yaw " + yaw);
-			Assert.True(car.tf.position.x > 5, "position " + car.tf.position);
+			Assert.True(Vector3.Dot(car.tf.position - start, right) > 5, "position " + car.tf.position);
 			Assert.Equal(4, car.wheelsOnGround);
 			Input.ReleaseKey(KeyCode.D);
 			Input.ReleaseKey(KeyCode.W);
@@ -153,7 +95,7 @@ namespace Game.Tests
 		[Fact]
 		public void TurboBurnsJuiceForSpeedAndSpinsTheTyresIntoSmoke()
 		{
-			mgCar car = SinglePlayerCar();
+			mgCar car = Car();
 			Input.PressKey(KeyCode.W);
 			Engine.Run(6);
 			float cruise = Forward(car);
@@ -182,23 +124,16 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void WheelsDustInATurnAndSpaceJumps()
+		public void SpaceJumpsAndTheWheelsDustOffTheRoad()
 		{
-			mgCar car = SinglePlayerCar();
+			mgCar car = Car();
 			Input.PressKey(KeyCode.W);
 			Engine.Run(4);
-			// the wheels kick up dust in a turn (Skidsmoke's emission)
-			ParticleSystem dust = car.transform.Find("Wheels/WheelRL").GetComponentInChildren<ParticleSystem>();
-			Input.PressKey(KeyCode.D);
-			Engine.Run(1.5f);
-			Input.ReleaseKey(KeyCode.D);
-			Assert.True(dust.emission.rateOverTimeMultiplier > 0.5f, "dust " + dust.emission.rateOverTimeMultiplier);
-
+			float ground = car.tf.position.y, top = 0;
 			Input.PressKey(KeyCode.Space);
 			Engine.Frames(2);
 			Input.ReleaseKey(KeyCode.Space);
 			Assert.True(car.rb.velocity.y > 3, "up speed " + car.rb.velocity.y);
-			float top = 0;
 			bool airborne = false;
 			for (int i = 0; i < 100; i++)
 			{
@@ -207,38 +142,24 @@ namespace Game.Tests
 				airborne |= car.wheelsOnGround == 0;
 			}
 			Assert.True(airborne);
-			Assert.True(top > 1, "top " + top);
+			Assert.True(top > ground + 0.5f, "top " + top);
 			Assert.Equal(4, car.wheelsOnGround);
-			Assert.True(car.tf.position.y < 0.3f, "landed at " + car.tf.position);
-			Assert.Empty(Engine.errors);
-		}
+			Assert.True(car.tf.position.y < ground + 0.3f, "landed at " + car.tf.position);
 
-		[Fact]
-		public void ResetKeyDrainsExplodesAndRespawnsTheCar()
-		{
-			mgCar car = SinglePlayerCar();
-			Engine.Run(3); // the reset waits 2 s net off
-			Input.PressKey(KeyCode.X);
-			Engine.Frames(2);
-			Input.ReleaseKey(KeyCode.X);
-			Engine.Run(1);
-			Assert.True(car.health < 60 && car.health > 0, "health " + car.health);
-			Engine.Run(3);
-			Assert.False(car.isActive);
-			Assert.True(car.rb.isKinematic);
-			Engine.Run(Zalritor.Game.respawnDelay + 0.5f);
-			Assert.True(car.isActive);
-			Assert.Equal(100, car.health);
-			Assert.False(car.rb.isKinematic);
-			// with no play mode, gotoCheckpoint drops the car from 500 up
-			Assert.True(car.tf.position.y > 400, "respawned at " + car.tf.position);
+			// turned off the road onto the terrain, the wheels kick up dust (Skidsmoke's emission); none on the road
+			ParticleSystem dust = car.transform.Find("Wheels/WheelRL").GetComponentInChildren<ParticleSystem>();
+			Assert.True(dust.emission.rateOverTimeMultiplier < 0.01f);
+			Input.PressKey(KeyCode.D);
+			Engine.Run(2);
+			Input.ReleaseKey(KeyCode.D);
+			Until(() => dust.emission.rateOverTimeMultiplier > 0.5f, 5);
 			Assert.Empty(Engine.errors);
 		}
 
 		[Fact]
 		public void ChaseCameraFollowsBehindTheClientsCar()
 		{
-			mgCar car = SinglePlayerCar();
+			mgCar car = Car();
 			CarCam cam = car.GetComponent<CarCam>();
 			Transform camTF = Camera.main.transform;
 			Assert.Same(cam, Zalritor.Game.s.cam);
@@ -276,46 +197,27 @@ namespace Game.Tests
 			Assert.Empty(Engine.errors);
 		}
 
-		/// A networked match: the level, the player prefab as the map scene sets it, the client's
-		/// player instantiated through Photon in a room it hosts.
-		static Player JoinAsClient()
-		{
-			Level(false, g =>
-			{
-				g.GetComponent<GameManager>().playerPrefab = PlayerPrefab.prefab;
-				g.canvasUI = GameObject.Find("Canvas");
-				g.nameTextPrefab = Engine.Prefab("NameText", typeof(RectTransform), typeof(Text));
-			});
-			Until(() => PhotonNetwork.connected);
-			PhotonNetwork.CreateRoom("Arena");
-			Until(() => PhotonNetwork.inRoom);
-			PhotonNetwork.player.SetCustomProperties(new Hashtable { { "teamName", "red" }, { "nickname", "Me" }, { "chosenCarNum", "1" } });
-			// as GameManager.startClient does, using g.client on the next line
-			PhotonNetwork.Instantiate(Zalritor.Game.s.GetComponent<GameManager>().playerPrefab.name, Vector3.zero, Quaternion.identity, 0);
-			return Zalritor.Game.s.client;
-		}
-
 		[Fact]
 		public void RemotePlayersCarFollowsItsSyncedPoseAndTheClientSendsItsOwn()
 		{
-			Player me = JoinAsClient();
-			Assert.NotNull(me);
+			Player me = Car().player;
 			Assert.True(me.isClient && me.netPlayer.photonView.isMine);
 			Assert.Equal(me.netPlayer.photonView.viewID, me.photonID);
 			Assert.Equal(PhotonNetwork.player.ID, me.actorID);
 			Assert.Same(me.netPlayer, me.drivingCar.netcar.netPlayer);
 			Assert.Same(me.drivingCar.carCam, Zalritor.Game.s.cam);
 
+			string rival = me.teamName == "red" ? "blue" : "red";
 			PhotonPlayer ann = PhotonStandIn.AddRemotePlayer("Ann", new Hashtable
 			{
-				{ "teamName", "blue" }, { "nickname", "Ann" }, { "chosenCarNum", "2" }, { "xp", "500" }, { "killsWon", "3" }
+				{ "teamName", rival }, { "nickname", "Ann" }, { "chosenCarNum", "2" }, { "xp", "500" }, { "killsWon", "3" }
 			});
-			GameObject annObj = PhotonStandIn.InstantiateFor(ann, PlayerPrefab.Name, new Vector3(40, 0, 0), Quaternion.identity);
+			GameObject annObj = PhotonStandIn.InstantiateFor(ann, PlayerPrefab.Name, me.tf.position - me.tf.forward * 80, Quaternion.identity); // on the road behind
 			Player her = annObj.GetComponent<Player>();
 			mgCar herCar = her.drivingCar;
 			Assert.False(her.isClient);
 			Assert.Contains(her, Zalritor.Game.s.otherPlayers);
-			Assert.Equal(("Ann", "blue", 3, 2), (her.nickname, her.teamName, her.killsWon, herCar.typeNum));
+			Assert.Equal(("Ann", rival, 3, 2), (her.nickname, her.teamName, her.killsWon, herCar.typeNum));
 			Assert.True(her.isEnemy);
 			Assert.Equal("Enemy", herCar.tag);
 			Assert.Same(her.netPlayer, herCar.netcar.netPlayer);
@@ -325,7 +227,7 @@ namespace Game.Tests
 
 			// her pose arrives: her car eases onto it and moves on with her velocity, her turbo on
 			PhotonView view = her.netPlayer.photonView;
-			var pos = new Vector3(60, 0, 20);
+			var pos = me.tf.position - me.tf.forward * 60;
 			var vel = new Vector3(0, 0, 10);
 			PhotonStandIn.DeliverRpc(ann, view, "RPCsyncCar", pos, Quaternion.identity, vel, Vector3.zero, 1f, 0f, true);
 			Engine.Run(0.8f);

@@ -39,8 +39,9 @@ namespace Game.Tests
 
 		protected static void Until(Func<bool> condition, float seconds = 30) => Assert.True(Engine.RunUntil(condition, seconds), "timed out; " + string.Join(" | ", Engine.errors.Take(2)));
 
+		/// A row of the lobby's list by its room name, or by the player a Find row shows.
 		protected static Transform RoomButton(string text) => SplashUI.s.roomBtnsParentTF.Cast<Transform>()
-			.FirstOrDefault(b => b.Find("Text_Room").GetComponent<UnityEngine.UI.Text>().text == text);
+			.FirstOrDefault(b => b.Find("Text_Room").GetComponent<UnityEngine.UI.Text>().text == text || b.Find("Text_Players").GetComponent<UnityEngine.UI.Text>().text == text);
 
 		/// Makes the account, boots into the lobby, signs in and waits for the room list.
 		protected void LogIn(string login, int xp = 0)

@@ -32,9 +32,6 @@ namespace Game.Tests
 			Engine.Frames(2);
 		}
 
-		static Transform RoomButton(string text) => SplashUI.s.roomBtnsParentTF.Cast<Transform>()
-			.FirstOrDefault(b => b.Find("Text_Room").GetComponent<Text>().text == text);
-
 		static void Press(string button)
 		{
 			GameObject.Find(button).GetComponent<Button>().onClick.Invoke();

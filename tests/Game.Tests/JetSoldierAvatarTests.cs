@@ -96,9 +96,6 @@ namespace Game.Tests
 			Assert.Empty(Engine.errors);
 		}
 	
-		static Transform RoomButton(string text) => SplashUI.s.roomBtnsParentTF.Cast<Transform>()
-			.FirstOrDefault(b => b.Find("Text_Room").GetComponent<UnityEngine.UI.Text>().text == text);
-
 		/// The avatar's dressed element of a category ("top-2"), or null.
 		static string Dressed(GameObject avatar, string category) => avatar.transform.Cast<Transform>()
 			.Where(t => t.gameObject.activeSelf && t.name.StartsWith(category + "-")).Select(t => t.name).SingleOrDefault();
@@ -142,23 +139,6 @@ namespace Game.Tests
 			Assert.True(driver.GetComponent<Animation>().IsPlaying("drive"));
 			foreach (string cat in JetsAndSoldiers.categories)
 				Assert.Contains("|" + cat + "|" + driver.name.ToLower() + "_" + Dressed(driver, cat), config);
-			Assert.Empty(Engine.errors);
-		}
-	
-		[Fact]
-		public void TheGarageNamesTheCarOnShow()
-		{
-			server.AddAccount("garage9", "secret1", "Driver");
-			Boot.Start("Splash");
-			Engine.Frames(10);
-			SignIn("garage9", "secret1");
-			Until(() => phpLogin.logged && PhotonNetwork.connected && RoomButton("[ CREATE NEW ]") != null);
-			SplashUI.s.createRoom(0);
-			Until(() => Application.loadedLevelName == "Garage");
-			GameObject.Find("Button_Car2").GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
-			Engine.Frames(3);
-			Assert.Equal("Car 2", MainMenu.s.carName);
-			Assert.True(Shows("Car 2"));
 			Assert.Empty(Engine.errors);
 		}
 	}

@@ -27,9 +27,6 @@ namespace Game.Tests
 
 		static readonly string[] listed = { "curGameState", "levelReq", "levelName", "netVersion", "roomNicknames" };
 
-		static Transform RoomButton(string text) => SplashUI.s.roomBtnsParentTF.Cast<Transform>()
-			.FirstOrDefault(b => b.Find("Text_Room").GetComponent<Text>().text == text || b.Find("Text_Players").GetComponent<Text>().text == text);
-
 		[Fact]
 		public void RoomListShowsOpenRoomsFindListsPlayersAndJoinLeadsToTheGarage()
 		{
