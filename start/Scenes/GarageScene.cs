@@ -32,7 +32,6 @@ namespace Start
 			Game g = Kit.Managers(skin, false);
 			MainMenu menu = g.GetComponent<MainMenu>();
 			Shop(menu);
-			menu._carColorChoices = colors;
 
 			GameObject canvas = Kit.Obj("Canvas", null, typeof(RectTransform), typeof(Canvas));
 			g.canvasUI = canvas;

@@ -67,7 +67,9 @@ namespace Start
 			game.AddComponent<BotManager>();
 			game.AddComponent<DebriManager>().skidChunkPrefab = Engine.Prefab("SkidChunk", typeof(Rigidbody));
 			game.AddComponent<mgChat>().customSkin = skin;
-			game.AddComponent<MainMenu>().customSkin = skin;
+			MainMenu menu = game.AddComponent<MainMenu>();
+			menu.customSkin = skin;
+			menu._carColorChoices = GarageScene.colors; // each scene's MainMenu holds the colours its Awake shares
 			game.AddComponent<phpLogin>().customSkin = skin;
 			game.AddComponent<GameAudio>();
 			return g;

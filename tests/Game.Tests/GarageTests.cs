@@ -89,7 +89,7 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void ColourButtonPaintsTheCarOnShowAndSavesTheColour()
+		public void ColourButtonPaintsTheCarOnShowSavesTheColourAndThePaintedCarPlays()
 		{
 			ToGarage("painter");
 			Press("Button_Car2");
@@ -98,6 +98,11 @@ namespace Game.Tests
 			Assert.Equal(2, car.typeNum);
 			Assert.Equal(GarageScene.colors[1], car.transform.Find("Body").GetComponent<MeshRenderer>().sharedMaterial.color);
 			Assert.Equal(2, PlayerPrefs.GetInt("painter-carColor2"));
+
+			// the painted car plays in the match, the player named
+			Play();
+			Until(() => Zalritor.Game.s.isPlayLevel && Zalritor.Game.s.client != null);
+			Assert.Equal("Driver", Zalritor.Game.s.client.nickname);
 			Assert.Empty(Engine.errors);
 		}
 
