@@ -101,9 +101,10 @@ namespace Start
 			PanelMenu.Build(c, g);
 			Kit.Obj("SceneLoader", c).AddComponent<LoadScene>().loadingObj = ui.loadingObj;
 
-			// The label hover colours of the corner buttons, and the hand cursor over buttons.
+			// The label hover colours of the corner buttons (their labels in the tabs' grey), and the hand cursor over buttons.
 			foreach (Button b in new[] { ui.bQuit, ui.bBack, ui.bFullscreen })
 			{
+				b.GetComponentInChildren<Text>(true).color = ui.tabTextColor.color;
 				var hover = b.gameObject.AddComponent<ButtonTextPointer>();
 				hover.hoverClr = Color.white;
 				hover.disabledClr = Color.gray;

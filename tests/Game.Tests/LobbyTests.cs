@@ -131,6 +131,7 @@ namespace Game.Tests
 			Button quit = SplashUI.s.bQuit;
 			Text label = quit.GetComponentInChildren<Text>();
 			Color orig = label.color;
+			Assert.NotEqual(Color.white, orig);
 			var pointer = new UnityEngine.EventSystems.PointerEventData(null);
 			foreach (var h in quit.GetComponents<UnityEngine.EventSystems.IPointerEnterHandler>()) h.OnPointerEnter(pointer);
 			Assert.Equal(Color.white, label.color);
