@@ -1,5 +1,6 @@
 using System;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using Zalritor;
 using Object = UnityEngine.Object;
 
@@ -73,7 +74,7 @@ namespace Start
 			av.allFabs = avatarParts;
 		}
 
-		/// "Profile": the avatar editor (MTAvatar's IMGUI buttons), saving to PlayerPrefs.
+		/// "Profile": the avatar editor (MTAvatar's IMGUI buttons), saving to PlayerPrefs, and its way back to the lobby.
 		public static void Profile()
 		{
 			Kit.GameData();
@@ -82,6 +83,8 @@ namespace Start
 			av.isEditor = true;
 			av.allFabs = avatarParts;
 			av.bgPanel = new Texture2D(200, 600) { name = "AvatarPanel" };
+			GameObject canvas = Kit.Obj("Canvas", null, typeof(RectTransform), typeof(Canvas));
+			Kit.Button("Button_Back", canvas.transform, "Back").onClick.AddListener(() => SceneManager.LoadScene("Splash")); // back to the lobby
 		}
 
 		/// A single-player play level: settings, camera, the managers, ground, and the "Player" spawn.

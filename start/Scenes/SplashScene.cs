@@ -58,6 +58,8 @@ namespace Start
 			ui.bFind = Btn("Button_Find", tabs, "Find");
 			ui.bLeaders = Btn("Button_Leaders", tabs, "Leaders");
 			ui.bNews = Btn("Button_News", tabs, "News");
+			MainMenu menu = g.GetComponent<MainMenu>();
+			Btn("Button_Profile", tabs, "Profile").onClick.AddListener(() => menu.setTab("Profile")); // the avatar editor
 			foreach (Text t in ui.panel_Tabs.GetComponentsInChildren<Text>(true)) t.color = new Color(0.6f, 0.6f, 0.6f);
 			ui.tabTextColor = ui.bLobby.transform.Find("Text").GetComponent<Text>();
 

@@ -106,14 +106,10 @@ namespace Game.Tests
 		[Fact]
 		public void AnAvatarEditedInTheProfileDrivesThePlayersCar()
 		{
-			server.AddAccount("avatar1", "secret1", "Driver");
-			Boot.Start("Splash");
-			Engine.Frames(10);
-			SignIn("avatar1", "secret1");
-			Until(() => phpLogin.logged && PhotonNetwork.connected && RoomButton("[ CREATE NEW ]") != null);
+			LogIn("avatar1");
 
 			// the lobby's Profile tab: a new user gets a random avatar, shown in the editor
-			MainMenu.s.setTab("Profile");
+			GameObject.Find("Button_Profile").GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
 			Until(() => Application.loadedLevelName == "Profile", 5);
 			string first = PlayerPrefs.GetString(MTAvatar.prefName);
 			Assert.Matches("^(Female|Male)\\|face\\|", first);
@@ -129,12 +125,10 @@ namespace Game.Tests
 			Assert.Contains("|top|" + first.Split('|')[0].ToLower() + "_" + Dressed(avatar, "top"), config);
 
 			// back to the lobby and into a match: the driver in his car wears it
-			Engine.LoadScene("Splash");
-			Until(() => RoomButton("[ CREATE NEW ]") != null, 10);
+			GameObject.Find("Button_Back").GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+			Until(() => Application.loadedLevelName == "Splash" && RoomButton("[ CREATE NEW ]") != null, 10);
 			SplashUI.s.createRoom(0);
-			Until(() => Application.loadedLevelName == "Garage");
-			Engine.Frames(2);
-			GameObject.Find("Button_Play").GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+			Play();
 			Until(() => Zalritor.Game.s != null && Zalritor.Game.s.isPlayLevel && Zalritor.Game.s.client != null);
 			Transform seat = Zalritor.Game.s.client.drivingCar.tf.Find("Driver");
 			Until(() => seat.childCount > 1, 5);
