@@ -1025,6 +1025,7 @@ namespace Zalritor
         private void Awake() {
 			
 			s = this;
+			inEditorTestMapMode = startInEditorTestMapMode;
 			
 
             new ClientData();

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Zalritor;
@@ -15,14 +16,28 @@ namespace Start
 		public const int GroundLayer = 8;
 		public static readonly string[] categories = { "face", "eyes", "hair", "top", "pants", "shoes" };
 		public static GameObject avatarParts;
+		static int botSoldierNum;
 
 		public static void Register()
 		{
 			avatarParts = AvatarParts();
 			Engine.AddResource(CharacterGenerator.resourcePath, avatarParts);
 			if (Boot.settings != null)
+			{
 				foreach (GameObject car in Boot.settings.carPrefabs) Driver(car);
+				// the bot soldier, after the cars: the entity "Soldiers" has BotManager spawn; mgSoldier walks it, so its
+				// brain (BotManager's bot id and respawn delay; its steering drives cars) is off
+				GameObject bot = Soldier(Engine.Prefab("BotSoldier"), false);
+				bot.AddComponent<BotBrain>().enabled = false;
+				Boot.settings.carPrefabs = Boot.settings.carPrefabs.Concat(new[] { bot }).ToArray();
+				botSoldierNum = Boot.settings.carPrefabs.Length;
+			}
 			Engine.RegisterScene("Profile", Profile);
+		}
+
+		/// "Carrier" and "Soldiers", the last maps of mapNames (build index - 2 = their map number).
+		public static void RegisterMaps()
+		{
 			Engine.RegisterScene("Carrier", Carrier);
 			Engine.RegisterScene("Soldiers", Soldiers);
 		}
@@ -161,20 +176,26 @@ namespace Start
 			car.GetComponent<Cosmetic>().typeName = "Jet";
 		}
 
-		/// "Soldiers": the client's soldier on foot (walker and mouse look).
+		/// "Soldiers": the client's soldier on foot (walker and mouse look), and a test map's round (the arena's, team
+		/// deathmatch) whose two bot soldiers BotManager spawns ahead of him.
 		public static void Soldiers()
 		{
-			Level(new Vector3(0, 1, 0));
-			GameObject s = Soldier(true);
-			s.transform.position = new Vector3(0, 1, 0);
+			Game g = Level(new Vector3(0, 1, 0));
+			g.assignPlayMode = PlayMode.Arena;
+			g.assignArenaMode = ArenaMode.TeamDeathMatch;
+			g.startInEditorTestMapMode = true;
+			ArenaHud.Build(g, g.GetComponent<GameManager>());
+			var bots = g.GetComponent<BotManager>();
+			bots.totalBots = 2;
+			bots.forceCarChoiceNum = botSoldierNum;
+			Soldier(Kit.Obj("Soldier", new Vector3(0, 1, 0)), true);
 		}
 
 		/// A soldier: its body (capsule, rigidbody), the "CamPos", the rig with RigAssembly (also on its
 		/// ragdoll), the animated death body, mgSoldier and its walkers; the client's has the first-person
-		/// controller and the (idle) CarCam, a bot's only the simple character its brain drives.
-		public static GameObject Soldier(bool client)
+		/// controller and the (idle) CarCam, a bot's only the simple character mgSoldier walks.
+		public static GameObject Soldier(GameObject s, bool client)
 		{
-			GameObject s = Kit.Obj("Soldier");
 			s.SetActive(false);
 			var rb = s.AddComponent<Rigidbody>();
 			rb.mass = 80;
@@ -182,9 +203,8 @@ namespace Start
 			var cap = s.AddComponent<CapsuleCollider>();
 			cap.radius = 0.4f;
 			cap.height = 1.8f;
-			Kit.Obj("CamPos", s.transform).transform.localPosition = new Vector3(0, 0.7f, 0);
-			GameObject bar = Kit.Obj("HealthBar", s.transform, typeof(Healthbar));
-			Kit.Obj("HealthGreen", bar.transform, typeof(MeshRenderer));
+			Engine.Child(s, "CamPos").transform.localPosition = new Vector3(0, 0.7f, 0);
+			Engine.Child(Engine.Child(s, "HealthBar", typeof(Healthbar)), "HealthGreen", typeof(MeshRenderer));
 			Rig(s, false);
 			var so = s.AddComponent<mgSoldier>();
 			so.ragdollObj = Ragdoll();
@@ -210,7 +230,7 @@ namespace Start
 			rig.joints = new Transform[joints.Length];
 			for (int i = 0; i < joints.Length; i++)
 			{
-				GameObject j = bodies ? Engine.Child(root, joints[i], typeof(Rigidbody), typeof(SphereCollider)) : Kit.Obj(joints[i], root.transform, typeof(SphereCollider));
+				GameObject j = bodies ? Engine.Child(root, joints[i], typeof(Rigidbody), typeof(SphereCollider)) : Engine.Child(root, joints[i], typeof(SphereCollider));
 				j.transform.localPosition = new Vector3(i == 3 ? -0.4f : i == 4 ? 0.4f : 0, 1.5f - i * 0.2f, 0);
 				j.GetComponent<SphereCollider>().radius = 0.15f;
 				rig.joints[i] = j.transform;

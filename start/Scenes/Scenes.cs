@@ -16,9 +16,10 @@ namespace Start
 			Engine.RegisterScene("Renvofen", RenvofenScene.Build);
 			Engine.RegisterScene("Race", RaceScene.Build);
 			DefendScene.Register(); // a map of mapNames (build index - 2 = its map number), before the road editor
+			JetsAndSoldiers.RegisterMaps();
 			Worlds.RegisterEditor();
 			CombatParts.Fit(Boot.settings != null ? Boot.settings.carPrefabs : null); // the guns' shells, the bots' brains, the mine
-			JetsAndSoldiers.Register(); // the avatar art and the cars' drivers; "Profile", "Carrier", "Soldiers"
+			JetsAndSoldiers.Register(); // the avatar art and the cars' drivers; "Profile"
 			Engine.RegisterScene("SoccerCow", SoccerScene.Build);
 		}
 	}

@@ -101,10 +101,10 @@ namespace Game.Tests
 		[Fact]
 		public void FromTheMenuARoundIsWonByKillsAndPaysItsBonus()
 		{
-			// New Game, the map panel's last map (unlocked by the races done), Go, the garage's Play
+			// New Game, the map panel's map 9, left of Carrier and Soldiers (unlocked by the races done), Go, the garage's Play
 			MapPanel maps = SinglePlayerMaps();
 			PlayerPrefs.SetInt(phpLogin.formLogin + "-numberOfRacesDone", 8);
-			maps.arrowL.onClick.Invoke();
+			for (int i = 0; i < 3; i++) maps.arrowL.onClick.Invoke();
 			Assert.Equal("Defend", Zalritor.Game.chosenMapName);
 			Assert.True(maps.newRoomBtn.interactable);
 			maps.newRoomBtn.onClick.Invoke();

@@ -25,9 +25,7 @@ namespace Game.Tests
 		[Fact]
 		public void AJetTakesOffFromItsCarrierAndClimbsAfterTheMouse()
 		{
-			Boot.Start("Carrier");
-			Engine.Frames(3);
-			mgCar jet = Zalritor.Game.s.client.drivingCar;
+			mgCar jet = Host("pilot1", 9).drivingCar;
 			Assert.Equal(CarType.Jet, jet.carType);
 			Engine.Run(0.5f);
 			Assert.True(jet.jetParams.isOnRunway, "on the runway at " + jet.tf.position);
@@ -50,10 +48,25 @@ namespace Game.Tests
 		[Fact]
 		public void ASoldierWalksRunsAndLooksAndABotSoldierWalksUpAndDiesAsARagdoll()
 		{
-			Boot.Start("Soldiers");
-			Engine.Frames(3);
-			var me = (mgSoldier)Zalritor.Game.s.client.curEntity;
+			var me = (mgSoldier)Host("soldier1", 10).curEntity;
 			Assert.Same(me.transform, Camera.main.transform.parent);
+			// the round's bot soldiers, from BotManager, come down ahead of him and walk up
+			Until(() => BotManager.s.bots.Count == 2, 5);
+			var bot = (mgSoldier)BotManager.s.bots[1].curEntity;
+			Assert.Equal("blue", bot.player.teamName);
+			float far = Vector3.Distance(bot.tf.position, me.tf.position);
+			Engine.Run(3);
+			float near = Vector3.Distance(bot.tf.position, me.tf.position);
+			Assert.True(near < far - 2, "from " + far + " to " + near);
+
+			// a click takes the mouse; then it turns him
+			Input.PressMouse(0);
+			Engine.Frames(2);
+			Input.ReleaseMouse(0);
+			Input.SetAxis("Mouse X", 5);
+			Engine.Frames(3);
+			Input.SetAxis("Mouse X", 0);
+			Assert.InRange(me.tf.eulerAngles.y, 20, 40);
 			Engine.Run(0.5f);
 			Vector3 start = me.tf.position;
 			Input.PressKey(KeyCode.W);
@@ -65,25 +78,6 @@ namespace Game.Tests
 			Input.ReleaseKey(KeyCode.LeftShift);
 			Input.ReleaseKey(KeyCode.W);
 			Assert.True(walked > 3 && ran > walked * 1.5f, "walked " + walked + ", ran " + ran);
-			// a click takes the mouse; then it turns him
-			Input.PressMouse(0);
-			Engine.Frames(2);
-			Input.ReleaseMouse(0);
-			Input.SetAxis("Mouse X", 5);
-			Engine.Frames(3);
-			Input.SetAxis("Mouse X", 0);
-			Assert.InRange(me.tf.eulerAngles.y, 20, 40);
-			Engine.Run(1);
-
-			// a bot soldier, spawned as BotManager does, walks up to him
-			GameObject botObj = JetsAndSoldiers.Soldier(false);
-			botObj.transform.position = me.tf.position + new Vector3(30, 0, 0);
-			botObj.AddComponent<Player>().init(false, 7, 7, 1, true);
-			var bot = (mgSoldier)botObj.GetComponent<Player>().curEntity;
-			float far = Vector3.Distance(bot.tf.position, me.tf.position);
-			Engine.Run(3);
-			float near = Vector3.Distance(bot.tf.position, me.tf.position);
-			Assert.True(near < far - 2, "from " + far + " to " + near);
 
 			// shot in the head: a ragdoll falls with the hit's impulse on its head
 			Transform head = bot.GetComponent<RigAssembly>().joints[2];
