@@ -5,7 +5,7 @@ using Zalritor;
 namespace Start
 {
 	/// "SoccerCow": the soccer cow game, single player. A map scene (MapScene.Build) with the Game set for soccer and
-	/// the arena's HUD, a flat field, the "SoccerBall" (mgNetBall), the goal (SoccerGoalTrigger) with its fireworks and the ball's reset
+	/// the arena's HUD, a flat field walled in up to the goal, the "SoccerBall" (mgNetBall), the goal (SoccerGoalTrigger) with its fireworks and the ball's reset
 	/// spot, the cows (SoccerCow with their guns, mgGunCow), and the car on the "Player"-tagged spawn (Game.Start
 	/// binds the client to it, net off). Reached from the soccer title's Splash (StartCanvas).
 	public static class SoccerScene
@@ -26,13 +26,24 @@ namespace Start
 			ground.GetComponent<BoxCollider>().size = new Vector3(1000, 2, 1000);
 			ground.layer = MapScene.GroundLayer;
 			ground.GetComponent<BoxCollider>().sharedMaterial = new PhysicMaterial("Grass") { dynamicFriction = 0.2f };
+			// the field's walls, narrowing to the goal, whose back is the end wall (the cows' "player shouldn't be able to get to wall without scoring")
+			Vector3[] edge = { new Vector3(-60, 5, -80), new Vector3(-80, 5, -60), new Vector3(-80, 5, 80), new Vector3(-20, 5, 156), new Vector3(20, 5, 156), new Vector3(80, 5, 80), new Vector3(80, 5, -60), new Vector3(60, 5, -80) };
+			for (int i = 0; i < edge.Length; i++)
+			{
+				Vector3 a = edge[i], b = edge[(i + 1) % edge.Length];
+				GameObject wall = Kit.Obj("Wall", (a + b) / 2, null, typeof(BoxCollider));
+				wall.transform.rotation = Quaternion.LookRotation(b - a);
+				wall.GetComponent<BoxCollider>().size = new Vector3(2, 10, (b - a).magnitude);
+			}
 
 			// the client's car before the cows: net off, Player.init takes the first PlayerEntity found
 			Object.Instantiate(Boot.settings.carPrefabs[0], SpawnPos, Quaternion.identity);
 			Kit.Obj("PlayerSpawn", SpawnPos).tag = "Player";
-			Cow(new Vector3(-50, 1, 60));
-			Cow(new Vector3(50, 1, 60));
-			Cow(new Vector3(0, 1, 100));
+			// the cows fire every frame (mgGunCow sets no shot delay): their shell, a bot's at half speed, reaches 30 m, past the 20 m they stop at
+			GameObject shell = CombatParts.Shell(0.1f);
+			Cow(new Vector3(-50, 1, 60), shell);
+			Cow(new Vector3(50, 1, 60), shell);
+			Cow(new Vector3(0, 1, 100), shell);
 
 			GameObject ball = Ball(BallStart);
 			GameObject goal = Kit.Obj("SoccerGoal", GoalPos, null, typeof(BoxCollider));
@@ -59,8 +70,8 @@ namespace Start
 		}
 
 		/// A cow (the root named "SoccerCow", as ExplosiveMine tests): its body, its unit (PlayerEntity, with the BotBrain
-		/// its shots read as a bot's), SoccerCow, and the gun on its back (mgGunCow firing the cars' shell).
-		static void Cow(Vector3 position)
+		/// its shots read as a bot's), SoccerCow, and the gun on its back (mgGunCow firing the cars' shell, short-lived).
+		static void Cow(Vector3 position, GameObject shell)
 		{
 			GameObject cow = Kit.Obj("SoccerCow", position, null, typeof(Rigidbody), typeof(BoxCollider), typeof(PlayerEntity), typeof(BotBrain), typeof(SoccerCow));
 			var rb = cow.GetComponent<Rigidbody>();
@@ -74,7 +85,7 @@ namespace Start
 			GameObject firePoint = Kit.Obj("FirePoint", gunObj.transform);
 			firePoint.transform.localPosition = new Vector3(0, 0, 1.5f);
 			var launcher = gunObj.GetComponent<WeaponLauncher>();
-			launcher.projectilePrefab = CombatParts.shell;
+			launcher.projectilePrefab = shell;
 			launcher.InfinityAmmo = true;
 			var gun = gunObj.AddComponent<mgGunCow>();
 			gun.firePoint = firePoint.transform;

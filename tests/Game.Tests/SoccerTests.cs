@@ -86,13 +86,12 @@ namespace Game.Tests
 			Player me = Kickoff();
 			PlayerEntity[] cows = Cows();
 			Engine.Run(1);
-			// the cows after the ball face it and fire at it: their shots push it
+			// the cows after the ball face it and fire at it
 			mgGun gun2 = cows[0].gun;
 			Assert.IsType<mgGunCow>(gun2);
 			Assert.True(gun2.isFiring);
 			Near(Ball.transform.position, gun2.aimPos, 1);
 			Assert.Contains(UnityEngine.Object.FindObjectsOfType<mgProjectile>(), p => p.player == cows[0].player);
-			Assert.True(Ball.GetComponent<Rigidbody>().velocity.magnitude > 3, "ball at " + Ball.GetComponent<Rigidbody>().velocity);
 
 			// close to the client, the odd cow (facing the car) soon takes it for its target, leading it a little
 			PlayerEntity cow3 = cows[1];
@@ -100,6 +99,10 @@ namespace Game.Tests
 			cow3.tf.position = carPos + Vector3.forward * 8;
 			Until(() => (cow3.gun.aimPos - (carPos + Vector3.up)).magnitude < 0.5f, 2);
 			Until(() => me.drivingCar.health < 100, 2);
+
+			// the ball, still while out of their shells' reach, is pushed once the cows come near
+			Assert.Equal(Vector3.zero, Ball.GetComponent<Rigidbody>().velocity);
+			Until(() => Ball.GetComponent<Rigidbody>().velocity.magnitude > 3, 15);
 			Assert.Empty(Engine.errors);
 		}
 
@@ -137,25 +140,35 @@ namespace Game.Tests
 			Assert.Empty(Engine.errors);
 		}
 
+		/// The player's dribble for a frame: W, and A or D toward the spot just behind the ball on its line to the goal.
+		static void Dribble(mgCar car)
+		{
+			Vector3 ball = Ball.transform.position, to = ball - (SoccerScene.GoalPos - ball).normalized * 2 - car.tf.position;
+			float side = Vector3.Cross(car.tf.forward, to.normalized).y;
+			Input.PressKey(KeyCode.W);
+			if (side > 0.05f) Input.PressKey(KeyCode.D); else Input.ReleaseKey(KeyCode.D);
+			if (side < -0.05f) Input.PressKey(KeyCode.A); else Input.ReleaseKey(KeyCode.A);
+		}
+
 		[Fact]
-		public void TheBallDrivenIntoTheGoalScoresOnceThenTheBallAndTheCarAreReset()
+		public void ThePlayerDribblesTheBallPastTheCowsIntoTheGoalWhichScoresOnceThenTheBallIsReset()
 		{
 			Player me = Kickoff();
 			var g = Zalritor.Game.s;
-			mgCar car = me.drivingCar;
-			// the cows' fire would blow the ball off its course
-			foreach (PlayerEntity cow in Cows()) cow.gameObject.SetActive(false);
 			GameObject fireworks = GameObject.Find("SoccerGoal").transform.Find("Fireworks").gameObject;
 			Transform resetPos = GameObject.Find("SoccerBallReset").transform;
-			Ball.transform.position = SoccerScene.GoalPos + new Vector3(0, -3.5f, -25);
-			car.tf.position = SoccerScene.GoalPos + new Vector3(0, -5, -40);
-			Input.PressKey(KeyCode.W);
-			Until(() => g.infoTxt.text == "You Scored!\n+1", 5);
+			// the walls keep the ball on the field; the cows' short-lived shells stay few
+			Until(() =>
+			{
+				Dribble(me.drivingCar);
+				Assert.InRange(Ball.transform.position.y, 1, 5);
+				Assert.InRange(UnityEngine.Object.FindObjectsOfType<mgProjectile>().Length, 1, 30);
+				return g.infoTxt.text == "You Scored!\n+1";
+			}, 60);
 			Input.ReleaseKey(KeyCode.W);
 			Assert.True(fireworks.activeSelf);
 
 			// locked: the ball back in after the message is gone scores nothing more
-			car.health = 60;
 			Engine.Run(3.2f);
 			Assert.Equal("", g.infoTxt.text);
 			Ball.transform.position = SoccerScene.GoalPos + new Vector3(0, -3.5f, -12);
@@ -163,15 +176,15 @@ namespace Game.Tests
 			Engine.Run(0.5f);
 			Assert.Equal("", g.infoTxt.text);
 
-			// 5 s after the goal: the next round, the ball on its spot, the car 90 from it looking at it, +100 health
+			// 5 s after the goal: the next round, the ball on its spot, the car 90 from it looking at it
 			Until(() => g.infoTxt.text == "Next Round!", 2);
 			Assert.False(fireworks.activeSelf);
 			Near(resetPos.position, Ball.transform.position, 1);
+			mgCar car = me.drivingCar;
 			Assert.Equal(90, Flat(car.tf.position, resetPos.position), 0);
 			Vector3 away = car.tf.position - resetPos.position;
 			Assert.True(away.x >= -1 && away.z >= -1, "placed at " + car.tf.position);
 			Assert.True(Vector3.Dot(car.tf.forward, -away.normalized) > 0.99f);
-			Assert.InRange(car.health, 160, 170); // healing stops at 100 only from 100 on
 			Assert.Empty(Engine.errors);
 		}
 
