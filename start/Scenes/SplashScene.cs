@@ -59,6 +59,8 @@ namespace Start
 			ui.bFind = Btn("Button_Find", tabs, "Find");
 			ui.bLeaders = Btn("Button_Leaders", tabs, "Leaders");
 			ui.bNews = Btn("Button_News", tabs, "News");
+			MainMenu menu = g.GetComponent<MainMenu>();
+			Btn("Button_Profile", tabs, "Profile").onClick.AddListener(() => menu.setTab("Profile")); // the avatar editor
 			foreach (Text t in ui.panel_Tabs.GetComponentsInChildren<Text>(true)) t.color = new Color(0.6f, 0.6f, 0.6f);
 			ui.tabTextColor = ui.bLobby.transform.Find("Text").GetComponent<Text>();
 
@@ -102,9 +104,10 @@ namespace Start
 			PanelMenu.Build(c, g);
 			Kit.Obj("SceneLoader", c).AddComponent<LoadScene>().loadingObj = ui.loadingObj;
 
-			// The label hover colours of the corner buttons, and the hand cursor over buttons.
+			// The label hover colours of the corner buttons (their labels in the tabs' grey), and the hand cursor over buttons.
 			foreach (Button b in new[] { ui.bQuit, ui.bBack, ui.bFullscreen })
 			{
+				b.GetComponentInChildren<Text>(true).color = ui.tabTextColor.color;
 				var hover = b.gameObject.AddComponent<ButtonTextPointer>();
 				hover.hoverClr = Color.white;
 				hover.disabledClr = Color.gray;
