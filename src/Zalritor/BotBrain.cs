@@ -273,7 +273,7 @@ namespace Zalritor
                                 botTargetPos = car.homeBase.transform.position + (Vector3.up) * 100;
                             }
                         }
-                        else if (intent == Intention.AttackClient)
+                        else if (intent == Intention.AttackClient && g.client.curEntity) // none while the client is out of his car
                         {
                             if (Game.playMode == PlayMode.Defend)
                             {

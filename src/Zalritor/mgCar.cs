@@ -624,10 +624,6 @@ public class mgCar : PlayerEntity {
 		
 
 		if(player.isClient){
-			if(g && player.drivingCar && player.canExitCar){
-				g.exitCar();
-			}
-			
 			if(gun){
 				gun.reset();
 			}

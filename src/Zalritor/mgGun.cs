@@ -206,7 +206,7 @@ namespace Zalritor
 
             targetRotation = Quaternion.identity;
             RaycastHit hit;
-            if (g.client.tf && player.isBot && pentity.isTrackingPlayer)
+            if (g.client.curEntity && player.isBot && pentity.isTrackingPlayer) // the client on foot, out of his car, is no target
             {
                 isFiring = false;
                 if (player.botIsFinished) { return; }

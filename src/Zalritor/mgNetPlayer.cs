@@ -61,6 +61,7 @@ namespace Zalritor {
 				player.nickname = props["nickname"] as string ?? (owner != null ? owner.NickName : player.nickname);
 				readBattleResultProps();
 				g.addOtherPlayer(player);
+				if (BotManager.s) BotManager.s.otherPlayerJoinedRoom(); // people take the bots' place
 				string team = props["teamName"] as string;
 				if (!string.IsNullOrEmpty(team)) player.assignTeam(team);
 			}
@@ -72,6 +73,7 @@ namespace Zalritor {
 			if (!inited || !isRemote || ReferenceEquals(player, null)) return;
 			// by reference: Player.Equals answers false for a destroyed Player
 			if (g) g.otherPlayers.RemoveAll(p => ReferenceEquals(p, player));
+			if (g && g.otherPlayers.Count == 0 && BotManager.s) BotManager.s.allPlayersLeftRoom(); // the bots come back for a lone player
 			if (player.curEntity) Destroy(player.curEntity.gameObject);
 		}
 

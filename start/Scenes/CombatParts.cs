@@ -1,3 +1,4 @@
+using System.Linq;
 using UnityEngine;
 using Zalritor;
 
@@ -6,17 +7,20 @@ namespace Start
 	/// The fighting parts of the car prefabs: the gun's shell (a raycasting mgProjectile with its team trails, impacts,
 	/// damage blasts and the Explosion it leaves) and each car's BotBrain; and the Catapult's mine. A shell that hits or
 	/// passes a car damages it by its distance (area damage); "Blood" hit boxes are for rigged bodies. Fitted once at
-	/// boot, after CarPrefabs.Make.
+	/// boot, after CarPrefabs.Make; with the arena's pick-up jet.
 	public static class CombatParts
 	{
-		public static GameObject shell, blast, mine;
+		public static GameObject shell, blast, mine, jet;
 
 		public static void Fit(GameObject[] cars)
 		{
 			if (cars == null) return;
 			shell = Shell();
 			mine = Mine();
-			foreach (GameObject car in cars)
+			// the jet prefab of CarManager (the "jet" pick-up spawn's): the second car fitted as a jet, with the cars' parts
+			jet = CarPrefabs.Car(2, shell, cars[0].GetComponentInChildren<Skidsmoke>().smokePrefab, cars[0].GetComponent<mgCar>().deathOrbPrefab);
+			JetsAndSoldiers.Jet(jet);
+			foreach (GameObject car in cars.Append(jet))
 			{
 				if (car == null || car.GetComponentInChildren<WeaponLauncher>() == null) continue;
 				car.GetComponentInChildren<WeaponLauncher>().projectilePrefab = shell;
@@ -35,10 +39,10 @@ namespace Start
 			GameObject s = Engine.Prefab("Shell", typeof(mgProjectile));
 			var p = s.GetComponent<mgProjectile>();
 			p.damage = 2;
-			p.speed = 600;
+			p.speed = 300;
 			p.life = 4;
 			p.areaDmgDist = 2;
-			p.explodeDistThresh = 1;
+			p.explodeDistThresh = 2;
 			p.impactForce = 200;
 			p.impactArea = 6;
 			p.blueFX = Engine.Child(s, "BlueFX", typeof(TrailRenderer), typeof(Light));

@@ -146,15 +146,15 @@ namespace Start
 			jp.jetRotSpeed = 2;
 			jp.jetLiftCoef = 1;
 			jp.mouseSensitivity = new Vector2(0.2f, 0.2f);
-			GameObject sphere = Kit.Obj("NetSphere", car.transform, typeof(SphereCollider));
+			GameObject sphere = Engine.Child(car, "NetSphere", typeof(SphereCollider));
 			sphere.transform.localPosition = new Vector3(0, 1, 0);
 			var col = sphere.GetComponent<SphereCollider>();
 			col.isTrigger = true;
 			col.radius = 1.5f;
 			mg.netSphereCol = col;
-			GameObject exhaust = Kit.Obj("JetExhaust", car.transform, typeof(ParticleSystem), typeof(LensFlare), typeof(JetEffect));
+			GameObject exhaust = Engine.Child(car, "JetExhaust", typeof(ParticleSystem), typeof(LensFlare), typeof(JetEffect));
 			exhaust.transform.localPosition = new Vector3(0, 1, -2.2f);
-			Kit.Obj("Contrail", car.transform, typeof(TrailRenderer), typeof(Contrail)).transform.localPosition = new Vector3(0, 1, -2.4f);
+			Engine.Child(car, "Contrail", typeof(TrailRenderer), typeof(Contrail)).transform.localPosition = new Vector3(0, 1, -2.4f);
 			car.GetComponent<Cosmetic>().typeName = "Jet";
 		}
 

@@ -61,6 +61,8 @@ namespace Start
 		{
 			GameObject game = Obj("Game");
 			var g = game.AddComponent<Game>();
+			// the blank placeholder clips of the lists the game picks its sounds from (RandomSound, DoorHingeAudio)
+			g.sndHitBlasts = g.sndHitBlastMix = new[] { AudioClip.Create("hitBlast", 44100, 1, 44100, false) };
 			game.AddComponent<GameManager>().enabled = withGameManager;
 			game.AddComponent<PhotonView>();
 			game.AddComponent<CarManager>();
@@ -69,7 +71,7 @@ namespace Start
 			game.AddComponent<mgChat>().customSkin = skin;
 			game.AddComponent<MainMenu>().customSkin = skin;
 			game.AddComponent<phpLogin>().customSkin = skin;
-			game.AddComponent<GameAudio>();
+			game.AddComponent<GameAudio>().doorHingeClips = new[] { AudioClip.Create("doorHinge", 44100, 1, 44100, false) };
 			return g;
 		}
 

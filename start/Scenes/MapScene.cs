@@ -24,8 +24,7 @@ namespace Start
 		{
 			var gm = g.GetComponent<GameManager>();
 			gm.playerPrefab = PlayerPrefab.prefab;
-			// the arena is played by people; bots (BotManager) fill other scenes
-			g.GetComponent<BotManager>().totalBots = 0;
+			g.playerResetEnabled = true; // R (or X) resets an upturned car
 			ArenaHud.Build(g, gm);
 
 			var icon = new Texture2D(22, 22) { name = "BaseIcon" };
@@ -41,7 +40,7 @@ namespace Start
 			// the pick-up cars CarManager spawns at "SpawnCar1", "SpawnCar2", ... (a "jet" TypeTag takes its second prefab)
 			if (Boot.settings != null && Boot.settings.carPrefabs.Length > 1)
 			{
-				g.GetComponent<CarManager>().carPrefabs = new[] { Boot.settings.carPrefabs[0], Boot.settings.carPrefabs[1] };
+				g.GetComponent<CarManager>().carPrefabs = new[] { Boot.settings.carPrefabs[0], CombatParts.jet };
 				Kit.Obj("SpawnCar1", new Vector3(1320, 330, 800), null, typeof(TypeTag)).tag = "SpawnCar";
 				GameObject jet = Kit.Obj("SpawnCar2", new Vector3(1380, 330, 1900), null, typeof(TypeTag));
 				jet.tag = "SpawnCar";

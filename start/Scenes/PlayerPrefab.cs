@@ -17,6 +17,7 @@ namespace Start
 		public static GameObject Register()
 		{
 			prefab = Engine.Prefab(Name, typeof(PhotonView), typeof(Player), typeof(mgNetPlayer), typeof(HackOff), typeof(HackOffSpeed));
+			prefab.GetComponent<Player>().canExitCar = true; // E leaves the car (Game.exitCar)
 			// the walker's controller, off while the player drives (CarManager.insertPlayer)
 			prefab.AddComponent<CharacterController>().enabled = false;
 			Engine.AddResource(Name, prefab);

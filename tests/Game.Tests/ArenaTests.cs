@@ -37,8 +37,11 @@ namespace Game.Tests
 			CarManager cars = g.carManager;
 			Assert.Equal(new[] { 1, 2 }, cars.cars.Select(c => c.netID));
 			Assert.All(cars.cars, c => Assert.True(c.isPickUp && c.player == null));
-			Near(GameObject.Find("SpawnCar1").transform.position, cars.cars[0].transform.position);
-			Assert.Equal(2, ((mgCar)cars.cars[1]).typeNum); // the "jet" spawn's prefab
+			Assert.Equal(CarType.Jet, ((mgCar)cars.cars[1]).carType); // the "jet" spawn's prefab
+			// the bases with their flags, the places they may move to and the pick-up cars stand on the ground
+			foreach (Transform t in new[] { g.baseRed.transform, g.baseBlue.transform, cars.cars[0].tf, cars.cars[1].tf }.Concat(GameObject.Find("basePos").transform.Cast<Transform>()))
+				Assert.Equal(MapManager.s.getTerrainManagerAtWorldPos(t.position).terrain.SampleHeight(t.position), t.position.y, 0.5f);
+			Assert.Equal(g.baseRed.transform.position.y + 2, g.flagRed.tf.position.y, 0.1f);
 			Assert.False(cars.exitPlayer(1, 999));
 			// gone from the lobby's players
 			Until(() => OnServer(sv => !sv.LobbyPlayers.ContainsKey("host1")));

@@ -20,19 +20,15 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void ThePlayerLeavesHisCarTakesAPickUpCarAndLeavesItAgain()
+		public void ThePlayerLeavesHisCarTakesAPickUpCarLeavesItAndTakesTheJetOnceTheCarIsTaken()
 		{
 			Player me = InBattle("walker1");
 			var g = Zalritor.Game.s;
 			mgCar own = me.drivingCar;
 			PlayerEntity[] pickUps = g.carManager.cars;
 			Assert.Equal(2, pickUps.Length);
-			Near(GameObject.Find("SpawnCar1").transform.position, pickUps[0].tf.position);
 			Assert.All(pickUps, c => Assert.Equal("PickUpCar", c.tag));
-			// the player's own car keeps him unless he may get out
-			Key(KeyCode.E);
-			Assert.Same(own, me.drivingCar);
-			me.canExitCar = true;
+			// E: out of his car
 			Key(KeyCode.E);
 			Assert.Null(me.drivingCar);
 			Assert.Null(own.player);
@@ -46,19 +42,38 @@ namespace Game.Tests
 			Input.SetAxis("Vertical", 1);
 			Engine.Run(2);
 			Input.SetAxis("Vertical", 0);
-			Assert.True((car.tf.position - GameObject.Find("SpawnCar1").transform.position).magnitude > 3, "the pick-up car stays");
+			Assert.True((car.tf.position - car.spawnTF.position).magnitude > 3, "the pick-up car stays");
 			// and out again
 			Key(KeyCode.E);
 			Assert.Null(me.drivingCar);
 			Assert.Null(car.player);
 			Assert.True(car.GetComponent<CharacterController>().enabled);
 			Assert.Equal("0", PhotonNetwork.player.CustomProperties["drivingCarID"]);
-			// a remote player asks the host for the other one
+			// a remote player asks the host for that car; E then takes the free one left, the jet
 			PhotonPlayer ann = PhotonStandIn.AddRemotePlayer("Ann", new ExitGames.Client.Photon.Hashtable { { "teamName", "red" }, { "chosenCarNum", "1" } });
-			Player her = PhotonStandIn.InstantiateFor(ann, PlayerPrefab.Name, pickUps[1].tf.position + Vector3.right * 5, Quaternion.identity).GetComponent<Player>();
-			PhotonStandIn.DeliverRpc(ann, her.netPlayer.photonView, "RPCenterCar", 2, her.photonID);
-			Assert.Same(her, pickUps[1].player);
-			Assert.Same(pickUps[1], her.curEntity);
+			Player her = PhotonStandIn.InstantiateFor(ann, PlayerPrefab.Name, car.tf.position + Vector3.right * 5, Quaternion.identity).GetComponent<Player>();
+			PhotonStandIn.DeliverRpc(ann, her.netPlayer.photonView, "RPCenterCar", 1, her.photonID);
+			Assert.Same(her, car.player);
+			Assert.Same(car, her.curEntity);
+			Key(KeyCode.E);
+			Assert.Same(pickUps[1], me.drivingCar);
+			Assert.Equal(CarType.Jet, me.drivingCar.carType);
+			Assert.Equal("2", PhotonNetwork.player.CustomProperties["drivingCarID"]);
+			Assert.Empty(Engine.errors);
+		}
+
+		[Fact]
+		public void RResetsAnUpturnedCarAtItsBase()
+		{
+			mgCar car = InBattle("resetter1").drivingCar;
+			Until(() => Time.time > 10, 10); // a reset each ten seconds, from the start
+			car.tf.rotation = Quaternion.Euler(0, 0, 180);
+			Key(KeyCode.R);
+			Assert.Equal("..RESETING..", Zalritor.Game.s.lastInformMsg);
+			Until(() => !car.isActive, 5);
+			Until(() => car.isActive, 10);
+			Assert.True(car.tf.up.y > 0.9f);
+			Near(GameObject.Find("spawnPos_blue").transform.position, car.tf.position, 5);
 			Assert.Empty(Engine.errors);
 		}
 
@@ -119,14 +134,11 @@ namespace Game.Tests
 			Assert.Empty(Engine.errors);
 		}
 
+		/// The first bot the arena's BotManager spawns for a lone host.
 		static Player Bot()
 		{
-			BotManager bm = BotManager.s;
-			bm.totalBots = 1;
-			bm.botSpawnDelay = 0.2f;
-			bm.startSpawnBots();
-			Until(() => bm.bots.Count == 1, 5);
-			return bm.bots[0];
+			Until(() => BotManager.s.bots.Count > 0, 20);
+			return BotManager.s.bots[0];
 		}
 
 		[Fact]
@@ -145,7 +157,7 @@ namespace Game.Tests
 			}
 			Engine.Run(5);
 			Assert.True(bot.isActive && bot.health == 100);
-			Until(() => !bot.isActive, 3);
+			Until(() => !bot.isActive, 6);
 			Assert.Equal(0, me.killsWon);
 			Until(() => bot.isActive, 10);
 			Assert.Empty(Engine.errors);
@@ -174,9 +186,13 @@ namespace Game.Tests
 		[Fact]
 		public void TheFarBaseAndFlagShowTheirIconsAndScoreTagsStackPerTeam()
 		{
-			InBattle("spotter1");
+			mgCar car = InBattle("spotter1").drivingCar;
+			// at the own base, facing the enemy's: its base and flag ahead, far off; the own ones close by
+			Transform spawn = GameObject.Find("spawnPos_blue").transform;
+			Teleport(car, spawn.position);
+			car.tf.rotation = spawn.rotation;
+			car.carCam.moveCamToCar();
 			Engine.Frames(2);
-			// the enemy's base and flag ahead, far off; the own ones are close behind the camera
 			var icons = GUI.drawn.Where(d => d.kind == "Texture" && (d.owner is Basetag || d.owner is Flagtag)).ToList();
 			Assert.Equal(2, icons.Count);
 			Assert.All(icons, d => Assert.Equal("BaseTeam-red", d.owner.transform.root.name));
@@ -309,13 +325,10 @@ namespace Game.Tests
 			Assert.Empty(Engine.errors);
 		}
 
-		static AudioClip Clip(string name) => AudioClip.Create(name, 44100, 1, 44100, false);
-
 		[Fact]
 		public void ADoorSlammedShutCreaksOnlyWhenSwungHard()
 		{
 			Player me = InBattle("doorman1");
-			Zalritor.Game.s.gaudio.doorHingeClips = new[] { Clip("creak"), Clip("bang") };
 			Vector3 p = me.tf.position + me.tf.forward * 40 + Vector3.up * 20;
 			AudioSource Swing(Vector3 at, float degPerSec)
 			{

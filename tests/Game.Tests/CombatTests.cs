@@ -11,15 +11,11 @@ namespace Game.Tests
 	/// Fighting in the arena from the start: the host's match with the bots its BotManager may spawn.
 	public class CombatTests : GameTest
 	{
-		/// The bots the arena's BotManager may spawn when the host is alone: its inspector's count, spawned on its timer.
-		static BotManager Bots(int count, int max = 0)
+		/// The bots the arena's BotManager spawns for a lone host, on its timer.
+		static BotManager Bots(int count)
 		{
-			BotManager bm = BotManager.s;
-			bm.totalBots = count;
-			bm.maxSpawnCount = max;
-			bm.botSpawnDelay = 0.2f;
-			bm.startSpawnBots();
-			return bm;
+			Until(() => BotManager.s.bots.Count >= count, 20);
+			return BotManager.s;
 		}
 
 		/// Aims the mouse at a point through the main camera.
@@ -30,14 +26,13 @@ namespace Game.Tests
 		{
 			Player me = InBattle("gunner1");
 			BotManager bm = Bots(1);
-			Until(() => bm.bots.Count == 1, 5);
 			Player bot = bm.bots[0];
 			Assert.Equal("red", bot.teamName);
 			Assert.Equal("Bot 1", bot.nickname);
 			// the bot parked ahead of the client
 			mgCar car = bot.drivingCar;
 			car.rb.velocity = Vector3.zero;
-			car.tf.position = me.drivingCar.tf.position + me.drivingCar.tf.forward * 40 + Vector3.up;
+			car.tf.position = me.drivingCar.tf.position + me.drivingCar.tf.forward * 60 + Vector3.up;
 			car.tf.rotation = me.drivingCar.tf.rotation;
 			Engine.Frames(2);
 			Assert.Equal("", bot.GetComponent<Nametag>().nameText.text); // an enemy's name is hidden
@@ -75,11 +70,12 @@ namespace Game.Tests
 		{
 			Player me = InBattle("target1");
 			BotManager bm = Bots(1);
-			Until(() => bm.bots.Count == 1, 5);
 			Player bot = bm.bots[0];
-			// an odd bot hunts the client, angry for good
-			Engine.Frames(2);
+			// an odd bot hunts the client, angry for good; it drives off from its base
+			Vector3 start = bot.tf.position;
+			Engine.Run(2);
 			Assert.Equal(BotBrain.Intention.AttackClient, bot.curEntity.botBrain.intent);
+			Assert.True((bot.tf.position - start).magnitude > 10, "the bot stays");
 			mgCar car = bot.drivingCar, mine = me.drivingCar;
 			car.rb.velocity = Vector3.zero;
 			car.tf.position = mine.tf.position + mine.tf.forward * 40 + Vector3.up;
@@ -107,8 +103,21 @@ namespace Game.Tests
 			car.rb.position = car.tf.position = p;
 		}
 
+		static float Ground(Vector3 p) => MapManager.s.getTerrainManagerAtWorldPos(p).terrain.SampleHeight(p);
+
+		/// Puts the car on the ground 30 m short of a point, facing it, and holds W until done.
+		static void DriveInto(mgCar car, Vector3 p, Func<bool> done)
+		{
+			Vector3 from = p - (p - car.tf.position).ClampY0().normalized * 30;
+			Teleport(car, new Vector3(from.x, Ground(from) + 1, from.z));
+			car.tf.rotation = Quaternion.LookRotation((p - from).ClampY0());
+			Input.PressKey(KeyCode.W);
+			Until(done, 10);
+			Input.ReleaseKey(KeyCode.W);
+		}
+
 		[Fact]
-		public void ThePlayerGrabsTheEnemyFlagAndCapturesItAtHome()
+		public void ThePlayerAndARemotePlayerEachDriveTheEnemyFlagHomeAndScore()
 		{
 			Player me = InBattle("flagger1");
 			var g = Zalritor.Game.s;
@@ -119,9 +128,8 @@ namespace Game.Tests
 			Teleport(car, blue.tf.position);
 			Engine.Frames(3);
 			Assert.Null(car.flagAttached);
-			// the enemy's is: it rides on the car, small, its trigger off
-			Teleport(car, red.tf.position);
-			Until(() => car.flagAttached == red, 2);
+			// the enemy's, on the ground, driven into: it rides on the car, small, its trigger off
+			DriveInto(car, red.tf.position, () => car.flagAttached == red);
 			Assert.Same(car, red.ownerCar);
 			Assert.False(red.GetComponent<Collider>().enabled);
 			Teleport(car, car.tf.position + new Vector3(0, 0, -200));
@@ -133,9 +141,8 @@ namespace Game.Tests
 			Text line = g.canvasGame.infotags.playerInfoTxtsBlue[0];
 			Assert.StartsWith("Driver\nK: 0  F: 0  Lvl: ", line.text);
 			Assert.True(line.transform.GetChild(0).gameObject.activeSelf);
-			// home at the own base's trigger: the capture, the team's flag, the XP bonus and both flags home
-			Teleport(car, GameObject.Find("baseTrig-blue").transform.position);
-			Until(() => g.gameState == GameState.FlagCaptured, 2);
+			// driven home into the own base's trigger: the capture, the team's flag, the XP bonus and both flags home
+			DriveInto(car, GameObject.Find("baseTrig-blue").transform.position, () => g.gameState == GameState.FlagCaptured);
 			Assert.Equal(1, g.teamBlueFlags);
 			Assert.Equal(1, PhotonNetwork.room.CustomProperties["blueFlags"]);
 			Assert.Equal(1, me.flagsWon);
@@ -145,6 +152,20 @@ namespace Game.Tests
 			Assert.True(red.attachedToBase && blue.attachedToBase);
 			Assert.Equal("", PhotonNetwork.room.CustomProperties["flagOwner_red"]);
 			Until(() => g.gameState == GameState.Battle, 10);
+			// a remote player of the red team: her client takes the blue flag where her car meets it and scores at her base
+			PhotonPlayer ann = PhotonStandIn.AddRemotePlayer("Ann", new ExitGames.Client.Photon.Hashtable { { "teamName", "red" }, { "nickname", "Ann" }, { "chosenCarNum", "1" } });
+			Player her = PhotonStandIn.InstantiateFor(ann, PlayerPrefab.Name, blue.tf.position + Vector3.forward * 40, Quaternion.identity).GetComponent<Player>();
+			void Send(string rpc, params object[] args) => PhotonStandIn.DeliverRpc(ann, her.netPlayer.photonView, rpc, args);
+			Send("RPCsyncCar", blue.tf.position, Quaternion.identity, Vector3.zero, Vector3.zero, 0f, 0f, false);
+			Send("RPCflagGrab");
+			Assert.Same(her.drivingCar, blue.ownerCar);
+			Send("RPCsyncCar", GameObject.Find("baseTrig-red").transform.position, Quaternion.identity, Vector3.zero, Vector3.zero, 0f, 0f, false);
+			Engine.Frames(2);
+			Assert.True((blue.tf.position - GameObject.Find("baseTrig-red").transform.position).magnitude < 10);
+			Send("RPCflagWon");
+			Until(() => g.gameState == GameState.FlagCaptured, 2);
+			Assert.Equal(1, g.teamRedFlags);
+			Assert.True(blue.attachedToBase);
 			Assert.Empty(Engine.errors);
 		}
 	
@@ -187,7 +208,6 @@ namespace Game.Tests
 		{
 			Player me = InBattle("miner1");
 			BotManager bm = Bots(1);
-			Until(() => bm.bots.Count == 1, 5);
 			mgCar bot = bm.bots[0].drivingCar;
 			Teleport(bot, me.drivingCar.tf.position + me.drivingCar.tf.forward * 60 + Vector3.up);
 			int units = UnityEngine.Object.FindObjectsOfType<PlayerEntity>().Length;
