@@ -110,7 +110,7 @@ namespace Game.Tests
 			Assert.True(car.transform.Find("Body/TurboFX").gameObject.activeSelf);
 			// the harder push spins the wheels: tyre smoke and the skid sound
 			Assert.All(Parts<WheelEffects>(car), fx => Assert.True(fx.skidding && fx.skidSmoke.activeSelf));
-			Assert.True(Skidmarks.PlayingAudio);
+			Assert.Contains(Parts<WheelEffects>(car), fx => fx.skidAudio.isPlaying); // the bots' wheels share Skidmarks.PlayingAudio
 
 			Input.ReleaseKey(KeyCode.LeftShift);
 			Engine.Run(2);
@@ -160,6 +160,10 @@ namespace Game.Tests
 		public void ChaseCameraFollowsBehindTheClientsCar()
 		{
 			mgCar car = Car();
+			Transform spawn = GameObject.Find("spawnPos_blue").transform; // on the road, clear of its edge
+			car.tf.position = spawn.position;
+			car.tf.rotation = spawn.rotation;
+			Engine.Run(1);
 			CarCam cam = car.GetComponent<CarCam>();
 			Transform camTF = Camera.main.transform;
 			Assert.Same(cam, Zalritor.Game.s.cam);
