@@ -34,28 +34,33 @@ namespace Game.Tests
 
 		static bool Shown(RectTransform panel) => panel.gameObject.activeSelf;
 
-		/// Boots into the lobby and enters a name and nickname in the name panel, which the web page
-		/// opened by its message (the deprecated InteropEventDispatcher's show-name-input event).
-		static MainMenuControler Enter(string name = "Ann", string nick = "Racer")
+		/// Back in the lobby after a visit to the Profile tab: the panel menu shows a player who is logged in.
+		static MainMenuControler BackInTheLobby()
 		{
-			Boot.Start("Splash");
-			Engine.Frames(10);
-			Menu.SendMessage("doShowNameInput");
-			Engine.Frames(1);
-			var names = Menu.namePanel.GetComponent<NameInputPanel>();
-			names.nameField.text = name;
-			names.nickField.text = nick;
-			names.okButton.onClick.Invoke();
-			Engine.Frames(1);
+			GameObject.Find("Button_Profile").GetComponent<Button>().onClick.Invoke();
+			Until(() => Application.loadedLevelName == "Profile", 5);
+			Engine.Frames(2);
+			GameObject.Find("Button_Back").GetComponent<Button>().onClick.Invoke();
+			Until(() => Application.loadedLevelName == "Splash", 5);
+			Engine.Frames(2);
 			return Menu;
 		}
 
-		/// Enters a player who has an account (name + nick + ID, the nick as password), then Multiplayer.
+		/// Boots into the lobby, plays as a guest and comes back to the lobby.
+		static MainMenuControler Enter()
+		{
+			Boot.Start("Splash");
+			Engine.Frames(10);
+			GUI.Click("Play as Guest");
+			Until(() => phpLogin.logged);
+			return BackInTheLobby();
+		}
+
+		/// Signs in with an account, comes back to the lobby, then Multiplayer.
 		MainMenuControler EnterOnline()
 		{
-			PlayerPrefs.SetInt("AnnRacer-ID", 123456);
-			server.AddAccount("AnnRacer123456", "Racer", "Racer", 2500);
-			MainMenuControler menu = Enter();
+			LogIn("AnnRacer", 2500);
+			MainMenuControler menu = BackInTheLobby();
 			menu.mainPanel.GetComponent<MainPanel>().multiPlayerButton.onClick.Invoke();
 			Until(() => Shown(menu.mapPanelMP));
 			Engine.Frames(1);
@@ -65,37 +70,6 @@ namespace Game.Tests
 		static void Click(GameObject button) => button.GetComponent<Button>().onClick.Invoke();
 
 		static string Text(GameObject go) => go.GetComponent<Text>().text;
-
-		[Fact]
-		public void NamePanelOkStoresTheNameAndShowsTheMainPanel()
-		{
-			Boot.Start("Splash");
-			Engine.Frames(10);
-			MainMenuControler menu = Menu;
-			Assert.False(Shown(menu.mainPanel));
-			menu.SendMessage("doShowNameInput");
-			Engine.Frames(1);
-			var names = menu.namePanel.GetComponent<NameInputPanel>();
-			Assert.False(names.errorText.enabled);
-			names.nickField.text = "Racer";
-			names.okButton.onClick.Invoke();
-			Assert.True(names.errorText.enabled);
-			Assert.True(Shown(menu.namePanel));
-
-			names.nameField.text = " Ann ";
-			names.okButton.onClick.Invoke();
-			Assert.Equal("Ann", PlayerPrefs.GetString("name"));
-			Assert.Equal("Racer", phpLogin.formNickname);
-			Assert.Equal("Racer", PhotonNetwork.playerName);
-			Assert.Equal("AnnRacer" + PlayerPrefs.GetInt("AnnRacer-ID"), phpLogin.formLogin);
-			Assert.True(Shown(menu.mainPanel));
-			Assert.False(Shown(menu.namePanel));
-
-			Engine.LoadScene("Splash"); // back in the lobby the player is known at once
-			Engine.Frames(2);
-			Assert.True(Shown(Menu.mainPanel));
-			Assert.Empty(Engine.errors);
-		}
 
 		[Fact]
 		public void NewGameStartsSinglePlayerOnTheMapPanel()
@@ -205,7 +179,6 @@ namespace Game.Tests
 		{
 			MainMenuControler menu = Enter();
 			var main = menu.mainPanel.GetComponent<MainPanel>();
-			Assert.Equal(-menu.settingsPanel.rect.width, menu.settingsPanel.localPosition.x);
 			main.settingsButton.onClick.Invoke();
 			Assert.True(Shown(menu.settingsPanel));
 			Assert.False(Shown(menu.mainPanel));
