@@ -9,8 +9,8 @@ namespace Start
 {
 	/// The player's hands and eyes, since nothing is drawn: commands read from standard input,
 	/// applied between frames. `screen` prints the IMGUI controls and the uGUI texts on show;
-	/// `click TEXT`, `type FIELD = TEXT`, `button NAME` (a uGUI button), `key KEYCODE`,
-	/// `wait SECONDS` (of loop time, before the next command), `quit`.
+	/// `click TEXT`, `type FIELD = TEXT`, `button NAME` (a uGUI button), `key KEYCODE` (one frame), `hold KEYCODE` and
+	/// `release KEYCODE`, `wait SECONDS` (of loop time, before the next command), `quit`.
 	public static class PlayerConsole
 	{
 		static readonly ConcurrentQueue<string> lines = new ConcurrentQueue<string>();
@@ -56,10 +56,12 @@ namespace Start
 					Input.PressKey(key);
 					released = key;
 					break;
+				case "hold": Input.PressKey((KeyCode)Enum.Parse(typeof(KeyCode), arg)); break; // held down until "release"
+				case "release": Input.ReleaseKey((KeyCode)Enum.Parse(typeof(KeyCode), arg)); break;
 				case "wait": waitUntil = Time.realtimeSinceStartup + float.Parse(arg, System.Globalization.CultureInfo.InvariantCulture); break;
 				case "quit": Application.Quit(); break;
 				case "": break;
-				default: Console.WriteLine("commands: screen, click TEXT, type FIELD = TEXT, button NAME, key KEYCODE, wait SECONDS, quit"); break;
+				default: Console.WriteLine("commands: screen, click TEXT, type FIELD = TEXT, button NAME, key KEYCODE, hold KEYCODE, release KEYCODE, wait SECONDS, quit"); break;
 			}
 		}
 	}

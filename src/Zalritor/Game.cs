@@ -1359,7 +1359,7 @@ namespace Zalritor
 				if(Input.GetKeyDown(KeyCode.Escape) && canvasUI){
 					canvasUI.SendMessage("userPressedEsc",SendMessageOptions.DontRequireReceiver);
 				}
-				if (isPlayLevel && client && Input.GetKeyDown(KeyCode.E)) { // leave the car, or get into a free pick-up car
+				if (isPlayLevel && client && client.isActive && Input.GetKeyDown(KeyCode.E)) { // alive: leave the car, or get into a free pick-up car
 					if (client.drivingCar) exitCar();
 					else { PlayerEntity free = carManager.getAvailableCar(); if (free) enterCar(free); }
 				}
