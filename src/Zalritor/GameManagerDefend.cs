@@ -77,6 +77,7 @@ namespace Zalritor {
         //rather than Start(), this is called directly by Game.s after initializing the Player components (which Start depends on)
         public void startGame () {
             print ("GameManagerDefend: startGame()");
+            if (victimHomes.Count == 0) return; // a world places its homes with its first tile, whose MapManager starts the game again
             BotManager.s.startSpawnBots ();
             spawnVictimEscapeVehicle ();
 
@@ -138,6 +139,7 @@ namespace Zalritor {
         void spawnVictimEscapeVehicle () {
             Player vehicle = BotManager.s.spawnBot (3, Game.s.client.teamName, escapeVehicleSpawnTF);
             vehicle.curEntity.botBrain.intendWaitForPassenger ();
+            vehicle.nickname = "Escape Vehicle"; // not the number of the UFO that BotManager spawns next
 
             vehicle.drivingCar.isEscapeVehicle = true;
             escapeVehicles.Add (vehicle.drivingCar);

@@ -55,6 +55,7 @@ public class Nametag : MonoBehaviour {
 		}
 
 		if ( g.canvasGame ) {
+			if ( playerInfoTag != null ) g.canvasGame.infotags.removeTag( playerInfoTag ); // a team assigned again: one line a player
 			playerInfoTag = g.canvasGame.infotags.addTag( teamName );
 		}
 

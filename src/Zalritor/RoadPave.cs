@@ -175,6 +175,7 @@ namespace Zalritor {
 			go.AddComponent<MeshFilter>().sharedMesh = mesh;
 			go.AddComponent<MeshRenderer>().sharedMaterial = mat;
 			go.AddComponent<MeshCollider>().sharedMesh = mesh;
+			go.layer = LayerMask.NameToLayer("Collider_Road");	// its own layer, that TerrainManager.setVisible leaves
 			return go;
 		}
 

@@ -10,6 +10,7 @@ namespace Start
 	public static class MapScene
 	{
 		public const int GroundLayer = 8, InvisibleLayer = 9, TrackWallLayer = 10;
+		public const int RoadLayer = 13; // RoadPave's road, ground to the wheels and the cows
 
 		/// "ArenaCTF": the first arena map, capture the flag.
 		public static void BuildArenaCTF() => Arena(Build(PlayMode.Arena, ArenaMode.CaptureTheFlag, MapPrefab.Make()));
@@ -83,6 +84,7 @@ namespace Start
 			Engine.DefineLayer(GroundLayer, "Ground");
 			Engine.DefineLayer(InvisibleLayer, "Invisible");
 			Engine.DefineLayer(TrackWallLayer, "TrackWall");
+			Engine.DefineLayer(RoadLayer, "Collider_Road");
 
 			Game g = Kit.PlayLevel(new Vector3(0, 600, 0));
 			g.assignPlayMode = playMode;

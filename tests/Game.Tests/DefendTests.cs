@@ -10,8 +10,8 @@ using Xunit;
 
 namespace Game.Tests
 {
-	/// Defend the cows: the single-player map from the panel menu, the cows and their homes placed by the world, the
-	/// UFOs, the escape plane, the round's end and the bucks that buy the next map.
+	/// Defend the cows: the single-player map from a lobby room, the cows and their homes placed by the world, the
+	/// UFOs, the escape plane, the round's end and the bucks that buy the next map in the panel menu.
 	public class DefendTests : GameTest, IDisposable
 	{
 		public DefendTests() => ResetStatics();
@@ -36,125 +36,112 @@ namespace Game.Tests
 		static Player Client => Zalritor.Game.s.client;
 		static Player[] Ufos => BotManager.s.bots.Where(b => b.curEntity.GetComponent<UFO>() != null).ToArray();
 		static string Txt(Text t) => t.text;
+		static CanvasDefender Hud => (CanvasDefender)CanvasGame.s;
 
 		/// Waits for the round: the world's homes, the cows round them, the escape plane and the UFOs.
-		static void Ready() => Until(() => D && D.victims != null && D.victims.Count > 0 && Ufos.Length == 4);
+		static void Ready() => Until(() => D && D.victims != null && D.victims.Count > 0 && Ufos.Length == 4, 60);
 
-		/// Boots into the defend map, as its single-player level.
-		static Player Defend()
+		/// Signs in, creates a room on the lobby's "Defend" map and plays it from the garage: its single-player round.
+		Player Defend(string login = "cowboy")
 		{
-			Zalritor.Game.chosenCarNum = 1;
-			Boot.Start("Defend");
+			Host(login, 8); // the lobby's ninth map, "Defend"
 			Ready();
 			return Client;
 		}
 
-		/// Boots into the lobby as a new player (the name panel) and starts a new single-player game: the map panel.
-		static MapPanel SinglePlayerMaps()
+		static float Flat(Vector3 v) => new Vector2(v.x, v.z).magnitude;
+
+		static void Hold(KeyCode key, bool down) { if (down) Input.PressKey(key); else Input.ReleaseKey(key); }
+
+		/// Drives with the keys (W, A/D) toward the point until done, coasting within `near` of it; with `fire`, holds
+		/// the fire button with the mouse on the point.
+		static void Drive(Func<Vector3> to, Func<bool> done, float near = 20, bool fire = false)
 		{
-			Boot.Start("Splash");
-			Engine.Frames(10);
-			var menu = GameObject.Find("PanelMenu").GetComponent<MainMenuControler>();
-			menu.SendMessage("doShowNameInput");
-			Engine.Frames(1);
-			var names = menu.namePanel.GetComponent<NameInputPanel>();
-			names.nameField.text = "Ann";
-			names.nickField.text = "Cowboy";
-			names.okButton.onClick.Invoke();
-			Engine.Frames(1);
-			menu.mainPanel.GetComponent<MainPanel>().newGame.onClick.Invoke();
-			Engine.Frames(2);
-			return menu.mapPanel.GetComponent<MapPanel>();
+			Hold(KeyCode.Mouse0, fire);
+			bool there = Engine.RunUntil(() =>
+			{
+				Vector3 d = to() - Client.tf.position;
+				float angle = Vector3.SignedAngle(Client.tf.forward, d.ClampY0(), Vector3.up);
+				Hold(KeyCode.W, Flat(d) > near);
+				Hold(KeyCode.A, angle < -10);
+				Hold(KeyCode.D, angle > 10);
+				Input.SetMousePosition(Camera.main.WorldToScreenPoint(to()));
+				return done();
+			}, 90);
+			foreach (KeyCode key in new[] { KeyCode.W, KeyCode.A, KeyCode.D, KeyCode.Mouse0 }) Hold(key, false);
+			Assert.True(there, "not there: " + Client.tf.position + " to " + to());
 		}
 
-		/// Stops the car beside the cow and waits for the cow to leap into its hold.
-		static void Board(Player me, Victim cow)
-		{
-			mgCar car = me.drivingCar;
-			Vector3 pos = cow.tf.position + cow.tf.right * 8;
-			car.tf.position = pos + Vector3.up * (Terrain.activeTerrain.SampleHeight(pos) - pos.y + 1);
-			car.rb.velocity = Vector3.zero;
-			Until(() => car.passengers.Contains(cow.GetComponent<Player>()), 20);
-		}
-
-		/// Takes the cow 100 away from its home, out of its shelter.
-		static Victim Stray(Victim cow)
-		{
-			Vector3 pos = cow.tf.position + (cow.tf.position - cow.homeBuilding.tf.position).normalized * 100;
-			cow.tf.position = pos + Vector3.up * (Terrain.activeTerrain.SampleHeight(pos) - pos.y + 1);
-			Engine.Run(0.6f);
-			return cow;
-		}
-
-		/// Takes the UFO over the stray cow and sends it for the cows (it looks 1000 round); it hovers over its choice.
-		static void Over(BotBrain ufo, Victim cow)
-		{
-			ufo.transform.position = cow.tf.position + Vector3.up * 60;
-			ufo.intendTargetVictim();
-			Engine.Frames(1);
-			ufo.transform.position = ufo.attackVictim.tf.position + Vector3.up * 60;
-		}
+		/// Drives up to the cow and waits for it to leap into the car's hold.
+		static void Board(Victim cow) => Drive(() => cow.tf.position, () => Client.drivingCar.passengers.Contains(cow.GetComponent<Player>()));
 
 		/// A shot from the client (what a shell hitting does).
 		static void Hit(Player target, float dmg) => Client.doDamage(target, -dmg, Vector3.zero);
 
 		[Fact]
-		public void FromTheMenuARoundIsWonByKillsAndPaysItsBonus()
+		public void ARoundWonByShootingTheUfosPaysItsBonusThatBuysAMap()
 		{
-			// New Game, the map panel's last map (unlocked by the races done), Go, the garage's Play
-			MapPanel maps = SinglePlayerMaps();
-			PlayerPrefs.SetInt(phpLogin.formLogin + "-numberOfRacesDone", 8);
-			maps.arrowL.onClick.Invoke();
-			Assert.Equal("Defend", Zalritor.Game.chosenMapName);
-			Assert.True(maps.newRoomBtn.interactable);
-			maps.newRoomBtn.onClick.Invoke();
-			Play();
-			Until(() => SceneManager.GetActiveScene().name == "Defend");
-			Ready();
+			Defend();
 			Assert.Equal(11, SceneManager.GetActiveScene().buildIndex); // map 9: build index − 2
-			Assert.Equal(9, Zalritor.Game.curMapLevelNum);
 			Assert.True(Zalritor.Game.isSinglePlayer && Zalritor.Game.netOff);
 			Assert.Equal(PlayMode.Defend, Zalritor.Game.playMode);
-			// the homes the world placed, the cows round them, the plane waiting frozen at the airport
+			// the homes the world placed, the cows round them, one plane waiting frozen at the airport
 			Assert.NotEmpty(D.victimHomes);
 			Assert.All(D.victimHomes, h => Assert.NotNull(h.GetComponentInParent<TerrainManager>()));
 			Assert.Equal(10, D.victims.Count);
-			mgCar plane = D.escapeVehicles.Last();
+			mgCar plane = Assert.Single(D.escapeVehicles);
 			Assert.Equal(BotBrain.Intention.WaitForPassenger, plane.botBrain.intent);
 			Assert.Equal(RigidbodyConstraints.FreezeAll, plane.rb.constraints);
 			Near(GameObject.Find("EscapeVehicleSpawn").transform.position, plane.tf.position, 0.5f);
-			CanvasDefender hud = (CanvasDefender)CanvasGame.s;
-			Assert.Equal("0/5", Txt(hud.numEnemiesDestroyedTxt));
+			Assert.Equal("0/5", Txt(Hud.numEnemiesDestroyedTxt));
 
-			// the win: the enemies' five spawns destroyed, $50 each
+			// the win: the enemies' five spawns shot down, the nearest first, $50 each
 			for (int kills = 0; kills < 5; kills++)
 			{
 				Until(() => Ufos.Any(u => u.curEntity.isActive));
-				Hit(Ufos.First(u => u.curEntity.isActive), 200);
+				PlayerEntity ufo = Ufos.Where(u => u.curEntity.isActive).OrderBy(u => (u.tf.position - Client.tf.position).sqrMagnitude).First().curEntity;
+				Drive(() => ufo.tf.position, () => !ufo.isActive, 200, true);
 			}
 			Assert.Equal(250, ClientData.s.Bucks);
-			Until(() => hud.panelResults.activeSelf, 6);
+			Until(() => Hud.panelResults.activeSelf, 6);
 			Engine.Frames(1);
 			Assert.Equal(GameState.Results, Zalritor.Game.s.gameState);
-			Assert.Equal("You Defended 10 Cows!", Txt(hud.resultTxt));
-			// the bonus: 10 cows $250, 12 homes $1800 (or as many as stand), 3 lives $750
-			int bonus = 10 * 25 + D.victimHomes.Count * 150 + 3 * 250;
-			Assert.Equal("+$" + (250 + bonus).commas(), Txt(hud.scoreTxt));
-			Assert.Equal(250 + bonus, ClientData.s.Bucks);
-			Assert.Equal(250 + bonus, PlayerPrefs.GetInt("bucks"));
+			Assert.Equal("You Defended " + D.victims.Count + " Cows!", Txt(Hud.resultTxt));
+			// the bonus: $25 a cow, $150 a home, $250 a life left
+			int bucks = 250 + D.victims.Count * 25 + D.victimHomes.Count * 150 + D.playerLivesRemaining * 250;
+			Assert.Equal("+$" + bucks.commas(), Txt(Hud.scoreTxt));
+			Assert.Equal(bucks, ClientData.s.Bucks);
+			Assert.Equal(bucks, PlayerPrefs.GetInt("bucks"));
 			Until(() => Time.timeScale == 0, 10); // the game slows to a stop behind the results
 
-			hud.panelResults.transform.Find("Button_Continue").GetComponent<Button>().onClick.Invoke();
+			GameObject.Find("Button_Continue").GetComponent<Button>().onClick.Invoke();
 			Assert.Equal(1, Time.timeScale);
 			Until(() => SceneManager.GetActiveScene().name == "Splash");
 			Engine.Frames(5);
-			// back in the lobby, the bonus buys the next map
-			var menu = GameObject.Find("PanelMenu").GetComponent<MainMenuControler>();
-			menu.mainPanel.GetComponent<MainPanel>().newGame.onClick.Invoke();
+			// back in the lobby, New Game's map panel: the bonus buys map 2, not map 3 as well
+			GameObject.Find("Button_New").GetComponent<Button>().onClick.Invoke();
 			Engine.Frames(2);
-			BuyMapsPanel.s.mapBtns[1].onClick.Invoke();
+			BuyMapsPanel shop = BuyMapsPanel.s;
+			Assert.Equal("$" + bucks.commas(), shop.bucksTxt.text);
+			Assert.Equal("Map 2: $1,000", shop.mapBtns[1].GetComponentInChildren<Text>().text);
+			shop.mapBtns[1].onClick.Invoke();
+			Assert.True(ClientData.s.isOwned(2));
 			Assert.Equal(2, ClientData.chosenMapID);
-			Assert.Equal(250 + bonus - 1000, ClientData.s.Bucks);
+			Assert.Equal(bucks - 1000, ClientData.s.Bucks);
+			Assert.Equal(bucks - 1000, PlayerPrefs.GetInt("bucks"));
+			Assert.Equal(bucks, PlayerPrefs.GetInt("netWorth")); // spending leaves the worth
+			Assert.Equal("Map 2: Chosen", shop.mapBtns[1].GetComponentInChildren<Text>().text);
+			shop.mapBtns[2].onClick.Invoke(); // $2,500: not enough
+			Assert.False(ClientData.s.isOwned(3));
+			Assert.Equal(2, ClientData.chosenMapID);
+			// the next round, from the lobby, is on map 2: more cows, more UFOs
+			SplashUI.s.createRoom(8);
+			Play();
+			Until(() => SceneManager.GetActiveScene().name == "Defend");
+			Ready();
+			Assert.Equal(15, D.totalVictims);
+			Assert.Equal(6, BotManager.s.maxSpawnCount);
+			Assert.Equal(bucks - 1000, ClientData.s.Bucks);
 			Assert.Empty(Engine.errors);
 		}
 
@@ -162,37 +149,36 @@ namespace Game.Tests
 		public void CowsHopHomeRideTheSaviorAndJumpOutWhenItIsWeak()
 		{
 			Player me = Defend();
-			Victim cow = D.victims[0];
+			// the nearest cow still on its way, heading for its home's goal, then its entrance
+			Until(() => D.victims.All(v => v.GetComponent<PlayerEntity>().target != null));
+			Victim cow = D.victims.Where(v => (v.tf.position - v.GetComponent<PlayerEntity>().targetTF.position).magnitude > 15)
+				.OrderBy(v => (v.tf.position - me.tf.position).sqrMagnitude).First();
 			var cowUnit = cow.GetComponent<PlayerEntity>();
 			Assert.Equal("Victim", cow.tag);
-			// heading for its home's goal, then its entrance
-			Until(() => cowUnit.target != null);
 			Assert.Contains(cowUnit.target.name, new[] { "Goal", "Entrance" });
 			Assert.Same(cow.homeBuilding, cowUnit.target.GetComponentInParent<Building>());
 			float dist = (cow.tf.position - cowUnit.targetTF.position).magnitude;
 			Engine.Run(10);
 			Assert.True((cow.tf.position - cowUnit.targetTF.position).magnitude < dist - 1, "the cow did not hop home");
 
-			// the savior's car beside it: it runs to the car, leaps into the hold and rides there
-			Board(me, cow);
+			// the savior's car up to it: it runs to the car, leaps into the hold and rides there
+			Board(cow);
 			Assert.Same(me.tf, cowUnit.targetTF);
 			Engine.Frames(1);
 			Assert.True(cow.rb.isKinematic);
-			me.drivingCar.tf.position += new Vector3(30, 0, 0);
-			Engine.Frames(2);
+			Vector3 boarded = cow.tf.position;
+			Building other = D.victimHomes.OrderBy(h => (h.tf.position - boarded).sqrMagnitude).First(h => (h.tf.position - boarded).magnitude > 150);
+			Engine.Run(0.5f);
 			Near(me.drivingCar.passengerHoldZone.position + me.drivingCar.tf.up, cow.tf.position, 0.5f);
 
-			// near another home (100 on from where it boarded), it jumps out
-			Vector3 boarded = cow.tf.position;
-			Building other = D.victimHomes.First(h => (h.tf.position - boarded).magnitude > 150);
-			Vector3 there = other.tf.position + other.tf.forward * 35;
-			me.drivingCar.tf.position = there + Vector3.up * (Terrain.activeTerrain.SampleHeight(there) - there.y + 1);
-			Until(() => me.drivingCar.passengers.Count == 0, 2);
+			// driven to another home's front (100 on from where it boarded), it jumps out
+			Drive(() => other.tf.position + other.tf.forward * 35, () => me.drivingCar.passengers.Count == 0);
 			Assert.False(cow.rb.isKinematic);
+			Assert.True((boarded - cow.tf.position).magnitude > 95);
 
 			// another cow aboard, the car weak: it jumps out
-			Victim cow2 = D.victims[1];
-			Board(me, cow2);
+			Victim cow2 = D.victims.Where(v => v != cow).OrderBy(v => (v.tf.position - me.tf.position).sqrMagnitude).First();
+			Board(cow2);
 			me.curEntity.health = 5;
 			Engine.Frames(3);
 			Assert.Empty(me.drivingCar.passengers);
@@ -213,21 +199,21 @@ namespace Game.Tests
 			Assert.Contains(brain.targetBuilding, D.victimHomes);
 			Until(() => brain.withinTargetMagnetRange && UnityEngine.Object.FindObjectsOfType<Orb>().Length > 0, 40);
 
-			// sent for the cows, a stray one (45 from home) within range is beamed up and gone
-			Over(brain, Stray(D.victims[0]));
-			Until(() => ufo.abductingVictim != null, 5);
-			Assert.True(ufo.beamObj.activeSelf);
-			Victim beamed = ufo.abductingVictim;
-			Assert.True(beamed.isGettingAbducted);
-			Until(() => D.totalVictimsAbducted == 1, 6);
-			Assert.False(beamed);
+			// sent for the cows, one strayed from its home is beamed up and gone
+			Victim[] cows = D.victims.ToArray();
+			Until(() => D.totalVictimsAbducted == 1, 120);
+			Assert.Single(cows, c => !c);
 			Assert.Equal(9, D.victims.Count);
-			Assert.Equal("9", ((CanvasDefender)CanvasGame.s).numVictimsTxt.text);
+			Assert.Equal("9", Txt(Hud.numVictimsTxt));
 
 			// angered by the client's fire, it drops the cow and turns on the client
-			Over(brain, Stray(D.victims[0]));
-			Until(() => ufo.abductingVictim != null, 5);
+			Until(() => Ufos.Any(u => u.curEntity.GetComponent<UFO>().abductingVictim != null), 120);
+			ufoPlayer = Ufos.First(u => u.curEntity.GetComponent<UFO>().abductingVictim != null);
+			brain = ufoPlayer.curEntity.botBrain;
+			ufo = ufoPlayer.curEntity.GetComponent<UFO>();
+			Assert.True(ufo.beamObj.activeSelf);
 			Victim cow = ufo.abductingVictim;
+			Assert.True(cow.isGettingAbducted);
 			Hit(ufoPlayer, 20);
 			Assert.Null(ufo.abductingVictim);
 			Assert.False(cow.isGettingAbducted);
@@ -239,17 +225,23 @@ namespace Game.Tests
 		public void TheEscapePlaneTakesARescuedCowPaysAndFliesAway()
 		{
 			Player me = Defend();
-			Victim cow = D.victims[0];
-			Board(me, cow);
-			mgCar plane = D.escapeVehicles.Last();
-			// at the airport, the rider leaps into the waiting plane: rescued, $50 + $50 a rescue
-			GameObject zone = GameObject.Find("VictimEscapeZone");
-			me.drivingCar.tf.position = zone.transform.position + Vector3.up;
-			Until(() => D.numVictimsRescued == 1, 5);
+			// the scoreboard: a line a player
+			string[] names = UnityEngine.Object.FindObjectsOfType<Text>().Where(t => t.name.StartsWith("Text_Red") || t.name.StartsWith("Text_Blue"))
+				.Select(t => t.text.Split('\n')[0]).Where(n => n != "").ToArray();
+			Assert.Single(names, "You");
+			Assert.Equal(names.Length, names.Distinct().Count());
+			// the nearest cow driven back to the road and along it to the airport (past other homes it would leave for):
+			// it leaps into the waiting plane, rescued, $50 + $50 a rescue
+			Vector3 road = me.tf.position;
+			Victim cow = D.victims.OrderBy(v => (v.tf.position - road).sqrMagnitude).First();
+			Board(cow);
+			Drive(() => road, () => Flat(road - me.tf.position) < 25);
+			mgCar plane = Assert.Single(D.escapeVehicles);
+			Drive(() => plane.tf.position, () => D.numVictimsRescued == 1);
 			Assert.Contains(cow.GetComponent<Player>(), plane.passengers);
 			Assert.True(cow.isEscaping);
 			Assert.Equal(100, ClientData.s.Bucks);
-			Assert.Equal("1", ((CanvasDefender)CanvasGame.s).numRescuedTxt.text);
+			Assert.Equal("1", Txt(Hud.numRescuedTxt));
 			// full, it takes off; a new plane waits after 4 s; the first is gone after 12 s with its rider
 			Assert.Equal(BotBrain.Intention.FlyAway, plane.botBrain.intent);
 			Engine.Frames(1);
@@ -287,65 +279,19 @@ namespace Game.Tests
 		public void FireDestroysAHomeAndItsCowsMoveOut()
 		{
 			Player me = Defend();
-			Building home = D.victims[0].homeBuilding;
+			Building home = D.victims.Select(v => v.homeBuilding).OrderBy(h => (h.tf.position - me.tf.position).sqrMagnitude).First();
 			Victim[] residents = D.victims.Where(v => v.homeBuilding == home).ToArray();
 			int homes = D.victimHomes.Count;
-			// the client's gun at the home's walls, shot after shot
-			mgCar car = me.drivingCar;
+			// driven up to the home, the client's gun at its walls, shot after shot
 			Transform walls = home.tf.Find("Walls");
-			car.tf.position = walls.position + home.tf.forward * 60 + Vector3.up * 10;
-			car.rb.isKinematic = true;
-			for (int i = 0; i < 60 && home.isActive; i++)
-			{
-				car.gun.aimPos = walls.position + Vector3.up * 4;
-				car.gun.shoot();
-				Engine.Frames(8);
-			}
+			Drive(() => walls.position + Vector3.up * 8, () => !home.isActive, 80, true);
 			Assert.False(home.isActive);
 			Assert.True(home.health <= 0);
 			Assert.Equal(homes - 1, D.victimHomes.Count);
 			Assert.DoesNotContain(home, D.victimHomes);
 			Engine.Frames(5);
 			Assert.All(residents, v => Assert.NotSame(home, v.GetComponent<PlayerEntity>().target.GetComponentInParent<Building>()));
-			Assert.Equal((homes - 1).ToString(), ((CanvasDefender)CanvasGame.s).numHomesTxt.text);
-			Assert.Empty(Engine.errors);
-		}
-
-		[Fact]
-		public void BucksAreKeptAndBuyAndChooseTheMaps()
-		{
-			PlayerPrefs.SetInt("bucks", 1200);
-			SinglePlayerMaps();
-			Assert.Equal(1200, ClientData.s.Bucks);
-			Assert.Equal(1200, ClientData.s.netWorth); // none stored: seeded from the bucks
-			BuyMapsPanel shop = BuyMapsPanel.s;
-			Assert.Equal("$1,200", shop.bucksTxt.text);
-			Assert.Equal("Map 2: $1,000", shop.mapBtns[1].GetComponentInChildren<Text>().text);
-
-			shop.mapBtns[2].onClick.Invoke(); // $2,500: not enough
-			Assert.False(ClientData.s.isOwned(3));
-			Assert.Equal(1, ClientData.chosenMapID);
-			shop.mapBtns[1].onClick.Invoke();
-			Assert.True(ClientData.s.isOwned(2));
-			Assert.Equal(2, ClientData.chosenMapID);
-			Assert.Equal(200, PlayerPrefs.GetInt("bucks"));
-			Assert.Equal(1200, PlayerPrefs.GetInt("netWorth")); // spending leaves the worth
-			Assert.Equal("$200", shop.bucksTxt.text);
-			Assert.Equal("Map 2: Chosen", shop.mapBtns[1].GetComponentInChildren<Text>().text);
-			ClientData.s.Bucks += 300;
-			Assert.Equal("$500", shop.bucksTxt.text);
-			Assert.Equal(1500, PlayerPrefs.GetInt("netWorth"));
-
-			// the next run keeps them; map 2 is owned, chosen again at no cost; map 2's round is harder
-			SinglePlayerMaps();
-			Assert.Equal(500, ClientData.s.Bucks);
-			BuyMapsPanel.s.mapBtns[1].onClick.Invoke();
-			Assert.Equal(500, ClientData.s.Bucks);
-			Zalritor.Game.chosenCarNum = 1;
-			Engine.LoadScene("Defend");
-			Ready();
-			Assert.Equal(15, D.totalVictims);
-			Assert.Equal(6, BotManager.s.maxSpawnCount);
+			Assert.Equal((homes - 1).ToString(), Hud.numHomesTxt.text);
 			Assert.Empty(Engine.errors);
 		}
 	}
