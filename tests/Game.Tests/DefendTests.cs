@@ -60,8 +60,8 @@ namespace Game.Tests
 			Hold(KeyCode.Mouse0, fire);
 			bool there = Engine.RunUntil(() =>
 			{
-				Vector3 d = to() - Client.tf.position;
-				float angle = Vector3.SignedAngle(Client.tf.forward, d.ClampY0(), Vector3.up);
+				Vector3 d = to() - Client.tf.position, ahead = Client.tf.InverseTransformDirection(d);
+				float angle = Mathf.Atan2(ahead.x, ahead.z) * Mathf.Rad2Deg;
 				Hold(KeyCode.W, Flat(d) > near);
 				Hold(KeyCode.A, angle < -10);
 				Hold(KeyCode.D, angle > 10);
