@@ -34,12 +34,12 @@ namespace Start
 		static GameObject Fx(string name, params System.Type[] components) => Engine.Prefab(name, components);
 
 		/// The shell: no body, it flies by its velocity and raycasts its path (mgProjectile.Update) for its life.
-		public static GameObject Shell(float life = 4, int speed = 300)
+		public static GameObject Shell(float life = 4)
 		{
 			GameObject s = Engine.Prefab("Shell", typeof(mgProjectile));
 			var p = s.GetComponent<mgProjectile>();
 			p.damage = 2;
-			p.speed = speed;
+			p.speed = 600;
 			p.life = life;
 			p.areaDmgDist = 2;
 			p.explodeDistThresh = 2;

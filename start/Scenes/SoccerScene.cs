@@ -40,7 +40,7 @@ namespace Start
 			Object.Instantiate(Boot.settings.carPrefabs[0], SpawnPos, Quaternion.identity);
 			Kit.Obj("PlayerSpawn", SpawnPos).tag = "Player";
 			// the cows fire every frame (mgGunCow sets no shot delay): their shell, a bot's at half speed, reaches 30 m, past the 20 m they stop at
-			GameObject shell = CombatParts.Shell(0.1f, 600);
+			GameObject shell = CombatParts.Shell(0.1f);
 			Cow(new Vector3(-50, 1, 60), shell);
 			Cow(new Vector3(50, 1, 60), shell);
 			Cow(new Vector3(0, 1, 100), shell);

@@ -55,7 +55,7 @@ namespace Game.Tests
 
 		/// Drives with the keys (W, A/D) toward the point until done, coasting within `near` of it; with `fire`, holds
 		/// the fire button with the mouse on the point.
-		static void Drive(Func<Vector3> to, Func<bool> done, float near = 20, bool fire = false)
+		static void Drive(Func<Vector3> to, Func<bool> done, float near = 20, bool fire = false, float secs = 90)
 		{
 			Hold(KeyCode.Mouse0, fire);
 			bool there = Engine.RunUntil(() =>
@@ -67,7 +67,7 @@ namespace Game.Tests
 				Hold(KeyCode.D, angle > 10);
 				Input.SetMousePosition(Camera.main.WorldToScreenPoint(to()));
 				return done();
-			}, 90);
+			}, secs);
 			foreach (KeyCode key in new[] { KeyCode.W, KeyCode.A, KeyCode.D, KeyCode.Mouse0 }) Hold(key, false);
 			Assert.True(there, "not there: " + Client.tf.position + " to " + to());
 		}
@@ -100,7 +100,7 @@ namespace Game.Tests
 			{
 				Until(() => Ufos.Any(u => u.curEntity.isActive));
 				PlayerEntity ufo = Ufos.Where(u => u.curEntity.isActive).OrderBy(u => (u.tf.position - Client.tf.position).sqrMagnitude).First().curEntity;
-				Drive(() => ufo.tf.position, () => !ufo.isActive, 200, true);
+				Drive(() => ufo.tf.position, () => !ufo.isActive, 200, true, 180); // a UFO circling 150 m up takes a while
 			}
 			Assert.Equal(250, ClientData.s.Bucks);
 			Until(() => Hud.panelResults.activeSelf, 6);
@@ -158,7 +158,7 @@ namespace Game.Tests
 			Assert.Contains(cowUnit.target.name, new[] { "Goal", "Entrance" });
 			Assert.Same(cow.homeBuilding, cowUnit.target.GetComponentInParent<Building>());
 			float dist = (cow.tf.position - cowUnit.targetTF.position).magnitude;
-			Engine.Run(10);
+			Engine.Run(20); // a cow on the ground is pushed only every 10th step
 			Assert.True((cow.tf.position - cowUnit.targetTF.position).magnitude < dist - 1, "the cow did not hop home");
 
 			// the savior's car up to it: it runs to the car, leaps into the hold and rides there
