@@ -102,13 +102,13 @@ namespace Game.Tests
 				PlayerEntity ufo = Ufos.Where(u => u.curEntity.isActive).OrderBy(u => (u.tf.position - Client.tf.position).sqrMagnitude).First().curEntity;
 				Drive(() => ufo.tf.position, () => !ufo.isActive, 200, true, 180); // a UFO circling 150 m up takes a while
 			}
-			Assert.Equal(250, ClientData.s.Bucks);
+			Assert.Equal(250 + D.totalBucksEarnedForRescues, ClientData.s.Bucks); // with any cows the car brought to the plane on its way
 			Until(() => Hud.panelResults.activeSelf, 6);
 			Engine.Frames(1);
 			Assert.Equal(GameState.Results, Zalritor.Game.s.gameState);
 			Assert.Equal("You Defended " + D.victims.Count + " Cows!", Txt(Hud.resultTxt));
-			// the bonus: $25 a cow, $150 a home, $250 a life left
-			int bucks = 250 + D.victims.Count * 25 + D.victimHomes.Count * 150 + D.playerLivesRemaining * 250;
+			// the bonus: $25 a cow, $150 a home, $250 a life left, and the rescues'
+			int bucks = 250 + D.totalBucksEarnedForRescues + D.victims.Count * 25 + D.victimHomes.Count * 150 + D.playerLivesRemaining * 250;
 			Assert.Equal("+$" + bucks.commas(), Txt(Hud.scoreTxt));
 			Assert.Equal(bucks, ClientData.s.Bucks);
 			Assert.Equal(bucks, PlayerPrefs.GetInt("bucks"));
