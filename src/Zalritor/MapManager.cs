@@ -235,7 +235,8 @@ namespace Zalritor {
 
             // the arena's bases, the places a room may move them to ("basePos") and the pick-up cars with their spawns
             // stand on the ground of their tile once it is built (terrainIsReadyToBeVisible)
-            var onGround = new List<Transform>(GameObject.Find("basePos") ? GameObject.Find("basePos").transform.Cast<Transform>() : new Transform[0]);
+            GameObject basePos = GameObject.Find("basePos");
+            var onGround = new List<Transform>(basePos ? basePos.transform.Cast<Transform>() : new Transform[0]);
             if (g.baseBlue) onGround.AddRange(new[] { g.baseBlue.transform, g.baseRed.transform });
             foreach (PlayerEntity car in g.carManager.cars) onGround.AddRange(new[] { car.tf, car.spawnTF });
             foreach (Transform t in onGround) if (getTilePosAtWorldPos(t.position) == terrainManager.tilePos) terrainManager.setMeOnGround(t.gameObject);

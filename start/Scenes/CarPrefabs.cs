@@ -130,7 +130,7 @@ namespace Start
 			mg.jumpForce = 0.01f;
 			mg.hasFloatTires = false;
 			mg.deathOrbPrefab = orb;
-			// the trigger a lake takes the car by (Lake), as the jets have theirs
+			// the trigger a lake (Lake) and a carrier's runway (AircraftCarrier) take the car by
 			var net = Engine.Child(car, "NetSphere", typeof(SphereCollider)).GetComponent<SphereCollider>();
 			net.transform.localPosition = new Vector3(0, 1, 0);
 			net.isTrigger = true;

@@ -151,8 +151,8 @@ namespace Start
 			return ac;
 		}
 
-		/// Fits a car as a jet: CarType.Jet with its JetParams, the net sphere the runway trigger meets, the
-		/// exhaust (JetEffect) and the contrail.
+		/// Fits a car as a jet: CarType.Jet with its JetParams, the exhaust (JetEffect) and the contrail; the net sphere
+		/// the runway trigger meets is the car's own (CarPrefabs.Car).
 		public static void Jet(GameObject car)
 		{
 			var mg = car.GetComponent<mgCar>();
@@ -164,12 +164,6 @@ namespace Start
 			jp.jetRotSpeed = 2;
 			jp.jetLiftCoef = 1;
 			jp.mouseSensitivity = new Vector2(0.2f, 0.2f);
-			GameObject sphere = Engine.Child(car, "NetSphere", typeof(SphereCollider));
-			sphere.transform.localPosition = new Vector3(0, 1, 0);
-			var col = sphere.GetComponent<SphereCollider>();
-			col.isTrigger = true;
-			col.radius = 1.5f;
-			mg.netSphereCol = col;
 			GameObject exhaust = Engine.Child(car, "JetExhaust", typeof(ParticleSystem), typeof(LensFlare), typeof(JetEffect));
 			exhaust.transform.localPosition = new Vector3(0, 1, -2.2f);
 			Engine.Child(car, "Contrail", typeof(TrailRenderer), typeof(Contrail)).transform.localPosition = new Vector3(0, 1, -2.4f);
