@@ -41,7 +41,8 @@ namespace Start
 			p.damage = 2;
 			p.speed = 600;
 			p.life = life;
-			p.areaDmgDist = 2;
+			// a car is sensed within 4 m (2 × scaleDistHitArea), and the shell explodes a frame on (12 m at 600): its blast reaches 18 m
+			p.areaDmgDist = 7;
 			p.explodeDistThresh = 2;
 			p.impactForce = 200;
 			p.impactArea = 6;

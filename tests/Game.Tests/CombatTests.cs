@@ -66,6 +66,27 @@ namespace Game.Tests
 		}
 	
 		[Fact]
+		public void ThePlayerShootsARemotePlayersCarStanding62mAheadOnTheRoad()
+		{
+			Player me = InBattle("gunner2");
+			mgCar car = me.drivingCar;
+			Engine.Run(2); // on the road
+			// her client holds her car still on the road ahead: a shell that senses it there explodes a frame (12 m) past it
+			Vector3 at = car.tf.position + car.tf.forward * 62;
+			PhotonPlayer ann = PhotonStandIn.AddRemotePlayer("Ann", new ExitGames.Client.Photon.Hashtable { { "teamName", "red" }, { "nickname", "Ann" }, { "chosenCarNum", "1" } });
+			Player her = PhotonStandIn.InstantiateFor(ann, PlayerPrefab.Name, at, car.tf.rotation).GetComponent<Player>();
+			Input.PressMouse(0);
+			Until(() =>
+			{
+				PhotonStandIn.DeliverRpc(ann, her.netPlayer.photonView, "RPCsyncCar", at, car.tf.rotation, Vector3.zero, Vector3.zero, 0f, 0f, false);
+				AimAt(her.drivingCar.tf.position + Vector3.up);
+				return her.curEntity.health < 100;
+			}, 3);
+			Input.ReleaseMouse(0);
+			Assert.Empty(Engine.errors);
+		}
+
+		[Fact]
 		public void ABotFightsBackAndItsKillIsScoredForItsTeam()
 		{
 			Player me = InBattle("target1");
