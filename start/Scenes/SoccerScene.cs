@@ -26,8 +26,9 @@ namespace Start
 			ground.GetComponent<BoxCollider>().size = new Vector3(1000, 2, 1000);
 			ground.layer = MapScene.GroundLayer;
 			ground.GetComponent<BoxCollider>().sharedMaterial = new PhysicMaterial("Grass") { dynamicFriction = 0.2f };
-			// the field's walls, narrowing to the goal, whose back is the end wall (the cows' "player shouldn't be able to get to wall without scoring")
-			Vector3[] edge = { new Vector3(-60, 5, -80), new Vector3(-80, 5, -60), new Vector3(-80, 5, 80), new Vector3(-20, 5, 156), new Vector3(20, 5, 156), new Vector3(80, 5, 80), new Vector3(80, 5, -60), new Vector3(60, 5, -80) };
+			// the field's walls, narrowing to the goal, whose back is the end wall (the cows' "player shouldn't be able to get to wall without scoring");
+			// the sides at x ±100 leave room for the car that a goal's reset puts 90 m from the ball's spot
+			Vector3[] edge = { new Vector3(-80, 5, -80), new Vector3(-100, 5, -60), new Vector3(-100, 5, 80), new Vector3(-20, 5, 156), new Vector3(20, 5, 156), new Vector3(100, 5, 80), new Vector3(100, 5, -60), new Vector3(80, 5, -80) };
 			for (int i = 0; i < edge.Length; i++)
 			{
 				Vector3 a = edge[i], b = edge[(i + 1) % edge.Length];

@@ -185,6 +185,15 @@ namespace Game.Tests
 			Vector3 away = car.tf.position - resetPos.position;
 			Assert.True(away.x >= -1 && away.z >= -1, "placed at " + car.tf.position);
 			Assert.True(Vector3.Dot(car.tf.forward, -away.normalized) > 0.99f);
+			// every spot the reset may choose, with room for the car, is inside the walls; from this one it drives to the ball again
+			for (int angle = 0; angle <= 90; angle += 5)
+				Assert.DoesNotContain(Physics.RaycastAll(resetPos.position, Quaternion.Euler(0, angle, 0) * Vector3.forward, 95), h => h.collider.name == "Wall");
+			Until(() =>
+			{
+				Dribble(car);
+				return Flat(car.tf.position, Ball.transform.position) < 6;
+			}, 30);
+			Input.ReleaseKey(KeyCode.W);
 			Assert.Empty(Engine.errors);
 		}
 
