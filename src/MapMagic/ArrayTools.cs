@@ -13,14 +13,14 @@ namespace MapMagic
     public static class ArrayTools
     {
         /// <summary>
-        /// Finds index of the object in the array by comparing it with ==
+        /// Finds index of the object in the array by comparing it with Equals (so boxed values match)
         /// </summary>
         public static int Find(this Array array, object obj)
         {
             for (int i = 0; i < array.Length; i++)
             {
                 var test = array.GetValue(i);
-                if (test == obj) return i;
+                if (Equals(test, obj)) return i;
             }
             return -1;
         }
@@ -69,7 +69,7 @@ namespace MapMagic
         public static T[] Remove<T>(T[] array, T obj) where T : class
         {
             int num = Find<T>(array, obj);
-            return RemoveAt(array, num);
+            return num < 0 ? array : RemoveAt(array, num);
         }
 
 

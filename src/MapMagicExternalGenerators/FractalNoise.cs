@@ -125,9 +125,11 @@ namespace MapMagicExternalGenerators {
 			layout.Field(ref scale, "Scale", min:0.001f);
 
 		layout.Par(20);
-			layout.Field(ref octaves, "Octaves", min:0, max:15);
+			layout.Field(ref octaves, "Octaves", min:1, max:15);
 			layout.Field(ref lacunarity, "Lacunarity");
+			if (layout.lastChange) {dirtySpectralWeights = true;}
 			layout.Field(ref persistence, "Persistence");
+			if (layout.lastChange) {dirtySpectralWeights = true;}
 			layout.Field(ref frequency, "Frequency");
 			if (type == Type.Ridged) {
 				layout.Field(ref ridgedOffset, "Ridged Offset");
@@ -190,7 +192,7 @@ namespace MapMagicExternalGenerators {
 			result *= result;
 
 			float results = result;
-			freq = lacunarity;
+			freq *= lacunarity;
 
 			// Each octave's weight is the previous octave's value times lacunarity, clamped to
 			// 0..1; the loop ends early once that weight is 0.001 or less.

@@ -40,7 +40,7 @@ namespace MapMagicExternalGenerators {
 			Coord leftBottomCoord = inMatrix.rect.Min;
 			Coord rightTopCoord = inMatrix.rect.Max;
 
-			Matrix res = inMatrix;
+			Matrix res = inMatrix.Copy();
 
 			// Defining the tiles that are calculated in this thread
 			TilePos tPos = new TilePos(chunk.coord.x, chunk.coord.z);

@@ -339,6 +339,38 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void RidgedNoiseScalesWithItsFrequencyAndTheRoadMaskLeavesTheNoiseItReads()
+		{
+			var got = new MapMagic.Matrix[2];
+			for (int run = 0; run < 2; run++)
+			{
+				Engine.Reset();
+				var probe = new Probe { at = new MapMagic.Coord(0, 0) };
+				StartWorld("Generative", (mm, magic) =>
+				{
+					mm.roadType = RoadType.Procedural;
+					mm.randomSeed = 5;
+					magic.terrains.Nail(new MapMagic.Coord(0, 0));
+					var noise = magic.gens.GetGenerator<MapMagicExternalGenerators.FractalNoise>();
+					noise.type = MapMagicExternalGenerators.FractalNoise.Type.Ridged;
+					noise.seed = 1;
+					noise.frequency = 1.25f * (run + 1);
+					probe.input.link = noise.output;
+					magic.gens.list.Add(probe);
+				});
+				Until(() => Done(0, 0));
+				Assert.NotEmpty(Tile(0, 0).solidHeights);
+				got[run] = probe.got;
+				Assert.DoesNotContain(0f, got[run].array); // the road's cells are cut into the mask's output, not into the noise
+			}
+			// at twice the frequency every octave is twice as fine: the noise at (x,z) is the first run's at (2x,2z)
+			for (int x = 0; x < 32; x += 3)
+				for (int z = 0; z < 32; z += 3)
+					Assert.Equal(got[0][2 * x, 2 * z], got[1][x, z], 5);
+			Assert.Empty(Engine.errors);
+		}
+
+		[Fact]
 		public void ArrayToolsAddRemoveResizeAndSort()
 		{
 			string a = "a", b = "b", c = "c";
@@ -348,6 +380,8 @@ namespace Game.Tests
 			Assert.Equal(new[] { a, c, b }, MapMagic.ArrayTools.Add(new[] { a, b }, 0, c));
 			Assert.Equal(1, MapMagic.ArrayTools.Find(arr, b));
 			MapMagic.ArrayTools.Remove(ref arr, b);
+			Assert.Equal(new[] { a, c }, arr);
+			MapMagic.ArrayTools.Remove(ref arr, "missing"); // nothing to remove: the array stays
 			Assert.Equal(new[] { a, c }, arr);
 			Assert.Equal(new[] { 1, 7, 7, 7 }, MapMagic.ArrayTools.Resize(new[] { 1 }, 4, 7)); // every new slot gets the element
 			Assert.Equal(new[] { 1, 2 }, MapMagic.ArrayTools.Resize(new[] { 1, 2, 3 }, 2));
