@@ -195,8 +195,8 @@ namespace Renvofen
             // local 12.
             int xCorr = Mathf.RoundToInt(x - worldStartPosition.x);
             int zCorr = Mathf.RoundToInt(z - worldStartPosition.z);
-            int chunkXIndex = Mathf.RoundToInt((int)(xCorr / chunkSize));
-            int chunkZIndex = Mathf.RoundToInt((int)(zCorr / chunkSize));
+            int chunkXIndex = Mathf.FloorToInt(xCorr / (float)chunkSize);
+            int chunkZIndex = Mathf.FloorToInt(zCorr / (float)chunkSize);
             if (chunkXIndex >= 0 && chunkXIndex < viewDist && y >= 0 && y < chunkHeight && chunkZIndex >= 0 && chunkZIndex < viewDist)
             { //the chunk is in the realm we have loaded, load it 
                 return worldChunks[chunkXIndex, chunkZIndex].getDensity(Mathf.RoundToInt(x - worldStartPosition.x) % chunkSize, y, Mathf.RoundToInt(z - worldStartPosition.z) % chunkSize);
@@ -209,9 +209,9 @@ namespace Renvofen
         {
             int xCorr = Mathf.RoundToInt(x - worldStartPosition.x);
             int zCorr = Mathf.RoundToInt(z - worldStartPosition.z);
-            int chunkXIndex = Mathf.RoundToInt((int)(xCorr / chunkSize));
-            int chunkZIndex = Mathf.RoundToInt((int)(zCorr / chunkSize));
-            if (chunkXIndex >= 0 && chunkXIndex < viewDist && chunkZIndex >= 0 && chunkZIndex < viewDist)
+            int chunkXIndex = Mathf.FloorToInt(xCorr / (float)chunkSize);
+            int chunkZIndex = Mathf.FloorToInt(zCorr / (float)chunkSize);
+            if (chunkXIndex >= 0 && chunkXIndex < viewDist && y >= 0 && y < chunkHeight && chunkZIndex >= 0 && chunkZIndex < viewDist)
             { //the chunk is in the realm we have loaded, load it 
                 worldChunks[chunkXIndex, chunkZIndex].setDensity(Mathf.RoundToInt(x - worldStartPosition.x) % chunkSize, y, Mathf.RoundToInt(z - worldStartPosition.z) % chunkSize, value, false);
             }
@@ -673,9 +673,9 @@ namespace Renvofen
         {
             int xCorr = Mathf.RoundToInt(x - worldStartPosition.x);
             int zCorr = Mathf.RoundToInt(z - worldStartPosition.z);
-            int chunkXIndex = Mathf.RoundToInt((int)(xCorr / chunkSize));
-            int chunkZIndex = Mathf.RoundToInt((int)(zCorr / chunkSize));
-            if (chunkXIndex < viewDist && chunkXIndex >= 0 && chunkZIndex < viewDist && chunkZIndex >= 0)
+            int chunkXIndex = Mathf.FloorToInt(xCorr / (float)chunkSize);
+            int chunkZIndex = Mathf.FloorToInt(zCorr / (float)chunkSize);
+            if (worldChunks != null && chunkXIndex < viewDist && chunkXIndex >= 0 && chunkZIndex < viewDist && chunkZIndex >= 0)
             { //the chunk is in the realm we have loaded, load it 
                 return worldChunks[chunkXIndex, chunkZIndex];
             }

@@ -169,6 +169,15 @@ namespace Game.Tests
 			Color32[] ao = dc.GetComponent<MeshFilter>().mesh.colors32;
 			Assert.Equal(dc.GetComponent<MeshFilter>().mesh.vertexCount, ao.Length);
 			Assert.Contains(ao, col => col.a < 255);
+
+			// just outside the grid's low corner the density is the generated one, and setting it there changes nothing
+			int ox = (int)tg.worldStartPosition.x, oz = (int)tg.worldStartPosition.z;
+			tg.setDensity(ox, 1, oz, 0.7f);
+			Assert.Equal(0.7f, tg.getDensity(ox, 1, oz));
+			Assert.NotEqual(0.7f, tg.getDensity(ox - 1, 1, oz));
+			tg.setDensity(ox - 1, 1, oz - 1, 0.7f);
+			tg.setDensity(ox, tg.chunkHeight, oz, 0.7f);
+			Assert.NotEqual(0.7f, tg.getDensity(ox - 1, 1, oz - 1));
 			Assert.Empty(Engine.errors);
 		}
 
@@ -302,6 +311,10 @@ namespace Game.Tests
 			Engine.Run(1);
 			Assert.True(TerraGen.s.enabled);
 			Assert.Empty(Object.FindObjectsOfType<DynamicChunk>());
+			Input.SetMousePosition(Camera.main.WorldToScreenPoint(new Vector3(40, uc.getHeight(40, 6), 6))); // the terraform tool on the ground: nothing to sculpt
+			Input.PressMouse(0);
+			Engine.Frames(3);
+			Input.ReleaseMouse(0);
 			Assert.Empty(Engine.errors);
 		}
 	
