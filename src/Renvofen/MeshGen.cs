@@ -170,6 +170,7 @@ namespace Renvofen {
                 }
 
 
+                tris.RemoveAll(t => t < 0); // the culled triangles' slots
                 if (tris.Count == 0) { mesh = emptyMeshData;  } // return empty mesh
                 else { mesh.triangleVertIndicesList = tris; } // set the culled triangles
 
@@ -212,9 +213,9 @@ namespace Renvofen {
                             Mathf.RoundToInt(vertices[serVerts[w - 1]].x) == tt &&
                             Mathf.RoundToInt(vertices[serVerts[w]].x) == tt
                             ) {
-                            tris.Remove(serVerts[w - 2]);
-                            tris.Remove(serVerts[w - 1]);
-                            tris.Remove(serVerts[w]);
+                            tris[w - 2] = -1;
+                            tris[w - 1] = -1;
+                            tris[w] = -1;
                         }
                     }
                     else if (dir.y != 0) {
@@ -222,9 +223,9 @@ namespace Renvofen {
                             Mathf.RoundToInt(vertices[serVerts[w - 1]].y) == uu &&
                             Mathf.RoundToInt(vertices[serVerts[w]].y) == uu
                             ) {
-                            tris.Remove(serVerts[w - 2]);
-                            tris.Remove(serVerts[w - 1]);
-                            tris.Remove(serVerts[w]);
+                            tris[w - 2] = -1;
+                            tris[w - 1] = -1;
+                            tris[w] = -1;
                         }
                     }
                     else if (dir.z != 0) {
@@ -232,9 +233,9 @@ namespace Renvofen {
                             Mathf.RoundToInt(vertices[serVerts[w - 1]].z) == vv &&
                             Mathf.RoundToInt(vertices[serVerts[w]].z) == vv
                             ) {
-                            tris.Remove(serVerts[w - 2]);
-                            tris.Remove(serVerts[w - 1]);
-                            tris.Remove(serVerts[w]);
+                            tris[w - 2] = -1;
+                            tris[w - 1] = -1;
+                            tris[w] = -1;
                         }
                     }
 

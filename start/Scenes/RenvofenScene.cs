@@ -165,8 +165,8 @@ namespace Start
 			return p;
 		}
 
-		/// The convex hull of the points as a mesh whose triangles own their vertices (faces share none, as the
-		/// chunk mesher's face culling wants), wound so that normals point outward, with unit uvs per face.
+		/// The convex hull of the points as a mesh whose triangles own their vertices (faces share none),
+		/// wound so that normals point outward, with unit uvs per face.
 		static Mesh HullMesh(string name, Vector3[] pts)
 		{
 			Vector3 centre = pts.Aggregate(Vector3.zero, (a, b) => a + b) / pts.Length;
