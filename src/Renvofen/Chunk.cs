@@ -511,6 +511,7 @@ namespace Renvofen{
                 }
 
                 if(dataTotal.worldVertices.Count == 0) {
+                    Destroy(mesh);
                     setEnabled(false);
                     isDrawing = false;
                     yield break;
@@ -523,6 +524,7 @@ namespace Renvofen{
                 mesh.RecalculateNormals();
                 mesh.SetColors(dataTotal.colors);
 
+                Destroy(GetComponent<MeshFilter>().sharedMesh); // the one the last draw made (the chunk prefab has none)
                 GetComponent<MeshFilter>().mesh = mesh;
                 if(hasMeshCollider) {
                     GetComponent<MeshCollider>().sharedMesh = mesh;

@@ -274,6 +274,7 @@ namespace Renvofen {
                 }
             }
             else {
+                Destroy(_chunk.GetComponent<MeshFilter>().sharedMesh); // the one its last draw made
                 Destroy(_chunk.gameObject);
             }
         }

@@ -67,6 +67,7 @@ namespace Renvofen
                 size, height, surfaceCrossValue);
 
 
+            Destroy(meshFilter.sharedMesh); // the one this chunk made before
             meshFilter.mesh = mesh;
 
             meshCollider.sharedMesh = meshFilter.mesh;
@@ -105,6 +106,7 @@ namespace Renvofen
 
         public void Dispose()
         {
+            Destroy(meshFilter.sharedMesh);
             Destroy(gameObject);
         }
 

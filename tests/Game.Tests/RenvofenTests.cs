@@ -57,6 +57,7 @@ namespace Game.Tests
 			uc.uniPlayer.transform.position = new Vector3(160, 20, 160);
 			uc.uniPlayer.GetComponent<Rigidbody>().position = new Vector3(160, 20, 160);
 			Until(() => uc.chunkManager.getChunkAt(Vector3.zero) == null && uc.chunkManager.getChunkContaining(new Vector3(160, uc.getHeight(160, 160), 160)) != null);
+			Assert.True(mesh is not null && mesh == null); // the chunks that went took their meshes with them
 			Assert.Empty(Engine.errors);
 		}
 
@@ -103,6 +104,7 @@ namespace Game.Tests
 			Vector3 cell = new int3(hit.point - hit.normal * 0.2f).v(); // the ground block aimed at, the first heated away in its chunk
 			HeatAway(uc, cell);
 			Assert.Equal(cell, AimCell()); // its cell is free: a block goes there
+			Mesh drawn = uc.chunkManager.getChunkContaining(cell).GetComponent<MeshFilter>().sharedMesh;
 			Tap(KeyCode.Mouse0);
 			Block placed = uc.getSolidBlock(cell);
 			Assert.NotNull(placed);
@@ -110,6 +112,7 @@ namespace Game.Tests
 			Assert.True(placed.isPlayerCreated);
 			Chunk ch = uc.chunkManager.getChunkContaining(cell);
 			Assert.Same(placed, ch.blocks[(int)(cell.x - ch.pos.x), (int)(cell.y - ch.pos.y), (int)(cell.z - ch.pos.z)]);
+			Assert.True(drawn is not null && drawn == null); // the redraw's new mesh took the place of the one before, which is gone
 
 			HeatAway(uc, cell); // the heat ray on it vaporizes it
 			Assert.Equal(BlockType.air, uc.getBlockAt(cell).type);
@@ -153,11 +156,13 @@ namespace Game.Tests
 			Assert.True(Physics.Raycast(Camera.main.ScreenPointToRay(Input.mousePosition), out hit)); // now on the raised ground
 			x = Mathf.RoundToInt(hit.point.x); y = Mathf.RoundToInt(hit.point.y); z = Mathf.RoundToInt(hit.point.z);
 			added = tg.getDensity(x, y, z);
+			Mesh meshed = dc.GetComponent<MeshFilter>().sharedMesh;
 			Input.PressMouse(1); // subtract
 			Engine.Frames(10);
 			Input.ReleaseMouse(1);
 			Engine.Frames(2);
 			Assert.True(tg.getDensity(x, y, z) < added, $"{added} -> {tg.getDensity(x, y, z)}");
+			Assert.True(meshed == null); // each rebuild lets the chunk's mesh before it go
 
 			Vector3 ground = new Vector3(-6, 0.5f, -6); // crater and flatten on the marching ground far from the blocks
 			float floor = tg.getDensity(-6, 1, -6);
