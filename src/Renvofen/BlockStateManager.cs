@@ -142,7 +142,7 @@ namespace Renvofen
             {
                 //cool down to ambient
                 if (blockState.celsius > ambientCelsius)
-                    blockState.celsius = Mathf.Lerp(blockState.celsius, ambientCelsius, Time.deltaTime * 4f);
+                    blockState.celsius = Mathf.Lerp(blockState.celsius, ambientCelsius, .1f * 4f); // .1f: the interval slowUpdate repeats at
 
             }
         }

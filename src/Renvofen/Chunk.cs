@@ -534,6 +534,8 @@ namespace Renvofen{
                 setEnabled(true);//make visible
 
                 isDrawing = false;
+            } else {
+                redrawQueued = true; // a draw is under way: this one follows it
             }
         }
     }//end Chunk

@@ -199,7 +199,7 @@ public class UniPlayer : MonoBehaviour{
             }
             entryCar.init();
             entryCar.transform.Translate(0,3,0);
-        }else{
+        }else if(inChunk!=null){
             Transform nChunk = new GameObject("Blueprint").transform;
             nChunk.parent = inChunk.transform;
             nChunk.transform.localPosition = Vector3.zero;
