@@ -57,6 +57,7 @@ namespace Game.Tests
 			uc.uniPlayer.transform.position = new Vector3(160, 20, 160);
 			uc.uniPlayer.GetComponent<Rigidbody>().position = new Vector3(160, 20, 160);
 			Until(() => uc.chunkManager.getChunkAt(Vector3.zero) == null && uc.chunkManager.getChunkContaining(new Vector3(160, uc.getHeight(160, 160), 160)) != null);
+			Assert.True(mesh is not null && mesh == null); // the chunks that went took their meshes with them
 			Assert.Empty(Engine.errors);
 		}
 
@@ -103,6 +104,7 @@ namespace Game.Tests
 			Vector3 cell = new int3(hit.point - hit.normal * 0.2f).v(); // the ground block aimed at, the first heated away in its chunk
 			HeatAway(uc, cell);
 			Assert.Equal(cell, AimCell()); // its cell is free: a block goes there
+			Mesh drawn = uc.chunkManager.getChunkContaining(cell).GetComponent<MeshFilter>().sharedMesh;
 			Tap(KeyCode.Mouse0);
 			Block placed = uc.getSolidBlock(cell);
 			Assert.NotNull(placed);
@@ -110,6 +112,7 @@ namespace Game.Tests
 			Assert.True(placed.isPlayerCreated);
 			Chunk ch = uc.chunkManager.getChunkContaining(cell);
 			Assert.Same(placed, ch.blocks[(int)(cell.x - ch.pos.x), (int)(cell.y - ch.pos.y), (int)(cell.z - ch.pos.z)]);
+			Assert.True(drawn is not null && drawn == null); // the redraw's new mesh took the place of the one before, which is gone
 
 			HeatAway(uc, cell); // the heat ray on it vaporizes it
 			Assert.Equal(BlockType.air, uc.getBlockAt(cell).type);
@@ -153,11 +156,13 @@ namespace Game.Tests
 			Assert.True(Physics.Raycast(Camera.main.ScreenPointToRay(Input.mousePosition), out hit)); // now on the raised ground
 			x = Mathf.RoundToInt(hit.point.x); y = Mathf.RoundToInt(hit.point.y); z = Mathf.RoundToInt(hit.point.z);
 			added = tg.getDensity(x, y, z);
+			Mesh meshed = dc.GetComponent<MeshFilter>().sharedMesh;
 			Input.PressMouse(1); // subtract
 			Engine.Frames(10);
 			Input.ReleaseMouse(1);
 			Engine.Frames(2);
 			Assert.True(tg.getDensity(x, y, z) < added, $"{added} -> {tg.getDensity(x, y, z)}");
+			Assert.True(meshed == null); // each rebuild lets the chunk's mesh before it go
 
 			Vector3 ground = new Vector3(-6, 0.5f, -6); // crater and flatten on the marching ground far from the blocks
 			float floor = tg.getDensity(-6, 1, -6);
@@ -169,6 +174,15 @@ namespace Game.Tests
 			Color32[] ao = dc.GetComponent<MeshFilter>().mesh.colors32;
 			Assert.Equal(dc.GetComponent<MeshFilter>().mesh.vertexCount, ao.Length);
 			Assert.Contains(ao, col => col.a < 255);
+
+			// just outside the grid's low corner the density is the generated one, and setting it there changes nothing
+			int ox = (int)tg.worldStartPosition.x, oz = (int)tg.worldStartPosition.z;
+			tg.setDensity(ox, 1, oz, 0.7f);
+			Assert.Equal(0.7f, tg.getDensity(ox, 1, oz));
+			Assert.NotEqual(0.7f, tg.getDensity(ox - 1, 1, oz));
+			tg.setDensity(ox - 1, 1, oz - 1, 0.7f);
+			tg.setDensity(ox, tg.chunkHeight, oz, 0.7f);
+			Assert.NotEqual(0.7f, tg.getDensity(ox - 1, 1, oz - 1));
 			Assert.Empty(Engine.errors);
 		}
 
@@ -302,6 +316,10 @@ namespace Game.Tests
 			Engine.Run(1);
 			Assert.True(TerraGen.s.enabled);
 			Assert.Empty(Object.FindObjectsOfType<DynamicChunk>());
+			Input.SetMousePosition(Camera.main.WorldToScreenPoint(new Vector3(40, uc.getHeight(40, 6), 6))); // the terraform tool on the ground: nothing to sculpt
+			Input.PressMouse(0);
+			Engine.Frames(3);
+			Input.ReleaseMouse(0);
 			Assert.Empty(Engine.errors);
 		}
 	
