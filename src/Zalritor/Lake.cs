@@ -49,7 +49,7 @@ namespace Zalritor
                 return;
             if(col.transform.name != "NetSphere")
                 return;
-            if (!car)
+            if (!car || col.transform.root != car.tf.root)
                 return;
             car.isInLake = true;
         }
@@ -57,6 +57,8 @@ namespace Zalritor
             if(col.transform.root.tag != "Player")
                 return;
             if(col.transform.name != "NetSphere")
+                return;
+            if (!car || col.transform.root != car.tf.root)
                 return;
             car.isInLake = false;
         }

@@ -225,6 +225,27 @@ namespace Game.Tests
 			car.tf.position = at + Vector3.up * 200;
 			Engine.Frames(3);
 			Assert.False(car.isInLake);
+			// the car he leaves (E) keeps his tag: in and out of another lake it marks neither him on foot nor the
+			// pick-up car he takes next (E)
+			Action pressE = () => { Input.PressKey(KeyCode.E); Engine.Frames(1); Input.ReleaseKey(KeyCode.E); Engine.Frames(1); };
+			pressE();
+			Vector3 side = at + Vector3.right * 400;
+			car.tf.position = side;
+			GameObject lake2GO = Make("Lake2", side);
+			BoxCollider box2 = lake2GO.AddComponent<BoxCollider>();
+			box2.isTrigger = true;
+			box2.size = new Vector3(100, 300, 100);
+			lake2GO.AddComponent<Lake>().waterSurfaceTF = Make("Surface2", side + Vector3.up * 150).transform;
+			Engine.Frames(3);
+			pressE();
+			mgCar pickUp = Zalritor.Game.s.client.drivingCar;
+			Assert.True(pickUp != null && pickUp != car);
+			car.tf.position = side + Vector3.up * 1000;
+			Engine.Frames(3);
+			car.tf.position = side;
+			Engine.Frames(3);
+			Assert.False(pickUp.isInLake);
+			Assert.Empty(Engine.errors);
 
 			// a bullet falling in splashes
 			GameObject bullet = Make("Bullet", at + new Vector3(50, 5, 50));
