@@ -211,7 +211,7 @@ public class Optimizer : MonoBehaviour {
                         if (t.basemapDistance > minBaseMapDistance){
                             t.basemapDistance *= .7f;
                         }else{
-                            if (dif < -15 && t.basemapDistance <= 0){
+                            if (dif < -15 && t.basemapDistance <= minBaseMapDistance){
                                 t.drawTreesAndFoliage = false;
                             }
                         }
@@ -320,7 +320,7 @@ public class Optimizer : MonoBehaviour {
 
 
 
-                if (waterBase != null){
+                if (waterBase != null && planarReflection != null){
 
                     //scale reflection mask for water
 

@@ -327,7 +327,7 @@ namespace Zalritor
 
                     if (!MapManager.s.nodeExistsAt(bPos))
                     {
-                        int rndBuilding = Random.Range(0, terrainManager.tp.zone.buildings.Length - 1);
+                        int rndBuilding = Random.Range(0, terrainManager.tp.zone.buildings.Length);
                         MapBuilding mb = new MapBuilding(bPos, buildingParentPos, rndBuilding, terrainManager);
 
                         terrainManager.queueConstructBuilding(mb);

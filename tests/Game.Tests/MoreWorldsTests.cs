@@ -98,6 +98,7 @@ namespace Game.Tests
 			// the queued buildings stand beside the roads, on the ground
 			Building[] buildings = tm.GetComponentsInChildren<Building>();
 			Assert.NotEmpty(buildings);
+			Assert.Contains(buildings, b => b.idNum == tm.tp.zone.buildings.Length - 1); // each of the zone's buildings, the last too
 			foreach (Building b in buildings)
 				Assert.True(Mathf.Abs(b.transform.position.y - tm.terrain.SampleHeight(b.transform.position)) < 2, b.name + " off the ground");
 			// the car starts on the first intersection, once the room's client is in, and drives up its road
@@ -361,6 +362,9 @@ namespace Game.Tests
 		{
 			StartWorld("Generative", (mm, magic) => mm.randomSeed = 9);
 			Make("Probe").AddComponent<ReflectionProbe>();
+			GameObject water = Make("Water"); // water without a planar reflection
+			water.tag = "Water";
+			water.AddComponent<UnityStandardAssets.Water.WaterBase>();
 			QualitySettings.SetQualityLevel(4);
 			Until(() => Done(0, 0));
 			Terrain t = Tile(0, 0).terrain;
