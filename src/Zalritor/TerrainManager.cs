@@ -159,14 +159,14 @@ namespace Zalritor
 				for (int x = 0; x < allHeights.GetLength(1); x++) {
 					if (allHeights[x, z] > maxVal)
   	 					maxVal = allHeights[x, z];
-  	 				else if (allHeights[x, z] < minVal)
+  	 				if (allHeights[x, z] < minVal)
   	 					minVal = allHeights[x, z];
 				}
 			}
-			float th = 1f/ maxVal;
+			float th = 1f/ (maxVal - minVal);
 			for (int z = 0; z < allHeights.GetLength(0); z++) {
 				for (int x = 0; x < allHeights.GetLength(1); x++) {
-					allHeights[x, z] = (allHeights[x, z] * th) - minVal;
+					allHeights[x, z] = (allHeights[x, z] - minVal) * th;
 				}
 			}
 		}
@@ -204,7 +204,7 @@ namespace Zalritor
 			int x = (int)(worldPos.x * tratio);
 			int y = (int)(worldPos.z * tratio);
 			if (x < 0 || y < 0 || x >= allHeights.GetLength(0) || y >= allHeights.GetLength(1))
-				return Vector3.zero;
+				return tf.position + worldPos;
 			return tf.position + new Vector3(x / tratio, allHeights[y, x] * maxHeight, y / tratio);
 		}
 		
@@ -381,8 +381,7 @@ namespace Zalritor
 
 						if (col.Raycast(ray, out hit, Mathf.Infinity)) {
 							Vector3 hitPoint = hit.point;
-							transform.InverseTransformPoint(hitPoint);
-							float height = hitPoint.y / td.size.y;
+							float height = transform.InverseTransformPoint(hitPoint).y / td.size.y;
 							float lerper = 0f;
 
 							if (_spline != null) {
@@ -743,7 +742,7 @@ namespace Zalritor
 			}
 			if (queueConstructBuildings.Count > 0) {
 				foreach (MapBuilding mb in queueConstructBuildings) {
-					addMapBuilding(mb.pos, mb.lookAtPos, mb.idNum, buildingType);
+					addMapBuilding(mb.pos, mb.lookAtPos, mb.idNum, BuildingType.Standard);
 				}
 				queueConstructBuildings = new List<MapBuilding>();
 			}

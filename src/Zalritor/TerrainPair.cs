@@ -146,6 +146,7 @@ namespace Zalritor {
 			// stitcher treats them as neighbours.
 			dt.transform.position = A.transform.position + (rotateDir * terrainSize);
 
+			A.applyHeightsToTerrainData ();
 			MapManager.s.terrainStitcher.StitchTerrain (new Terrain[] { A.terrain, dt });
 			A.applyTerrainDataToHeights ();
 			// Undo the rotation before copying so B keeps its own orientation.
@@ -153,6 +154,7 @@ namespace Zalritor {
 			B.copyHeightsFromTerrain (dt);
 			B.applyHeightsToTerrainData ();
 			GameObject.Destroy(g);
+			GameObject.Destroy(dt.terrainData);
 		}
 	}
 }
