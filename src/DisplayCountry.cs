@@ -53,7 +53,8 @@ public class DisplayCountry: MonoBehaviour
 	{
 		Debug.Log("ProcessManualInput");
 		
-		loadingIndicator.Show(new Vector2(Screen.width * offset.x + 0.5f*countryDetection.flagDimensions.x,Screen.height * offset.y + 0.5f*countryDetection.flagDimensions.y));
+		if (loadingIndicator)
+			loadingIndicator.Show(new Vector2(Screen.width * offset.x + 0.5f*countryDetection.flagDimensions.x,Screen.height * offset.y + 0.5f*countryDetection.flagDimensions.y));
 		
 		if (inputCC.Length >= 2)
 		{			
@@ -138,7 +139,7 @@ public class DisplayCountry: MonoBehaviour
 		}
 		else
 		{
-			if (!loadingIndicator.on)
+			if (loadingIndicator && !loadingIndicator.on)
 			{
 				loadingIndicator.Show(new Vector2(0,-20));
 			}

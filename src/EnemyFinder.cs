@@ -28,6 +28,7 @@ public class EnemyFinder : MonoBehaviour {
 
         foreach (GameObject enem in enemies)
         {
+            if (!enem) continue; // destroyed since Start
             float difDist = Vector3.SqrMagnitude(enem.transform.position - pos);
             if (difDist < closestDist)
             {

@@ -66,7 +66,7 @@ public class PlaceLocatorOnGlobe: MonoBehaviour
 		if (smoothMovement)
 		{
 			// Easing stops once the squared angle difference is 10 or less, about 3.2 degrees.
-			if ((transform.localEulerAngles - targetEulerAngles).sqrMagnitude > 10.0f)
+			if ((currentEulerAngles - targetEulerAngles).sqrMagnitude > 10.0f)
 			{
 				float factor = 0.3f;
 				// Each frame moves 0.3 × delta of the remaining distance, so the motion slows as

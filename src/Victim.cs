@@ -134,8 +134,8 @@ public class Victim : MonoBehaviour, IPassenger{
 	private float sqrDistToSavior = Mathf.Infinity;
 
 	/// <summary>
-	/// Only one victim may be mid-jump toward a hold zone at a time; a new jump starts only while
-	/// this is null.
+	/// Only one victim may be mid-jump toward a savior's hold zone at a time; a new jump starts only
+	/// while this is null. Escape leaps take it only when it is free.
 	/// </summary>
 	private static Victim oneVictimJumpingTowardHoldZone;
 
@@ -194,8 +194,8 @@ public class Victim : MonoBehaviour, IPassenger{
 
 
 
-		// Each victim is slower by its id: speed 10 with id 4 gives 6.
-		speed -= id;
+		// Each victim is slower by its id's last digit: speed 10 with id 4 or 14 gives 6.
+		speed -= id % 10;
 		if(Game.s.isSoccerGame){
 
 			// Even ids chase the ball, odd ids chase the object tagged Player.
@@ -592,7 +592,7 @@ public class Victim : MonoBehaviour, IPassenger{
 	public void enterEscapeZone(bool doRemoveFromList=true){
 		print("enterEscapeZone: intendingEscape!");
 		// Only the local client's victims can escape. The victim is handed to the nearest escape
-		// vehicle's player and takes the single jump slot with full energy.
+		// vehicle's player and leaps with full energy, taking the single jump slot if it is free.
 		if(savior != Game.s.client || isEscaping || intendingEscape){
 			return;
 		}
@@ -601,15 +601,15 @@ public class Victim : MonoBehaviour, IPassenger{
 		mgCar c = GameManagerDefend.s.getEscapeVehicleNearest(tf.position);
 		assignSavior( c.player );
 		intendingEscape = true;
-		oneVictimJumpingTowardHoldZone = this;
+		if(oneVictimJumpingTowardHoldZone == null){ oneVictimJumpingTowardHoldZone = this; }
 		setPhysicsActive(false);
 		jumpTowardHoldZoneEnergy = 100;
 
 	}
 
 	public void enterHoldZone(Transform _holdZoneTF){
-		// The jump slot is freed even when the car is full and entry is refused.
-		oneVictimJumpingTowardHoldZone = null; print("oneVictimJumpingTowardHoldZone=null");
+		// The victim's jump slot is freed even when the car is full and entry is refused.
+		if(oneVictimJumpingTowardHoldZone == this){ oneVictimJumpingTowardHoldZone = null; print("oneVictimJumpingTowardHoldZone=null"); }
 
 		if(savior.drivingCar.passengers.Count == savior.drivingCar.maxPassengers){
 
@@ -689,7 +689,6 @@ public class Victim : MonoBehaviour, IPassenger{
 		// Starts with the car's velocity plus a small push forward and upward.
 		rb.velocity = savior.drivingCar.rb.velocity;
 		rb.AddForce(( tf.forward + Vector3.up ) * rb.mass * 2 , ForceMode.Impulse);
-		rb.detectCollisions = true;
 
 		Game.s.informBottom("", 0.1f);
 
@@ -702,7 +701,7 @@ public class Victim : MonoBehaviour, IPassenger{
 		if(savior.isActive){
 
 
-			if(inHoldZone || (this == oneVictimJumpingTowardHoldZone)){
+			if(inHoldZone || (this == oneVictimJumpingTowardHoldZone) || intendingEscape){
 
 				if(inHoldZone){
 
@@ -724,7 +723,7 @@ public class Victim : MonoBehaviour, IPassenger{
 					// Energy is 0 once aboard, so each step turns a quarter of the way.
 					tf.rotation = Quaternion.Slerp(prevRot, tf.localRotation, 0.25f / (jumpTowardHoldZoneEnergy+1));
 
-				}else if(this == oneVictimJumpingTowardHoldZone){
+				}else if(this == oneVictimJumpingTowardHoldZone || intendingEscape){
 
 					// From 100, energy drops below 0 on the 26th physics step, about 0.5 seconds
 					// at Unity's default fixed step of 0.02 seconds.

@@ -98,7 +98,7 @@ namespace Start
 			cow.GetComponent<BoxCollider>().size = new Vector3(1, 1.4f, 2);
 			var v = cow.GetComponent<Victim>();
 			v.nickname = "Cow";
-			v.speed = 30; // each cow is slower by its number (Victim.Awake)
+			v.speed = 30; // each cow is slower by its number's last digit (Victim.Awake)
 			v.ouchClips = new[] { AudioClip.Create("moo", 44100, 1, 44100, false) };
 			return cow;
 		}

@@ -311,6 +311,10 @@ namespace Game.Tests
 			Make("Finder").AddComponent<EnemyFinder>();
 			Engine.Frames(2);
 			Assert.Same(bot.gameObject, EnemyFinder.closestEnemy);
+			// the bot's car destroyed, the next one is spotted
+			UnityEngine.Object.Destroy(bot.gameObject);
+			Engine.Run(0.3f);
+			Assert.True(EnemyFinder.closestEnemy, "a destroyed enemy kept as the nearest");
 			// a wall that turns cars back toward a point and sends them off at speed
 			Transform home = Make("Home", car.tf.position - car.tf.forward * 500).transform;
 			GameObject wall = Make("WallReverse", car.tf.position + car.tf.forward * 10);

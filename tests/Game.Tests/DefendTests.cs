@@ -275,6 +275,31 @@ namespace Game.Tests
 			Assert.Empty(Engine.errors);
 		}
 
+		/// The cows are numbered on through a session's rounds: those of the third round lost in a row still run.
+		[Fact]
+		public void TheThirdRoundsCowsStillRun()
+		{
+			Defend();
+			for (int round = 1; round < 3; round++)
+			{
+				for (int life = 3; life > 0; life--)
+				{
+					Until(() => Client.curEntity.isActive, 10);
+					Ufos[0].doDamage(Client, -200, Vector3.zero);
+				}
+				Until(() => Hud.panelResults.activeSelf, 6);
+				GameObject.Find("Button_Continue").GetComponent<Button>().onClick.Invoke();
+				Until(() => SceneManager.GetActiveScene().name == "Splash");
+				Engine.Frames(5);
+				SplashUI.s.createRoom(8);
+				Play();
+				Until(() => SceneManager.GetActiveScene().name == "Defend");
+				Ready();
+			}
+			Assert.All(D.victims, v => Assert.True(v.speed > 0, v.name + " has speed " + v.speed));
+			Assert.Empty(Engine.errors);
+		}
+
 		[Fact]
 		public void FireDestroysAHomeAndItsCowsMoveOut()
 		{
