@@ -107,7 +107,7 @@ public MainMenu mainMenu;
         setCPanel(loadingMsgPanel);
         
         
-        phpLogin.formPassword=phpLogin.formNickname;
+        phpLogin.formPassword=PlayerPrefs.GetString(PlayerPrefs.GetString("name")+phpLogin.formNickname+"-pass"); //the secret assignLogin keeps, not the public nickname
         GameObject.Find("Photon").GetComponent<phpLogin>().startLogin();
         
         StartCoroutine(openMapPanelAfterLogin());

@@ -33,9 +33,11 @@ public class MapPanel : MenuPanelBase {
 		
 		// Read previous select map
 		prevMapSelected = PlayerPrefs.GetInt(phpLogin.formLogin+"-prevMapSelected", 1);
-		while(curMap != prevMapSelected){
+		while(curMap != prevMapSelected && prevMapSelected >= 1 && prevMapSelected <= totalMaps){ // a map no longer there keeps map 1
 			shiftMap( 1 );
 		}
+		
+		checkLock(); // before the remembered phase, whose lock has the last word on the start button (as in shiftMap)
 		
 		if(phaseBtns.Length != 0){
 			((Button)phaseBtns[0].GetComponent(typeof(Button))).onClick.AddListener(()=>{
@@ -65,8 +67,6 @@ public class MapPanel : MenuPanelBase {
 			go.SetActive( false );
 		}
 		mapScreens[curMap-1].SetActive( true );
-
-		checkLock();
 		
 		// Room buttons start disabled
 		if(roomBtns.Length != 0){

@@ -368,6 +368,7 @@ namespace Zalritor
 			if (www.hasError()) {
 				print("www.error=" + www.error + "   :   www.text()=" + www.text());
 				formText = "Cannot Connect! (Sorry)\nEmail support at: support@game-studio.example\n";
+				isGuest = false; //the next Sign In sends the typed login, not the guest's
 				www.Dispose();
 				yield break;
 			}
@@ -688,7 +689,11 @@ namespace Zalritor
 		public static void assignLogin (string name, string nick) {
 			 print("assignLogin> name=" + name + "  nick=" + nick);
 			 phpLogin.formNickname = nick;
-			 phpLogin.formPassword = nick;
+			 phpLogin.formPassword = PlayerPrefs.GetString(name + nick + "-pass", ""); //a secret kept with the account's ID, not the public nickname
+			 if (phpLogin.formPassword.Length == 0) {
+			 	phpLogin.formPassword = Guid.NewGuid().ToString("N").Substring(0, 20);
+				PlayerPrefs.SetString(name + nick + "-pass", phpLogin.formPassword);
+			 }
 			 phpLogin.playerIDnum = PlayerPrefs.GetInt(name + nick + "-ID" , 0);
 			 if (phpLogin.playerIDnum == 0) {
 			 	phpLogin.playerIDnum = UnityEngine.Random.Range(100000, 999999);

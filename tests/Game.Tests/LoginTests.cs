@@ -71,6 +71,22 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void AFailedGuestLoginLeavesSignInToTheTypedAccount()
+		{
+			server.AddAccount("tester1", "secret1", "Tester");
+			lock (server.Sync) server.LoginHash = "elsewhere"; // the server turns the guest's request away
+			Boot.Start("Splash");
+			Engine.Frames(10);
+			GUI.Click("Play as Guest");
+			Until(() => Shows("Cannot Connect"));
+			lock (server.Sync) server.LoginHash = phpLogin.hash;
+			SignIn("tester1", "secret1");
+			Until(() => phpLogin.logged);
+			Assert.Equal("tester1", Zalritor.Game.login);
+			Assert.Equal("Tester", phpLogin.formNickname);
+		}
+
+		[Fact]
 		public void CountryIsDetectedShownSavedAndTypedByHand()
 		{
 			server.AddAccount("tester1", "secret1", "Tester");

@@ -140,6 +140,37 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void ANamedPlayerSignsInOnlineWithAKeptSecretNotTheNickname()
+		{
+			PlayerPrefs.SetString("name", "Ann"); // a player known by name and nickname
+			phpLogin.formNickname = "AnnRacer";
+			Boot.Start("Splash");
+			Engine.Frames(10);
+			MainMenuControler menu = Menu;
+			Assert.True(Shown(menu.mainPanel));
+			menu.mainPanel.GetComponent<MainPanel>().multiPlayerButton.onClick.Invoke();
+			string sent = phpLogin.formPassword; // what the login request carries
+			Assert.NotEqual("AnnRacer", sent);
+			Assert.True(sent.Length >= 16);
+		}
+
+		[Fact]
+		public void MapPanelOpensOnMap1ForAMapGoneAndKeepsALockedPhaseLocked()
+		{
+			MainMenuControler menu = Enter();
+			PlayerPrefs.SetInt(phpLogin.formLogin + "-prevMapSelected", 99); // a map the build no longer has
+			PlayerPrefs.SetInt(phpLogin.formLogin + "1-prevPhaseSelected", 3); // remembered, but no phase done yet
+			menu.mainPanel.GetComponent<MainPanel>().newGame.onClick.Invoke();
+			Engine.Frames(2);
+			var map = menu.mapPanel.GetComponent<MapPanel>();
+			Assert.Equal(1, map.curMap);
+			Assert.Equal(3, map.curPhase);
+			Assert.True(map.lockTxtPhase.activeSelf);
+			Assert.False(map.newRoomBtn.interactable);
+			Assert.Empty(Engine.errors);
+		}
+
+		[Fact]
 		public void GoHostsANewRoomInTheGarage()
 		{
 			MainMenuControler menu = EnterOnline();
