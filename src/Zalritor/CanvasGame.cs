@@ -47,11 +47,9 @@ public class CanvasGame : MonoBehaviour {
 
     txtClock.text = "";
 
-    if (Game.fullscreenBtnEnabled && !Screen.fullScreen)
+    bFullscreen.onClick.AddListener(() => setFullScreen()); // also for slowUpdate's showing it later
+    if (!Game.fullscreenBtnEnabled || Screen.fullScreen)
     {        
-        
-        bFullscreen.onClick.AddListener(() => setFullScreen());
-    }else{
         bFullscreen.gameObject.SetActive(false);
     }
     

@@ -1247,8 +1247,10 @@ namespace Zalritor
 		}
 		
 		public void applyPlayerPreferredScreenResolutionToFullScreen(){ //called from CarCanvasUI
-			Screen.SetResolution( s.screenResolutions[playerPreferredScreenResolutionIndexPlusOne-1].width
-				, s.screenResolutions[playerPreferredScreenResolutionIndexPlusOne-1].height, true);
+			if( s.screenResolutions.Length==0 ){ Screen.fullScreen=true; return; } // no 16:9 resolution: full screen as it is
+			int i=Mathf.Clamp( playerPreferredScreenResolutionIndexPlusOne-1, 0, s.screenResolutions.Length-1 ); // a stored choice the display no longer offers
+			Screen.SetResolution( s.screenResolutions[i].width
+				, s.screenResolutions[i].height, true);
 		}
 		
 		

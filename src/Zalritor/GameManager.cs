@@ -19,6 +19,7 @@ namespace Zalritor {
         internal Game g;
         public static GameManager s;
         bool savingData = false;
+        int saveTries = 0;
         [HideInInspector]
         public bool leavingRoom = false;
         [Space(10)]
@@ -675,6 +676,11 @@ namespace Zalritor {
                 if (webRequest.hasError() || webRequest.text() != "success") {
                     g.informBottom("** ERROR: Save Failed! **", 2f);
                     print("savePlayerData DB ERROR:" + webRequest.error + ":" + webRequest.text());
+                    if (++saveTries >= 3) {     //the server keeps failing: give up, the XP stays above initXP for the next save
+                        saveTries = 0;
+                        savingData = false;
+                        yield break;
+                    }
                     yield return new WaitForSeconds(4);
                     startSavePlayerData();
                     yield break;
@@ -682,6 +688,7 @@ namespace Zalritor {
 
             }
             phpLogin.initXP = phpLogin.curXP;
+            saveTries = 0;
             g.informBottom("Data Saved", 2f);
             savingData = false;
             print("DONE!  savingData=" + savingData);

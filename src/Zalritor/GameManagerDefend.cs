@@ -123,7 +123,7 @@ namespace Zalritor {
             }
         }
         public void finishFlyAway (BotBrain botSavior) {
-            if (numVictimsRescued == totalVictims) {
+            if (numVictimsRescued + totalVictimsAbducted == totalVictims) { //every cow rescued or abducted: the rescued stay in victims
                 endRound ();
             }
 
@@ -275,7 +275,7 @@ namespace Zalritor {
             Destroy (victim.gameObject);
             canvas.updateStats ();
             
-            if (victims.Count == 0) {
+            if (totalVictimsAbducted + numVictimsRescued == totalVictims) { //not victims.Count: a rescued cow stays in it
                 Invoke ("endRound", 3);
             }
         }

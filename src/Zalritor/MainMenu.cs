@@ -890,6 +890,7 @@ namespace Zalritor
 
             if (www.hasError()) {
                 splashUI.newsText.text = www.error + "\n(Sorry)" + "\n Cannot connect at this time.\nPlease try again later.";
+                www.Dispose();
             }
             else {
                 string wwwtext = mgExtensions.text(www);

@@ -130,6 +130,7 @@ namespace Zalritor {
 			if (www.hasError()) {
 				print (www.error+" > mgChat.getLobbyChat()");
 				messagesTxt = "Cannot Connect";
+				www.Dispose();
 			} else {
 				string s = Regex.Replace(www.text(), "~", "\n\n");
 				if (s != messagesTxt) {
@@ -167,6 +168,7 @@ namespace Zalritor {
 			} else {
 				myMessagesTxt = ""; //this is the reset!
 			}
+			www.Dispose();
 			
 			StartCoroutine(getLobbyChat());
 		}
@@ -311,7 +313,7 @@ namespace Zalritor {
 					}
 					
 					StartCoroutine(sendLobbyChat());
-				} else if (PhotonNetwork.connected) {
+				} else if (PhotonNetwork.connected && !phpLogin.chatBanned) {
 					g.client.netPlayer.photonView.RPC("SendChatMessage", target, "["+phpLogin.formNickname+"] "+txt);
 				}
 				txt = "";

@@ -93,11 +93,9 @@ namespace Zalritor
                 bSingleplayer.onClick.AddListener(delegate () { setTab("Multiplayer"); });
             }
 
-            if (Game.fullscreenBtnEnabled && !Screen.fullScreen) // Don't show if cant (PLATFORM_Standalone)
-            {
-                bFullscreen.onClick.AddListener(delegate () { g.applyPlayerPreferredScreenResolutionToFullScreen(); bFullscreen.gameObject.SetActive(false); });
-            }
-            else bFullscreen.gameObject.SetActive(false);
+            bFullscreen.onClick.AddListener(delegate () { g.applyPlayerPreferredScreenResolutionToFullScreen(); bFullscreen.gameObject.SetActive(false); }); // also for slowUpdate's showing it later
+            if (!Game.fullscreenBtnEnabled || Screen.fullScreen) // Don't show if cant (PLATFORM_Standalone)
+                bFullscreen.gameObject.SetActive(false);
 
             for (int i = 0; i < g.screenResolutions.Length; i++)
             {

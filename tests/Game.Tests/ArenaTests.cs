@@ -254,13 +254,31 @@ namespace Game.Tests
 			Assert.Equal(PhotonNetwork.room.Name, report["room"]);
 			Assert.Contains("[Driver] gg all", report["chat"]);
 
-			// To Lobby: out of the room, back in the lobby's list of players
+			// To Lobby: out of the room, back in the lobby's list of players, though the server refuses to save a kill's XP
+			me.doDamage(ann, -150, Vector3.zero);
+			lock (server.Sync) server.BannedLogins.Add("pauser1");
 			Esc();
 			ClickMenu("toLobby");
 			Until(() => Application.loadedLevelName == "Splash" && !PhotonNetwork.inRoom);
 			Assert.Contains(PhotonStandIn.rpcsToOthers, r => r.method == "RPCselfDestruct");
 			Until(() => OnServer(sv => sv.LobbyPlayers.ContainsKey("pauser1")));
 			Assert.True(phpLogin.logged);
+			Assert.Empty(Engine.errors);
+		}
+
+		[Fact]
+		public void AChatBannedPlayersRoomMessageReachesNoOne()
+		{
+			Host("muted1", status: 1); // the server's account status 1: banned from chat
+			Join("Ann", "red");
+			Engine.Frames(2);
+			mgChat.s.inputField.text = "hello all";
+			Input.PressKey(KeyCode.Return);
+			Engine.Frames(1);
+			Input.ReleaseKey(KeyCode.Return);
+			Engine.Frames(1);
+			Assert.DoesNotContain("[Driver] hello all", mgChat.s.messages);
+			Assert.DoesNotContain(PhotonStandIn.rpcsToOthers, r => r.method == "SendChatMessage");
 			Assert.Empty(Engine.errors);
 		}
 

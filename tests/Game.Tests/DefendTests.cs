@@ -253,6 +253,10 @@ namespace Game.Tests
 			Until(() => !plane, 10);
 			Assert.DoesNotContain(plane, D.escapeVehicles);
 			Assert.False(cow);
+			// the other cows abducted: with the one rescued none is left, and the round ends
+			UFO abductor = Ufos[0].curEntity.GetComponent<UFO>();
+			foreach (Victim v in D.victims.Where(v => v).ToList()) D.abductVictim(v, abductor);
+			Until(() => Hud.panelResults.activeSelf, 10);
 			Assert.Empty(Engine.errors);
 		}
 

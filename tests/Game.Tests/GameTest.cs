@@ -19,7 +19,7 @@ namespace Game.Tests
 			Environment.SetEnvironmentVariable("GAME_HOST", "http://127.0.0.1:" + server.Port);
 			Environment.SetEnvironmentVariable("http_proxy", "http://127.0.0.1:" + server.Port);
 			// A new process would start with these; the tests share one.
-			phpLogin.logged = phpLogin.isGuest = phpLogin.lockForms = false;
+			phpLogin.logged = phpLogin.isGuest = phpLogin.lockForms = phpLogin.chatBanned = false;
 			phpLogin.loggedWithIP = phpLogin.formLogin = phpLogin.formPassword = phpLogin.formNickname = "";
 			phpLogin.curXP = phpLogin.initXP = 0;
 		}
@@ -44,9 +44,9 @@ namespace Game.Tests
 			.FirstOrDefault(b => b.Find("Text_Room").GetComponent<UnityEngine.UI.Text>().text == text || b.Find("Text_Players").GetComponent<UnityEngine.UI.Text>().text == text);
 
 		/// Makes the account, boots into the lobby, signs in and waits for the room list.
-		protected void LogIn(string login, int xp = 0)
+		protected void LogIn(string login, int xp = 0, int status = 0)
 		{
-			server.AddAccount(login, "secret1", "Driver", xp);
+			server.AddAccount(login, "secret1", "Driver", xp).Status = status;
 			Boot.Start("Splash");
 			Engine.Frames(10);
 			SignIn(login, "secret1");
@@ -63,9 +63,9 @@ namespace Game.Tests
 
 		/// Logs in, hosts a room on the map of mapNames' index through the lobby and the garage, and waits
 		/// for the client's car in the map.
-		protected Player Host(string login, int map = 0, int xp = 0)
+		protected Player Host(string login, int map = 0, int xp = 0, int status = 0)
 		{
-			LogIn(login, xp);
+			LogIn(login, xp, status);
 			SplashUI.s.createRoom(map);
 			Play();
 			Until(() => Zalritor.Game.s != null && Zalritor.Game.s.isPlayLevel && Zalritor.Game.s.client != null);
