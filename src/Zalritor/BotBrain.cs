@@ -66,6 +66,7 @@ namespace Zalritor
         public float distToTarget;
         private float timeOfLastRaycast;
         private float intendThrottle;
+        private float baseThrottleCoef; // the car's own, before the race's difficulty and this bot's speed
         [HideInInspector] public bool withinTargetMagnetRange;
         private bool isOnRunway;
         private float timeExitedRunway;
@@ -98,6 +99,7 @@ namespace Zalritor
                         car.armorCoef *= 0.8f;
                     }
                 }
+                baseThrottleCoef = car.throttleCoef;
 
             }
             else
@@ -234,7 +236,7 @@ namespace Zalritor
                         {
                             diffCoef = 0.25f;
                         }
-                        car.throttleCoef *= 1 + diffCoef;
+                        car.throttleCoef = baseThrottleCoef * (1 + diffCoef);
                         if (car.throttleCoef < 0.8f)
                         {
                             car.throttleCoef = 0.8f;
@@ -501,7 +503,7 @@ namespace Zalritor
                                     }
                                 }
                                 //AUTO FLY LEVEL
-                                if (collisionPanic < 0.02f)
+                                if (collisionPanic < 0.02f && g.client)
                                 {
                                     float distToClientYaxis = g.client.tf.position.y - botTargetPos.y;
                                     tempOffsetTargetPos.y = distToClientYaxis * getUnderClientRate;
@@ -826,7 +828,7 @@ namespace Zalritor
             if (other.name == "AirCraftCarrier")
             {
                 isOnRunway = false;
-                intent = Intention.AttackClient;
+                intendTargetClient();
                 timeExitedRunway = Time.time;
             }
         }

@@ -203,7 +203,7 @@ public class CarSound: MonoBehaviour
 	public void jump(){
 		fadeJumpVol = false;
 		_jumpVol = jumpVol;
-		AudioSource.PlayClipAtPoint(jumpSound,transform.position, _jumpVol); 
+		sndJump.clip = jumpSound; sndJump.volume = _jumpVol; sndJump.Play(); // on the car's own source, that stopJump fades
 	}	
 	public void stopJump(){
 		fadeJumpVol = true;				

@@ -44,7 +44,9 @@ public class Explosion : MonoBehaviour {
 		foreach(Collider hit in colliders){
 
 			float curForce = force;
-			curForce *= playerForceCoef;
+			if(hit.transform.root.tag == "Player" || hit.transform.root.tag == "Enemy"){
+				curForce *= playerForceCoef;
+			}
 
 			if(hit.transform.root.tag == "Player"){
 				PlayerEntity ent = hit.transform.root.GetComponent<PlayerEntity>();

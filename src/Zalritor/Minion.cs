@@ -42,7 +42,7 @@ namespace Zalritor {
       player.nickname = nickname + " " + cID;
       curEntity.insertPlayer(player);
       
-      speed -= id;
+      speed -= id % 10; // 1 to 10 whatever the count: the tenth and later minions no longer stand or go back
 
       gameObject.tag = "Minion";
     }

@@ -233,9 +233,9 @@ public class PlayerEntity : MonoBehaviour {
       spawnTF=assignSpawnTF;
     }
     else {
-      spawnTF=new GameObject("spawnPos"+tf.name).transform;
       if (Game.playMode==PlayMode.Arena) {
         if (GameObject.Find("spawnPos_"+player.teamName)==null) {
+          spawnTF=new GameObject("spawnPos"+tf.name).transform;
           print("initPos:WARNING:  no spawnPos_"+player.teamName+" found!");
           if (player.isBot) {
             // A bot is placed ahead of the client, 20 units plus 3 per Enemy-tagged object, and 10

@@ -268,7 +268,7 @@ namespace Zalritor
 					// with forward speed over 1.
 					if (skidGroundSpeed >= skidThresh || car.isBraking && Mathf.Abs (car.relativeVelocity.z) > 1)
 					{
-						if (car.player.isClient)
+						if (car.player && car.player.isClient)
 						{
 							car.carSound.Skid (Mathf.Clamp01 (skidGroundSpeed * skidSoundVol));
 						}

@@ -547,6 +547,7 @@ public class mgCar : PlayerEntity {
 		foreach(Player p in passengers){
 			
 			p.GetComponent<IPassenger>().jumpOutOfHoldZone(false);
+			rb.mass -= p.curEntity.rb.mass;
 			
 			if(alsoDestroyObj){
 				print("Destroying: "+p.nickname);
@@ -983,6 +984,7 @@ public class mgCar : PlayerEntity {
 			if(player.isClient && passengers.Count>0 && col.name=="VictimEscapeZone"){
 				foreach(Player pass in passengers){
 					pass.GetComponent<Victim>().enterEscapeZone(false);
+					rb.mass -= pass.curEntity.rb.mass;
 				}
 				passengers = new List<Player>();
 			}

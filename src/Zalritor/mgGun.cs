@@ -151,7 +151,7 @@ namespace Zalritor
 
                 if (isPanningEnabled)
                 {
-                    if (! mgChat.s.isFocused && g.client.drivingCar.carType == CarType.Jet && g.client.drivingCar.jetParams.cockpitEnabled && Input.GetKeyDown(KeyCode.C))
+                    if (! mgChat.s.isFocused && g.client.drivingCar && g.client.drivingCar.carType == CarType.Jet && g.client.drivingCar.jetParams.cockpitEnabled && Input.GetKeyDown(KeyCode.C))
                     {
                         setPanning(!isPanning);
                     }

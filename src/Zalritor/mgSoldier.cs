@@ -75,9 +75,7 @@ namespace Zalritor
 			//
 			//UPDATE LOCAL VARS
 			//
-			if (tf.position.y <= Game.s.waterY) {
-				isOnWater = true;
-			}
+			isOnWater = tf.position.y <= Game.s.waterY;
 			
 			//
 			//BOTS

@@ -43,8 +43,12 @@ namespace Game.Tests
 			Engine.Run(2);
 			Input.SetAxis("Vertical", 0);
 			Assert.True((car.tf.position - car.spawnTF.position).magnitude > 3, "the pick-up car stays");
-			// and out again
+			// and out again, braking as he jumps out: the empty car rolls on braked
+			Input.SetAxis("Vertical", -1);
+			Engine.Frames(2);
 			Key(KeyCode.E);
+			Input.SetAxis("Vertical", 0);
+			Engine.Frames(5);
 			Assert.Null(me.drivingCar);
 			Assert.Null(car.player);
 			Assert.True(car.GetComponent<CharacterController>().enabled);

@@ -257,6 +257,31 @@ namespace Game.Tests
 			Assert.Empty(Engine.errors);
 		}
 	
+		[Fact]
+		public void AShellsBlastThrowsALooseCrate()
+		{
+			mgCar car = InBattle("blaster1").drivingCar;
+			Engine.Run(1);
+			// a concrete block (a shell stops on it) 30 m ahead, and a loose crate 2 m beside it, settled on the ground
+			var block = new GameObject("Block", typeof(BoxCollider));
+			block.tag = "Concrete";
+			block.transform.position = car.tf.position + car.tf.forward * 30 + Vector3.up;
+			var crate = new GameObject("Crate", typeof(BoxCollider), typeof(Rigidbody)).GetComponent<Rigidbody>();
+			crate.mass = 50;
+			crate.position = block.transform.position + car.tf.right * 2;
+			Engine.Run(1);
+			Input.PressMouse(0);
+			for (int i = 0; i < 200 && crate.velocity.magnitude < 0.1f; i++)
+			{
+				AimAt(block.transform.position);
+				Engine.Frames(1);
+			}
+			Input.ReleaseMouse(0);
+			// the blast's full push (5000), not the tenth a car takes
+			Assert.True(crate.velocity.magnitude > 1.5f, "crate speed " + crate.velocity.magnitude);
+			Assert.Empty(Engine.errors);
+		}
+
 		static AudioClip Clip(string name, float seconds) => AudioClip.Create(name, (int)(44100 * seconds), 1, 44100, false);
 
 		[Fact]

@@ -233,12 +233,15 @@ namespace Game.Tests
 			// the nearest cow driven back to the road and along it to the airport (past other homes it would leave for):
 			// it leaps into the waiting plane, rescued, $50 + $50 a rescue
 			Vector3 road = me.tf.position;
+			float empty = me.drivingCar.rb.mass;
 			Victim cow = D.victims.OrderBy(v => (v.tf.position - road).sqrMagnitude).First();
 			Board(cow);
+			Assert.True(me.drivingCar.rb.mass > empty);
 			Drive(() => road, () => Flat(road - me.tf.position) < 25);
 			mgCar plane = Assert.Single(D.escapeVehicles);
 			Drive(() => plane.tf.position, () => D.numVictimsRescued == 1);
 			Assert.Contains(cow.GetComponent<Player>(), plane.passengers);
+			Assert.Equal(empty, me.drivingCar.rb.mass); // the cow's weight left with it at the airport
 			Assert.True(cow.isEscaping);
 			Assert.Equal(100, ClientData.s.Bucks);
 			Assert.Equal("1", Txt(Hud.numRescuedTxt));

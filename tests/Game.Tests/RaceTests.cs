@@ -50,6 +50,19 @@ namespace Game.Tests
 			Assert.Empty(Engine.errors);
 		}
 
+		[Fact]
+		public void EightRacersBotsKeepTheirOwnSpeeds()
+		{
+			HostRace("race8", 8);
+			Until(() => Zalritor.Game.s.gameState == GameState.Racing, 6);
+			Engine.Run(2);
+			// seven bots at 0.92 to 1.04: each at the car's throttle (raised to 0.8) times its own speed, never more
+			var bots = BotManager.s.bots;
+			Assert.Equal(1.04, Math.Round(bots.Max(b => b.curEntity.botBrain.speedCoef), 3));
+			Assert.All(bots, b => Assert.Equal(0.8f * b.curEntity.botBrain.speedCoef, b.drivingCar.throttleCoef, 3));
+			Assert.Empty(Engine.errors);
+		}
+
 		/// Hosts the race and runs the countdown to the start.
 		Player StartRace(int laps, int racers = 3)
 		{
