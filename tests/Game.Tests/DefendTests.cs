@@ -183,6 +183,15 @@ namespace Game.Tests
 			Engine.Frames(3);
 			Assert.Empty(me.drivingCar.passengers);
 			Assert.False(cow2.rb.isKinematic);
+
+			// a third aboard, the car blown up: the cow is thrown out, and the car comes back at its own weight
+			float empty = me.drivingCar.rb.mass;
+			me.curEntity.health = 100;
+			Board(D.victims.Where(v => v != cow && v != cow2).OrderBy(v => (v.tf.position - me.tf.position).sqrMagnitude).First());
+			Ufos[0].doDamage(me, -200, Vector3.zero);
+			Until(() => me.curEntity.isActive, 10);
+			Assert.Empty(me.drivingCar.passengers);
+			Assert.Equal(empty, me.drivingCar.rb.mass);
 			Assert.Empty(Engine.errors);
 		}
 
