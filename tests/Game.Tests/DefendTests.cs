@@ -183,6 +183,15 @@ namespace Game.Tests
 			Engine.Frames(3);
 			Assert.Empty(me.drivingCar.passengers);
 			Assert.False(cow2.rb.isKinematic);
+
+			// a third aboard, the car blown up: the cow is thrown out, and the car comes back at its own weight
+			float empty = me.drivingCar.rb.mass;
+			me.curEntity.health = 100;
+			Board(D.victims.Where(v => v != cow && v != cow2).OrderBy(v => (v.tf.position - me.tf.position).sqrMagnitude).First());
+			Ufos[0].doDamage(me, -200, Vector3.zero);
+			Until(() => me.curEntity.isActive, 10);
+			Assert.Empty(me.drivingCar.passengers);
+			Assert.Equal(empty, me.drivingCar.rb.mass);
 			Assert.Empty(Engine.errors);
 		}
 
@@ -233,12 +242,15 @@ namespace Game.Tests
 			// the nearest cow driven back to the road and along it to the airport (past other homes it would leave for):
 			// it leaps into the waiting plane, rescued, $50 + $50 a rescue
 			Vector3 road = me.tf.position;
+			float empty = me.drivingCar.rb.mass;
 			Victim cow = D.victims.OrderBy(v => (v.tf.position - road).sqrMagnitude).First();
 			Board(cow);
+			Assert.True(me.drivingCar.rb.mass > empty);
 			Drive(() => road, () => Flat(road - me.tf.position) < 25);
 			mgCar plane = Assert.Single(D.escapeVehicles);
 			Drive(() => plane.tf.position, () => D.numVictimsRescued == 1);
 			Assert.Contains(cow.GetComponent<Player>(), plane.passengers);
+			Assert.Equal(empty, me.drivingCar.rb.mass); // the cow's weight left with it at the airport
 			Assert.True(cow.isEscaping);
 			Assert.Equal(100, ClientData.s.Bucks);
 			Assert.Equal("1", Txt(Hud.numRescuedTxt));
