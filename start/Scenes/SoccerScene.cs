@@ -42,6 +42,9 @@ namespace Start
 			Kit.Obj("PlayerSpawn", SpawnPos).tag = "Player";
 			// the cows fire every frame (mgGunCow sets no shot delay): their shell, a bot's at half speed, reaches 30 m, past the 20 m they stop at
 			GameObject shell = CombatParts.Shell(0.1f);
+			// its blast pushes the ball, a loose body, with its whole force: a tenth of the arena shell's, as a car takes it
+			shell.GetComponent<mgProjectile>().hitBlastForce = 500;
+			shell.GetComponent<mgProjectile>().hitBlastPlayerForceCoef = 1;
 			Cow(new Vector3(-50, 1, 60), shell);
 			Cow(new Vector3(50, 1, 60), shell);
 			Cow(new Vector3(0, 1, 100), shell);
