@@ -206,6 +206,16 @@ namespace Game.Tests
 			Engine.Frames(1);
 		}
 
+		/// Types the text in the room's chat and sends it with Return.
+		static void Say(string text)
+		{
+			mgChat.s.inputField.text = text;
+			Input.PressKey(KeyCode.Return);
+			Engine.Frames(1);
+			Input.ReleaseKey(KeyCode.Return);
+			Engine.Frames(1);
+		}
+
 		[Fact]
 		public void RoomChatPauseMenuReportAndBackToTheLobby()
 		{
@@ -214,11 +224,7 @@ namespace Game.Tests
 			Engine.Frames(2);
 
 			// the room's chat: mine to all, hers arriving
-			mgChat.s.inputField.text = "gg all";
-			Input.PressKey(KeyCode.Return);
-			Engine.Frames(1);
-			Input.ReleaseKey(KeyCode.Return);
-			Engine.Frames(1);
+			Say("gg all");
 			Assert.Contains("[Driver] gg all", mgChat.s.messages);
 			Assert.Contains(PhotonStandIn.rpcsToOthers, r => r.method == "SendChatMessage" && (string)r.args[0] == "[Driver] gg all");
 			PhotonStandIn.DeliverRpc(ann.netPlayer.photonView.owner, ann.netPlayer.photonView, "SendChatMessage", "[Ann] hi Driver");
@@ -272,11 +278,7 @@ namespace Game.Tests
 			Host("muted1", status: 1); // the server's account status 1: banned from chat
 			Join("Ann", "red");
 			Engine.Frames(2);
-			mgChat.s.inputField.text = "hello all";
-			Input.PressKey(KeyCode.Return);
-			Engine.Frames(1);
-			Input.ReleaseKey(KeyCode.Return);
-			Engine.Frames(1);
+			Say("hello all");
 			Assert.DoesNotContain("[Driver] hello all", mgChat.s.messages);
 			Assert.DoesNotContain(PhotonStandIn.rpcsToOthers, r => r.method == "SendChatMessage");
 			Assert.Empty(Engine.errors);
