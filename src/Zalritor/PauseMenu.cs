@@ -119,7 +119,7 @@ namespace Zalritor
             this.state = PauseMenuState.IDLE;
             if (!this.hudSkin)
             {
-                MonoBehaviour.print("WARNING: hudSkin missing!");
+                print("WARNING: hudSkin missing!");
             }
             else
             {
@@ -152,13 +152,13 @@ namespace Zalritor
 
         private static void toggleVisible()
         {
-            PauseMenu.isVisible = (PauseMenu.isVisible == false);
+            PauseMenu.isVisible = !PauseMenu.isVisible;
             Game.optionsMenuVisible = PauseMenu.isVisible;
             Game.showMenu = PauseMenu.isVisible;
             if (PauseMenu.isVisible)
             {
                 Screen.lockCursor = false;
-                if ((bool)Game.s.client.curEntity.gun)
+                if (Game.s.client.curEntity.gun)
                 {
                     Game.s.client.curEntity.gun.reset();
                 }
@@ -193,7 +193,7 @@ namespace Zalritor
             {
                 this.alpha = this.alpha - Time.deltaTime * 0.5f;
             }
-            if (Time.timeScale == 0.0 || Game.showMenu)
+            if (Time.timeScale == 0f || Game.showMenu)
             {
                 this.lastMouseTime -= 0.01f;
             }
@@ -250,10 +250,10 @@ namespace Zalritor
 
         private float SettingsSlider(string name, int nameLen, string tooltip, float v, float vmin, float vmax, string dispname, float dispmul, float dispadd)
         {
-            GUILayout.BeginHorizontal(new GUILayoutOption[0]);
+            GUILayout.BeginHorizontal();
             GUILayout.Space(this.margin);
-            GUILayout.BeginVertical(new GUILayoutOption[0]);
-            GUILayout.Label(name, new GUILayoutOption[0]);
+            GUILayout.BeginVertical();
+            GUILayout.Label(name);
             v = GUILayout.HorizontalSlider(v, vmin, vmax, new GUILayoutOption[]
             {
                 GUILayout.Width(210f)
@@ -269,11 +269,11 @@ namespace Zalritor
 
         private int SettingsIntSlider(string name, int nameLen, string tooltip, int v, int vmin, int vmax, string[] dispnames)
         {
-            GUILayout.BeginHorizontal(new GUILayoutOption[0]);
+            GUILayout.BeginHorizontal();
             GUILayout.Space(this.margin);
-            GUILayout.BeginVertical(new GUILayoutOption[0]);
-            GUILayout.Label(name, new GUILayoutOption[0]);
-            v = (int)GUILayout.HorizontalSlider((float)v, (float)vmin, (float)vmax, new GUILayoutOption[]
+            GUILayout.BeginVertical();
+            GUILayout.Label(name);
+            v = (int)GUILayout.HorizontalSlider(v, vmin, vmax, new GUILayoutOption[]
             {
                 GUILayout.Width(210f)
             });
@@ -291,31 +291,31 @@ namespace Zalritor
 
         private void SettingsSpace(int pix)
         {
-            GUILayout.Space((float)pix);
-            this.questionRect.y = this.questionRect.y + (float)pix;
-            this.greenRect.y = this.greenRect.y + (float)pix;
+            GUILayout.Space(pix);
+            this.questionRect.y = this.questionRect.y + pix;
+            this.greenRect.y = this.greenRect.y + pix;
         }
 
         private bool SettingsToggle(bool v, string name, int nameLen, string tooltip)
         {
-            GUILayout.BeginVertical(new GUILayoutOption[0]);
+            GUILayout.BeginVertical();
             GUILayout.Space(7f);
-            v = GUILayout.Toggle(v, (!v) ? this.checkOff : this.checkOn, new GUILayoutOption[]
+            v = GUILayout.Toggle(v, v ? this.checkOn : this.checkOff, new GUILayoutOption[]
             {
                 GUILayout.Width(14f),
                 GUILayout.Height(14f)
             });
             GUILayout.EndVertical();
             GUILayout.Space(5f);
-            GUILayout.Label(name, new GUILayoutOption[0]);
+            GUILayout.Label(name);
             return v;
         }
 
         private void BeginToggleRow()
         {
-            GUILayout.BeginHorizontal(new GUILayoutOption[0]);
+            GUILayout.BeginHorizontal();
             GUILayout.Space(this.margin);
-            GUILayout.BeginVertical(new GUILayoutOption[0]);
+            GUILayout.BeginVertical();
             GUILayout.BeginHorizontal(new GUILayoutOption[]
             {
                 GUILayout.Width(400f)
@@ -325,7 +325,7 @@ namespace Zalritor
 
         private void EndToggleRow(int pix)
         {
-            GUILayout.Space((float)pix);
+            GUILayout.Space(pix);
             GUILayout.EndHorizontal();
             GUILayout.EndVertical();
             GUILayout.EndHorizontal();
@@ -343,13 +343,13 @@ namespace Zalritor
             {
                 GUILayout.Width(position.width)
             });
-            Rect position2 = new Rect(17f, 0f, 430f, 0f);
-            position2.height = 57f;
-            GUI.Box(position2, string.Empty, this.customBox);
-            position2.y += 10f + position2.height;
-            position2.height = 93f;
-            GUI.Box(position2, string.Empty, this.customBox);
-            GUILayout.BeginVertical(new GUILayoutOption[0]);
+            Rect boxRect = new Rect(17f, 0f, 430f, 0f);
+            boxRect.height = 57f;
+            GUI.Box(boxRect, string.Empty, this.customBox);
+            boxRect.y += 10f + boxRect.height;
+            boxRect.height = 93f;
+            GUI.Box(boxRect, string.Empty, this.customBox);
+            GUILayout.BeginVertical();
             this.questionRect.y = -31f;
             this.greenRect.y = -9f;
             GUILayout.Space(29f);
@@ -379,23 +379,23 @@ namespace Zalritor
                 {
                     GUILayout.Width(position.width)
                 });
-                GUILayout.BeginVertical(new GUILayoutOption[0]);
-                foreach (Player current in this.g.otherPlayers)
+                GUILayout.BeginVertical();
+                foreach (Player player in this.g.otherPlayers)
                 {
-                    if (!current.reported)
+                    if (!player.reported)
                     {
-                        if (GUILayout.Button(current.nickname + " - " + current.curLevel, new GUILayoutOption[]
+                        if (GUILayout.Button(player.nickname + " - " + player.curLevel, new GUILayoutOption[]
                         {
                             GUILayout.Width(position.width)
                         }))
                         {
                             this.reportMode = "confirm";
-                            this.reportPlayer = current;
+                            this.reportPlayer = player;
                         }
                     }
                     else
                     {
-                        GUILayout.Label(current.nickname + " (reported)", new GUILayoutOption[0]);
+                        GUILayout.Label(player.nickname + " (reported)");
                     }
                 }
                 GUILayout.EndVertical();
@@ -410,15 +410,15 @@ namespace Zalritor
                 {
                     GUILayout.Width(position.width)
                 });
-                GUILayout.BeginVertical(new GUILayoutOption[0]);
+                GUILayout.BeginVertical();
                 GUILayout.Space(100f);
-                if (GUILayout.Button("Is Cheating", new GUILayoutOption[0]))
+                if (GUILayout.Button("Is Cheating"))
                 {
                     this.reportType = "cheating";
                     this.reportMode = "submit";
                     this.sendReport();
                 }
-                if (GUILayout.Button("Cancel", new GUILayoutOption[0]))
+                if (GUILayout.Button("Cancel"))
                 {
                     this.reportPlayer = null;
                     this.reportMode = "select";
@@ -455,9 +455,8 @@ namespace Zalritor
             Rect position = new Rect(this.margin, y + 2f, 1f, 5f);
             for (int i = 0; i <= steps; i++)
             {
-                float num = (float)i;
-                num /= (float)steps;
-                position.x = this.margin + 5f + num * 196f;
+                float t = i / (float)steps;
+                position.x = this.margin + 5f + t * 196f;
                 GUI.DrawTexture(position, this.whiteMarker);
             }
         }
@@ -494,11 +493,11 @@ namespace Zalritor
             this.reportRect.x = this.playGameRect.x;
             this.reportRect.y = this.toLobbyRect.y + this.toLobbyRect.height + 34f;
             GUI.DrawTexture(this.menuBackgroundRect, this.menuBackground);
-            bool flag = false;
+            bool overButton = false;
 
             if (this.resumeRect.Contains(this.mousePos))
             {
-                flag = true;
+                overButton = true;
                 if (!this.over)
                 {
                     this.over = true;
@@ -521,7 +520,7 @@ namespace Zalritor
 
             if (this.graphicsRect.Contains(this.mousePos))
             {
-                flag = true;
+                overButton = true;
                 if (!this.over)
                 {
                     this.over = true;
@@ -554,7 +553,7 @@ namespace Zalritor
             {
                 if (this.reportRect.Contains(this.mousePos))
                 {
-                    flag = true;
+                    overButton = true;
                     if (!this.over)
                     {
                         this.over = true;
@@ -588,7 +587,7 @@ namespace Zalritor
             }
             if (this.toLobbyRect.Contains(this.mousePos))
             {
-                flag = true;
+                overButton = true;
                 if (!this.over)
                 {
                     this.over = true;
@@ -609,7 +608,7 @@ namespace Zalritor
             {
                 GUI.DrawTexture(this.toLobbyRect, this.toLobby);
             }
-            if (!flag)
+            if (!overButton)
             {
                 this.over = false;
             }

@@ -41,7 +41,7 @@ namespace Zalritor
             if (this.isVisible)
             {
                 Game.setCursor(this.isVisible);
-                if ((bool)Game.s.client.curEntity.gun)
+                if (Game.s.client.curEntity.gun)
                 {
                     Game.s.client.curEntity.gun.reset();
                 }
