@@ -451,9 +451,9 @@ namespace Zalritor
                                     {
                                         //test for base
                                         Transform pTF= dontCare.collider.transform.root;
-                                        GameObject g2=pTF.gameObject;
+                                        GameObject hitRoot=pTF.gameObject;
 
-                                        if (g2 == g.baseBlue || g2 == g.baseRed) {
+                                        if (hitRoot == g.baseBlue || hitRoot == g.baseRed) {
                                             //don't count
                                         } else {
                                             distToCollisionForward = Vector3.Distance(tf.position, dontCare.point);

@@ -73,8 +73,8 @@ public class ExplosiveMine : MonoBehaviour {
         Instantiate (explosionObj, transform.position, Quaternion.identity);
 
         Invoke ("die", dieDelay);
-        foreach (GameObject obj in hideOnExplodeObjs) {
-            obj.SetActive (false);
+        foreach (GameObject hideObj in hideOnExplodeObjs) {
+            hideObj.SetActive (false);
         }
     }
 

@@ -91,9 +91,9 @@ namespace Zalritor
                 string[] catParts = typeName.Split('_'); //0=category 1=type
 
                 string category = catParts[0];
-                GameObject obj = rootObj.transform.Find(catParts[1]).gameObject;
-                obj.SetActive(true);
-                obj.GetComponent<Renderer>().material = getMaterialNamed(typeName);
+                GameObject typeObj = rootObj.transform.Find(catParts[1]).gameObject;
+                typeObj.SetActive(true);
+                typeObj.GetComponent<Renderer>().material = getMaterialNamed(typeName);
 
             }
         }

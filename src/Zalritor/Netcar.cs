@@ -165,26 +165,26 @@ namespace Zalritor
 			print("BOT! rankWon:" + car.rankWon);
 			print("BOT! rankWonElapsedTime:" + car.rankWonElapsedTime);
 
-			string str = "";
+			string rankTxt = "";
 			// Ranks above 3 all take "th", e.g. 4 gives "4th".
 			switch (Game.rankCount)
 			{
 			case 1:
-				str = "1st";
+				rankTxt = "1st";
 				break;
 			case 2:
-				str = "2nd";
+				rankTxt = "2nd";
 				break;
 			case 3:
-				str = "3rd";
+				rankTxt = "3rd";
 				break;
 			default:
-				str = Game.rankCount + "th";
+				rankTxt = Game.rankCount + "th";
 				break;
 			}
 
-			string str2 = car.player.nickname + " finished " + str + " place!";
-			g.inform (str2, 4);
+			string msg = car.player.nickname + " finished " + rankTxt + " place!";
+			g.inform (msg, 4);
 			g.gameManager.sortThePlayerList ();
 		}
 	}

@@ -70,12 +70,12 @@ public class Optimizer : MonoBehaviour {
 
     refProbes = FindObjectsOfType<ReflectionProbe>();
 
-    GameObject SplashUI = GameObject.FindGameObjectWithTag("Water");
+    GameObject waterObj = GameObject.FindGameObjectWithTag("Water");
 
-        if (SplashUI != null)
+        if (waterObj != null)
         {
-            waterBase = SplashUI.GetComponent<WaterBase>();
-            planarReflection = SplashUI.GetComponent<PlanarReflection>();
+            waterBase = waterObj.GetComponent<WaterBase>();
+            planarReflection = waterObj.GetComponent<PlanarReflection>();
 			if(planarReflection){
 				origReflectionMask=(int)planarReflection.reflectionMask;
 			}

@@ -158,8 +158,8 @@ namespace Zalritor
 			skidGroundSpeed = Mathf.Abs (localVel.x);
 
 			Vector3 groundPoint = Vector3.zero;
-			Vector3 hitForce = Vector3.zero;
-			float hitDist = 0;
+			Vector3 hitNormal = Vector3.zero;
+			float hitForce = 0;
 			onRoadOrGround = false;
 			onGround = false;
 			onRoad = false;
@@ -195,15 +195,14 @@ namespace Zalritor
 						}
 
 						groundPoint = wheelHit.point;
-						// hitDist holds the hit force and feeds the jet damage below.
-						hitDist = wheelHit.force;
-						hitForce = wheelHit.normal;
+						hitForce = wheelHit.force;
+						hitNormal = wheelHit.normal;
 
 						if (car.carType == CarType.Jet && !car.jetParams.isOnRunway)
 						{
 							// Example: force 10000, coef 1, speed 100, step 0.02 gives -0.02. It
 							// is applied only past -wheelDmgThresh.
-							float dmg = -(hitDist * car.colliderDamageCoef * car.curVelocityMag * Time.deltaTime) * 0.000001f;
+							float dmg = -(hitForce * car.colliderDamageCoef * car.curVelocityMag * Time.deltaTime) * 0.000001f;
 
 							if (dmg < -car.jetParams.wheelDmgThresh)
 							{
@@ -359,7 +358,7 @@ namespace Zalritor
 		{
 			//-----------X rotation ----------
 			if (!car.isBraking || isSteerWheel)
-				wheelGraphic.Rotate (rotDir * Vector3.right * (localVel.z / radius) * Time.deltaTime * 57.29578f);
+				wheelGraphic.Rotate (rotDir * Vector3.right * (localVel.z / radius) * Time.deltaTime * Mathf.Rad2Deg);
 			//-----------end
 
 			//-----------Y rotation ----------
