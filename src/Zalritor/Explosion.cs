@@ -78,7 +78,7 @@ public class Explosion : MonoBehaviour {
 				return;
 			}
 
-			fxPrefab = (GameObject)Instantiate(fxPrefabs[randomExplosionNum], transform.position + Vector3.up * scaleFX, Quaternion.identity);
+			fxPrefab = Instantiate(fxPrefabs[randomExplosionNum], transform.position + Vector3.up * scaleFX, Quaternion.identity);
 			fxPrefab.transform.localScale = Vector3.one * scaleFX;
 
 			fxPrefab.transform.parent = tf;

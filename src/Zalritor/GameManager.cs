@@ -261,7 +261,7 @@ namespace Zalritor {
                 customPropsEdit.Add("curGameState", 0);
                 customPropsEdit.Add("createdByLevel", phpLogin.curLevel);
                 if (uSky.uSkyTimeManager.s) {
-                    customPropsEdit.Add("timeOfDay", (float)uSky.uSkyTimeManager.s.getTime());
+                    customPropsEdit.Add("timeOfDay", uSky.uSkyTimeManager.s.getTime());
                 }
                 customPropsEdit.Add("flagCapturesDropBothFlags", g.flagCapturesDropBothFlags);
 				int childCount = 0;

@@ -54,7 +54,7 @@ namespace Zalritor {
 		/// Keeps every racer on the grid until the race starts.
 		void holdRacers() {
 			foreach (Player p in g.getAllPlayers()) {
-				if (p && p.curEntity && p.cFreezeMode == 0) p.curEntity.startFreezeMode();
+				if (p && p.curEntity && p.cFreezeMode == CFreezeMode.None) p.curEntity.startFreezeMode();
 			}
 		}
 
@@ -96,7 +96,7 @@ namespace Zalritor {
 			else resetAllPlayerBattleProps();
 			StartCoroutine(g.setGameState(GameState.Racing));
 			foreach (Player p in g.getAllPlayers()) {
-				if (p && p.curEntity && p.cFreezeMode != 0) p.curEntity.stopFreezeMode();
+				if (p && p.curEntity && p.cFreezeMode != CFreezeMode.None) p.curEntity.stopFreezeMode();
 			}
 			if (canvasRace) canvasRace.showInfo("GO!", 1, Color.green);
 			StartCoroutine(raceClock());

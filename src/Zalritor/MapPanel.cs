@@ -145,11 +145,11 @@ public class MapPanel : MenuPanelBase {
 			
 			// Set New Room btn Inactive if there are active rooms:
 			if(roomActiveCount > 0){
-				if(((Component)newRoomBtn).gameObject.GetActive()) ((Component)newRoomBtn).gameObject.SetActive(false);
+				if(newRoomBtn.gameObject.GetActive()) newRoomBtn.gameObject.SetActive(false);
 			}
 			// Set New Room btn Active if there are no active rooms:
 			else{
-				if(! ((Component)newRoomBtn).gameObject.GetActive())((Component)newRoomBtn).gameObject.SetActive(true);
+				if(! newRoomBtn.gameObject.GetActive())newRoomBtn.gameObject.SetActive(true);
 			}
 		}
 	}

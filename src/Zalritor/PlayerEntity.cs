@@ -277,7 +277,7 @@ public class PlayerEntity : MonoBehaviour {
   public void addHealth(float amount,InjuryCause injuryCause=InjuryCause.None) {
     if (!g.isPlayLevel) return;
     if (amount>0 && health>=100) return;
-    if (!isActive || health<=0 ||player.botIsFinished || player.cFreezeMode!=0) return;
+    if (!isActive || health<=0 ||player.botIsFinished || player.cFreezeMode!=CFreezeMode.None) return;
     if (player.nametag!=null && player.isEnemy && amount<0) player.nametag.showEnemyTag();
     health+=amount;
     // Damage to non-client units shows their bar for 3 seconds.
@@ -428,7 +428,7 @@ public class PlayerEntity : MonoBehaviour {
     rb.velocity=freezeVel;
     rb.angularVelocity=freezeAngVel;
     isActive=true;
-    player.cFreezeMode=0;
+    player.cFreezeMode=CFreezeMode.None;
     if(radar) radar.isVisible=true;
   }
   /// <summary>
@@ -482,7 +482,7 @@ public class PlayerEntity : MonoBehaviour {
   }
   protected virtual void FixedUpdate () {
     // While frozen, the pose is pinned and regen and the other updates are skipped.
-    if (player.cFreezeMode>0) {
+    if (player.cFreezeMode>CFreezeMode.None) {
       rb.velocity=Vector3.zero;
       rb.angularVelocity=Vector3.zero;
       tf.position=freezePos;

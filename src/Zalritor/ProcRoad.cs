@@ -540,7 +540,7 @@ namespace Zalritor
             int res = (int)bwTerrain / 2;
 
 
-            spline.init(circuit_TotalSplinePoints, (int)res, cpMode);
+            spline.init(circuit_TotalSplinePoints, res, cpMode);
 
 
             spline.Loop = true;

@@ -89,7 +89,7 @@ namespace Zalritor {
     }
 
     public void notifyIncreasedAnger(float newAnger, Player enemy) {
-      if (newAnger > Mathf.RoundToInt(5) && abductingVictim) {
+      if (newAnger > 5 && abductingVictim) {
         stopAbductingVictim();
       }
       if (enemy.isClient) {

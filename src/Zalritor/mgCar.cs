@@ -1124,16 +1124,16 @@ public class mgCar : PlayerEntity {
 			goalPathNum = curPathNum + GameManagerRace.s.numBotLookAheadPathPoints;
 			if(goalPathNum >= numPoints){
 				if(GameManagerRace.s.totalLaps > 1){
-					goalPathNum -= (int)numPoints;
+					goalPathNum -= numPoints;
 				}else{
-					goalPathNum = (int)numPoints-1;
+					goalPathNum = numPoints-1;
 				}
 			}
 			
 			if(newPathNum > curPathNum){
 				cPathsMetCurLap+=1;
 				
-				cPathsMetCurLap += (int)(newPathNum-curPathNum);
+				cPathsMetCurLap += newPathNum-curPathNum;
 			}
 
 		}
@@ -1266,7 +1266,7 @@ public class mgCar : PlayerEntity {
 		
 		base.Update();
 		
-		if(player.cFreezeMode>0){
+		if(player.cFreezeMode>CFreezeMode.None){
 			steer = 0;
 			throttle = 0;
 			engineThrottle = 0;
@@ -1318,7 +1318,7 @@ public class mgCar : PlayerEntity {
 
 
 				if(carType == CarType.Car){
-					if(Input.GetKey(KeyCode.Space) && jumpEnabled && player.cFreezeMode==0){
+					if(Input.GetKey(KeyCode.Space) && jumpEnabled && player.cFreezeMode==CFreezeMode.None){
 						pressingJump = true;
 					}else if(pressingJump){
 						pressingJump = false;
@@ -1496,7 +1496,7 @@ public class mgCar : PlayerEntity {
 		
 		base.FixedUpdate();
 		
-		if(player.cFreezeMode>0 || !isActive){
+		if(player.cFreezeMode>CFreezeMode.None || !isActive){
 			return;
 		}
 		
@@ -1532,7 +1532,7 @@ public class mgCar : PlayerEntity {
 		
 		// ****************************
 		bool showJumpTurbo = false;
-		if(jumpEnabled && player.cFreezeMode==0 && pressingJump && carType==CarType.Car){
+		if(jumpEnabled && player.cFreezeMode==CFreezeMode.None && pressingJump && carType==CarType.Car){
 			
 			if(cJumpLock==0 && (wheelsOnGround>0 || isFloating)){
 				
