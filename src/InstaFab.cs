@@ -7,7 +7,7 @@ public class InstaFab : MonoBehaviour {
 	// Use this for initialization
 	void Awake () 
 	{
-		GameObject go = (GameObject) Instantiate(_prefab);
+		GameObject go = Instantiate(_prefab);
 		// Parents the instance here and resets its local transform so it sits exactly on this
 		// object.
 		go.transform.parent        = transform;

@@ -304,12 +304,12 @@ public class Victim : MonoBehaviour, IPassenger{
 
 		}else{
 
-			GameObject newTF = null;
+			GameObject newTarget = null;
 			if(withinGoal || headingTowardGoal){
 
 				// About a 2% chance per half-second tick to pick a home entrance again.
 				if(UnityEngine.Random.value > 0.98f){
-					newTF = GameManagerDefend.s.getClosestVictimHomeEntrance(tf.position);
+					newTarget = GameManagerDefend.s.getClosestVictimHomeEntrance(tf.position);
 					headingTowardGoal = false;
 					withinGoal = false;
 				}
@@ -318,15 +318,15 @@ public class Victim : MonoBehaviour, IPassenger{
 
 				// Within about 6.3 units of the current target.
 				if(sqrDistToHomeTarget < 40){
-					newTF = GameManagerDefend.s.getClosestVictimHomeEntrance(tf.position, true);
+					newTarget = GameManagerDefend.s.getClosestVictimHomeEntrance(tf.position, true);
 
 				}
 
 			}
 
-			if(newTF != null && newTF != curEntity.target){
-				homeBuilding = newTF.GetComponentInParent<Building>();
-				curEntity.assignTarget( newTF );
+			if(newTarget != null && newTarget != curEntity.target){
+				homeBuilding = newTarget.GetComponentInParent<Building>();
+				curEntity.assignTarget( newTarget );
 			}
 
 
@@ -453,8 +453,8 @@ public class Victim : MonoBehaviour, IPassenger{
 			collisionStayFrame = cFrame;
 
 			onGround = false;
-			int id = collision.collider.gameObject.layer;
-			if(id == LayerMask.NameToLayer("Ground") || id == LayerMask.NameToLayer("Collider_Road") || id == LayerMask.NameToLayer("Player") ){
+			int layer = collision.collider.gameObject.layer;
+			if(layer == LayerMask.NameToLayer("Ground") || layer == LayerMask.NameToLayer("Collider_Road") || layer == LayerMask.NameToLayer("Player") ){
 
 				onGround = true;
 			}
@@ -478,35 +478,35 @@ public class Victim : MonoBehaviour, IPassenger{
 			sayOuch();
 		}
 
-		int id = collision.collider.gameObject.layer;
-		if(id == LayerMask.NameToLayer("Ground") || id == LayerMask.NameToLayer("Collider_Road") || id == LayerMask.NameToLayer("Player") ){
+		int layer = collision.collider.gameObject.layer;
+		if(layer == LayerMask.NameToLayer("Ground") || layer == LayerMask.NameToLayer("Collider_Road") || layer == LayerMask.NameToLayer("Player") ){
 
 			onGround = true;
 		}else{
 
 			// Any other hit sets a detour point 20 units to one side, followed for tempTargetDur
 			// seconds.
-			Vector3 left = -tf.right;
+			Vector3 detourDir = -tf.right;
 
 			if(curEntity.targetTF){
 				Vector3 localTargetPos = tf.InverseTransformPoint(curEntity.targetTF.position);
 				if(dbMode){ db.cube(curEntity.targetTF.position, 3); }
 				// Within twice the detour time, it keeps turning to the same side as before.
 				if(Time.time - startTempTargetTime < tempTargetDur*2){
-					left = (prevTempTurnDir == Vector3.right)? tf.right: -tf.right;
+					detourDir = (prevTempTurnDir == Vector3.right)? tf.right: -tf.right;
 				}else{
 					// A positive angle means the target is on the right.
 					if(Mathf.Atan2(localTargetPos.x, localTargetPos.z) / Mathf.PI > 0){
 						prevTempTurnDir = Vector3.right;
-						left = tf.right;
+						detourDir = tf.right;
 					}else{
 						prevTempTurnDir -= Vector3.right;
-						left = -tf.right;
+						detourDir = -tf.right;
 					}
 				}
 			}
 
-			tempTargetPos = tf.position + left * 20;
+			tempTargetPos = tf.position + detourDir * 20;
 			if(dbMode){ db.cube((Vector3)tempTargetPos, 1.02f);}
 			startTempTargetTime = Time.time;
 
@@ -522,8 +522,8 @@ public class Victim : MonoBehaviour, IPassenger{
 			return;
 		}
 
-		int id = collision.collider.gameObject.layer;
-		if(id == LayerMask.NameToLayer("Ground") || id == LayerMask.NameToLayer("Collider_Road")){
+		int layer = collision.collider.gameObject.layer;
+		if(layer == LayerMask.NameToLayer("Ground") || layer == LayerMask.NameToLayer("Collider_Road")){
 
 			onGround = false;
 
