@@ -41,7 +41,6 @@ namespace Renvofen {
             s = this;
         }
 
-        //----- Step 1: init() -----
         public void init()
         {
             uc = UniCraft.s;
