@@ -120,9 +120,9 @@ namespace Renvofen{
         void raiseGround(Vector2 heightPos, int h) {
             int origY = uc.getHeight(heightPos); //get current GroundHeight
 
-            int x = (int)heightPos.x - (int)pos.x; //chunk local coords
-            int y = h - (int)pos.y;
-            int z = (int)heightPos.y - (int)pos.z;
+            int x = (int)heightPos.x - pos.x; //chunk local coords
+            int y = h - pos.y;
+            int z = (int)heightPos.y - pos.z;
 
             uc.alterHeightAt(heightPos, h); //don't forget to update height
 
@@ -497,10 +497,10 @@ namespace Renvofen{
                     for(int x = 0; x < size; x++) {
                         for(int z = 0; z < size; z++) {
                             if(blocks[x, y, z] != null) { //y here inverted to have water always rendered last
-                                ChunkMeshData data2 = (blocks[x, y, z].buildMesh());
-                                if(data2 != null) {
-                                    data2.addPos(new Vector3(x, y, z) - Vector3.one * 0.5f); //BlockCenter
-                                    dataTotal.Add(data2);
+                                ChunkMeshData blockData = blocks[x, y, z].buildMesh();
+                                if(blockData != null) {
+                                    blockData.addPos(new Vector3(x, y, z) - Vector3.one * 0.5f); //BlockCenter
+                                    dataTotal.Add(blockData);
                                     if(withDelay && x == 0) {//if withDelay drawing is in passes. each block column is a pass
                                         yield return new WaitForEndOfFrame();
                                     }

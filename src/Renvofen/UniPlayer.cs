@@ -406,7 +406,7 @@ public class UniPlayer : MonoBehaviour{
             if(Input.GetKey(KeyCode.LeftControl) || Input.GetKey(KeyCode.RightControl)){
                 if(Mathf.Abs(Input.mouseScrollDelta.y) > 0){
                     int slotnum = curToolSlotNum;
-                    slotnum += (int)Mathf.RoundToInt(Input.mouseScrollDelta.y);
+                    slotnum += Mathf.RoundToInt(Input.mouseScrollDelta.y);
                     if(slotnum>maxInventory){ slotnum = 1; }
                     else if(slotnum<1){ slotnum = maxInventory; }
                     selectTool(slotnum);
@@ -489,7 +489,7 @@ public class UniPlayer : MonoBehaviour{
                         curRotationNum = 0;
                     }
                     if(Block.isRotatable(curBlockType) && Mathf.Abs(Input.mouseScrollDelta.y) > 0){
-                        curRotationNum += (int)Mathf.RoundToInt(Input.mouseScrollDelta.y);
+                        curRotationNum += Mathf.RoundToInt(Input.mouseScrollDelta.y);
                         if(curRotationNum > Block.RotationTypes.Length){
                             curRotationNum = 1;
                         }else if(curRotationNum < 1){
@@ -520,7 +520,7 @@ public class UniPlayer : MonoBehaviour{
                     }
                     toolGhost.SetActive(true);
                     toolPosTF.localPosition = newToolPos;
-                    if(uc.canAttach(newToolPos, curBlockType, aimRayHit.normal, ((Component)toolPosTF).transform.localRotation.eulerAngles, aimRayHitBlock)){
+                    if(uc.canAttach(newToolPos, curBlockType, aimRayHit.normal, toolPosTF.localRotation.eulerAngles, aimRayHitBlock)){
                         toolGhostMat.color = new Color(1f,1f,1f,toolGhostAlpha);
                     }else{
                         toolGhostMat.color = new Color(1f,0f,0f,toolGhostAlpha);
