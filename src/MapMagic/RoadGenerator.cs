@@ -55,17 +55,17 @@ namespace MapMagic
 					{
 						r += 1;
 
-						float val = 0f;
+						float height = 0f;
 
 						// general terrain
 
-						val = hMat[z, x];
+						height = hMat[z, x];
 
 						if (heights != null)
-							val = heights[r-1, s-1];
+							height = heights[r-1, s-1];
 
 
-						mat[z, x] = val;
+						mat[z, x] = height;
 
 						// road level
 						if (maskMat[z, x] == -1)

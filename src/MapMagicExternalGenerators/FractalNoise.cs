@@ -226,7 +226,7 @@ namespace MapMagicExternalGenerators {
 			for (int i = 0; i < maxOctaves; i++) {
 				// Weight i is lacunarity^(-i*persistence): with lacunarity 2 and persistence 0.5
 				// the weights run 1, 0.707, 0.5.
-				spectralWeights.Add((float)Mathf.Pow(freq, -persistence));
+				spectralWeights.Add(Mathf.Pow(freq, -persistence));
 				freq *= lacunarity;
 			}
 
@@ -291,21 +291,21 @@ namespace MapMagicExternalGenerators {
 			var rnd = new System.Random(this.seed);
 
 			permutation = new int[512];
-			var numArray = System.Linq.Enumerable.ToArray<int>(System.Linq.Enumerable.Range(0, 256));
+			var values = System.Linq.Enumerable.ToArray(System.Linq.Enumerable.Range(0, 256));
 
 			// The shuffle depends only on the seed, so equal seeds always produce equal tables.
-			for (int index1 = 0; index1 < numArray.Length; ++index1) {
-				int index2 = rnd.Next(numArray.Length);
-				int num = numArray[index1];
+			for (int i = 0; i < values.Length; ++i) {
+				int j = rnd.Next(values.Length);
+				int tmp = values[i];
 
-				numArray[index1] = numArray[index2];
-				numArray[index2] = num;
+				values[i] = values[j];
+				values[j] = tmp;
 			}
 
 			// Both halves hold the same values, so any index below 512 reads the same entry as
 			// that index mod 256.
-			for (int index1 = 0; index1 < 256; ++index1)
-				permutation[index1] = permutation[256 + index1] = numArray[index1];
+			for (int i = 0; i < 256; ++i)
+				permutation[i] = permutation[256 + i] = values[i];
 		}
 
 		public abstract float Generate(float x, float frequency);

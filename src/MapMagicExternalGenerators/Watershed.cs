@@ -88,9 +88,9 @@ namespace MapMagicExternalGenerators
                     float gx = ImageEdgeDetection.convolution(highMask, x, z, ImageEdgeDetection.SobelFilterHorizontal);
                     float gy = ImageEdgeDetection.convolution(highMask, x, z, ImageEdgeDetection.SobelFilterVertical);
 
-                    float val = Mathf.Abs(gx) + Mathf.Abs(gy);
+                    float edge = Mathf.Abs(gx) + Mathf.Abs(gy);
 
-                    riverGrad[x, z] = val;
+                    riverGrad[x, z] = edge;
                 }
             }
 
@@ -101,7 +101,7 @@ namespace MapMagicExternalGenerators
 
             foreach (AStar.Point p in path)
             {
-                newmatrix[p.X + min.x, p.Y + min.z] -= 0.0225f;
+                newmatrix[p.X + min.x, p.Y + min.z] -= N;
                 riverGrad[p.X + min.x, p.Y + min.z] -= 0;
             }
 
